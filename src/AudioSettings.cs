@@ -1,0 +1,37 @@
+using UnityEngine.Audio;
+using UnityEngine;
+
+public class AudioSettings : MonoBehaviour
+{
+    public AudioMixer masterMixer;
+
+    public CustomSlider musicSlider;
+    public CustomSlider sfxSlider;
+
+    // Start is called before the first frame update
+    void Start()
+    {
+        musicSlider.onSliderChanged += OnMusicSliderChanged;
+        sfxSlider.onSliderChanged += OnSfxSliderChanged;
+
+        // Init runs after the handlers are attached, so the saved volumes reach the mixer at
+        // startup.
+        musicSlider.Init(Singleton<PersistenceSystem>.instance.settingsData.musicVolume);
+        sfxSlider.Init(Singleton<PersistenceSystem>.instance.settingsData.sfxVolume);
+    }
+
+    private void OnMusicSliderChanged(float value)
+    {
+        // Settings are stored on a 0-100 scale, while the audio system gets the 0-1 value.
+        Singleton<PersistenceSystem>.instance.UpdateMusicVolume(value * 100f);
+        Singleton<MainAudio>.instance.SetMusicVolume(value);
+    }
+
+    private void OnSfxSliderChanged(float value)
+    {
+        Singleton<PersistenceSystem>.instance.UpdateSfxVolume(value * 100f);
+        Singleton<MainAudio>.instance.SetSfxVolume(value);
+    }
+
+
+}

@@ -1,0 +1,20 @@
+using UnityEngine;
+using TMPro;
+
+public class ResolutionDebug : MonoBehaviour
+{
+    private void Start()
+    {
+        OnGraphicsChanged();
+        PersistenceSystem.OnGraphicsChanged += OnGraphicsChanged;
+    }
+
+    /// <summary>
+    /// Shows the stored display mode and resolution as "mode-resolution", refreshed on every
+    /// graphics change.
+    /// </summary>
+    private void OnGraphicsChanged()
+    {
+        GetComponent<TextMeshPro>().text = Singleton<PersistenceSystem>.instance.settingsData.graphicsDisplayMode + "-" + Singleton<PersistenceSystem>.instance.settingsData.graphicsResolution;
+    }
+}
