@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public class LevelDatabaseFromFile : Singleton<LevelDatabase>
+public class LevelDatabaseFromFile : MonoBehaviour
 {
     public TextAsset levelsTableAsset;
 
