@@ -45,12 +45,14 @@ public static class Program
         Add<AchievementManager>(scene, "AchievementManager");
         Add<ShopManager>(scene, "ShopManager");
 
+        // Each manager is a non-persistent child of the system, which keeps them across scenes.
         LeaderboardSystem leaderboards = Add<LeaderboardSystem>(scene, "LeaderboardSystem");
-        leaderboards.steamLeaderboard = leaderboards.gameObject.AddComponent<LeaderboardManagerSteam>();
-        leaderboards.nullLeaderboard = leaderboards.gameObject.AddComponent<LeaderboardManagerNull>();
-        leaderboards.androidLeaderboard = leaderboards.gameObject.AddComponent<LeaderboardManagerAndroid>();
-        leaderboards.steamDemoLeaderboard = leaderboards.gameObject.AddComponent<LeaderboardManagerSteamCross>();
-        leaderboards.iosLeaderboard = leaderboards.gameObject.AddComponent<LeaderboardManagerIOs>();
+        leaderboards.steamLeaderboard = Add<LeaderboardManagerSteam>(leaderboards.gameObject, "Steam");
+        leaderboards.nullLeaderboard = Add<LeaderboardManagerNull>(leaderboards.gameObject, "Null");
+        leaderboards.androidLeaderboard = Add<LeaderboardManagerAndroid>(leaderboards.gameObject, "Android");
+        leaderboards.steamDemoLeaderboard = Add<LeaderboardManagerSteamCross>(leaderboards.gameObject, "SteamCross");
+        leaderboards.iosLeaderboard = Add<LeaderboardManagerIOs>(leaderboards.gameObject, "iOS");
+        foreach (LeaderboardManager manager in leaderboards.GetComponentsInChildren<LeaderboardManager>(true)) manager.isPersistant = false;
 
         IntroCredits intro = Add<IntroCredits>(scene, "IntroCredits");
         intro.logosAnimator = intro.gameObject.AddComponent<Animator>();

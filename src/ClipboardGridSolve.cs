@@ -20,7 +20,7 @@ public class ClipboardGridSolve : Grid
         {
             foreach (GridObject go in objects)
             {
-                go.Blackout();
+                go.Blackout(true);
                 go.Drop();
             }
 

@@ -404,7 +404,7 @@ public class EchoGrid : Grid
     {
         if (currentWord != "")
             return;
-        if (state != State.NOTHING)
+        if (state != State.SPELLING)
             return;
         print("CHECK WIN");
         foreach (GridObject obj in objects)
@@ -416,7 +416,7 @@ public class EchoGrid : Grid
         completed = true;
         DOVirtual.DelayedCall(0.75f, () => {
             Singleton<MainAudio>.instance.PlayJingle();
-            Singleton<MainAudio>.instance.SwapMusicTrack();
+            Singleton<MainAudio>.instance.SwapMusicTrack(-1);
             foreach (GridObject obj in objects) {
                 obj.Wave();
                 // Letters eject starting 3s in, rippling outward from (1.5,1.5), the center of a

@@ -148,7 +148,7 @@ public class EditorGrid : Grid
 
         if (currentWord != "")
             return;
-        if (state != State.NORMAL)
+        if (state != State.SPELLING)
             return;
 
         foreach(GridObject t in objects)

@@ -130,7 +130,7 @@ public class EditorSlot : MonoBehaviour
 
         if (gridObject == null)
         {
-            gridObject = grid.spawnTile(pos);
+            gridObject = grid.spawnTile(pos, "");
             gridObject.setEdited(true);
             gridObject.UpdateHpStatusEndTurn(false);
             grid.HideSeal();
@@ -152,7 +152,7 @@ public class EditorSlot : MonoBehaviour
 
         if (gridObject == null)
         {
-            gridObject = grid.spawnTile(pos);
+            gridObject = grid.spawnTile(pos, "");
             gridObject.setEdited(true);
             gridObject.UpdateHpStatusEndTurn(false);
             grid.HideSeal();

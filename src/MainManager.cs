@@ -184,7 +184,7 @@ public class MainManager : MonoBehaviour
             mainCamera.transform.position = bigMap.transform.position + Vector3.back * 10f;
             GoToState(State.BIGMAP);
             cover.DOFade(0f, 0.5f).SetEase(Ease.OutCubic);
-            bigMap.FadeIn(worldMap.getCurrentWorldIndex());
+            bigMap.FadeIn(worldMap.getCurrentWorldIndex(), worldMap.isInExpansions());
         }
         );
         bigMap.UpdateButtons();

@@ -259,7 +259,7 @@ public class MainMenu : MonoBehaviour
         videoPlayer2.gameObject.SetActive(true);
         // -1 fades out the music without starting another track.
         Singleton<MainAudio>.instance.SwapMusicTrack(-1);
-        Singleton<MainVFX>.instance.BrightenBack();
+        Singleton<MainVFX>.instance.BrightenBack(true);
         playing = true;
         videoPlayer1.Prepare();
         videoPlayer1.time = 0d;

@@ -57,11 +57,11 @@ public class MultipleBlackoutCommand : Command
         // healed twice.
         foreach (var g in tilesToHit)
         {
-            g.HealForOne();
+            g.HealForOne(true);
         }
         foreach (var g in tilesInWord.Distinct().ToList())
         {
-            g.HealForOne();
+            g.HealForOne(true);
         }
         grid.SetCurrentStatus(clickedTiles, previousWord, previousQuestionWord, stopHere);
     }

@@ -78,7 +78,7 @@ public class PushCommand : Command
     public void Undo(bool stopHere = false)
     {
         // Matches the single Blackout in DoFirstPush.
-        tile.HealForOne();
+        tile.HealForOne(true);
         foreach(GridObject go in pushedTiles)
         {
             grid.MoveTile(go, go.pos - dir);

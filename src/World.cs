@@ -160,7 +160,7 @@ public class World : MonoBehaviour
         }
         else
         {
-            worldGrid.SetupWorld(this);
+            worldGrid.SetupWorld(this, null);
         }
 
         if (newsletterPopup != null)

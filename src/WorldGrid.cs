@@ -287,7 +287,7 @@ public class WorldGrid : Grid
                 bool levelComp = PersistenceSystem.instance.GetGameData().isLevelCompleted(world.getPersistenceId(), go.GetLevel());
                 if (levelComp)
                 {
-                    go.setAlwaysBlacked();
+                    go.setAlwaysBlacked(false);
                 }
                 else
                 {
@@ -385,7 +385,7 @@ public class WorldGrid : Grid
         }
 
         state = State.NONE;
-        display.UpdateText("");
+        display.UpdateText("", false, false, null);
         DOVirtual.DelayedCall(0.75f, () =>
         {
             MainAudio.instance.PlayJingle();
@@ -479,7 +479,7 @@ public class WorldGrid : Grid
     {
         currentWord = "";
         clickedTiles.Clear();
-        display.UpdateText("");
+        display.UpdateText("", false, false, null);
         commandManager.Reset();
         completed = false;
         foreach (GridObject go in objects)

@@ -22,6 +22,7 @@ namespace UnityEngine
 
         /// <summary>Runs after the scripts' Update each frame (tweens hook in here).</summary>
         public static event Action afterUpdate;
+        internal static event Action reset;
 
         /// <summary>Makes an object that is an asset, not part of the scene: it gets no lifecycle
         /// calls, and Instantiate makes live copies of it, as a prefab.</summary>
@@ -146,6 +147,7 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (var go in GameObject.all.ToList()) if (go.transform.parent == null) DestroyNow(go);
+            reset?.Invoke();
             behaviours.Clear(); coroutines.Clear(); destroyQueue.Clear(); timers.Clear(); exceptions.Clear();
             afterUpdate = null;
             Time.time = Time.unscaledTime = 0; Time.frameCount = 0; Time.timeScale = 1;

@@ -42,7 +42,7 @@ namespace UnityEngine
         }
 
         public static T FindAnyObjectByType<T>() where T : Object => FindObjectsByType<T>().FirstOrDefault();
-        public static T FindObjectOfType<T>() where T : Object => FindAnyObjectByType<T>();
+        public static Object FindAnyObjectByType(Type type) => FindObjectsByType<Object>().FirstOrDefault(type.IsInstanceOfType);
         public static T[] FindObjectsByType<T>() where T : Object
         {
             var found = new List<T>();
@@ -126,7 +126,7 @@ namespace UnityEngine
             }
         }
 
-        static bool Serialized(FieldInfo f) =>
+        internal static bool Serialized(FieldInfo f) =>
             !f.IsInitOnly && !f.IsNotSerialized && !typeof(Delegate).IsAssignableFrom(f.FieldType) &&
             (f.IsPublic || f.IsDefined(typeof(SerializeField)));
 
@@ -147,7 +147,7 @@ namespace UnityEngine
                 foreach (var e in (IList)v) nl.Add(CopyValue(e, map, engineType));
                 return nl;
             }
-            if (type.IsValueType || engineType || !type.IsDefined(typeof(SerializableAttribute), false)) return v;
+            if (type.IsValueType || !type.IsDefined(typeof(SerializableAttribute), false)) return v;
             object copy = Activator.CreateInstance(type, true);
             foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                 if (Serialized(f)) f.SetValue(copy, CopyValue(f.GetValue(v), map, false));
@@ -203,9 +203,26 @@ namespace UnityEngine
                 return rt;
             }
             var c = (Component)Activator.CreateInstance(type, true);
+            FillSerialized(c, 0);
             Attach(c);
             if (activeInHierarchy && c is MonoBehaviour mb) mb.Activate();
             return c;
+        }
+
+        // The engine's serializer never leaves a serialized field of a [Serializable] class null.
+        static void FillSerialized(object o, int depth)
+        {
+            if (depth > 7) return;
+            for (Type t = o.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    Type ft = f.FieldType;
+                    if (f.GetValue(o) != null || !Serialized(f) || !ft.IsClass || ft.IsAbstract || typeof(Object).IsAssignableFrom(ft) ||
+                        !ft.IsDefined(typeof(SerializableAttribute), false) || ft.IsArray || ft.IsGenericType || ft.GetConstructor(Type.EmptyTypes) == null) continue;
+                    object v = Activator.CreateInstance(ft);
+                    f.SetValue(o, v);
+                    FillSerialized(v, depth + 1);
+                }
         }
 
         public void SetActive(bool value)

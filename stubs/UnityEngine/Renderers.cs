@@ -36,11 +36,16 @@ namespace UnityEngine
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect };
     }
 
-    public class Shader : Object
+    public static class SortingLayer
     {
-        static readonly List<string> ids = new List<string>();
-        public static int PropertyToID(string name) { if (!ids.Contains(name)) ids.Add(name); return ids.IndexOf(name); }
+        static readonly List<string> names = new List<string> { "Default" };
+        public static int NameToID(string name) { if (!names.Contains(name)) names.Add(name); return names.IndexOf(name); }
     }
+
+    /// <summary>Nothing is drawn, so there is nothing to clear.</summary>
+    public static class GL { public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { } }
+
+    public class Mesh : Object { public Vector3[] vertices { get; set; } = new Vector3[0]; }
 
     public class Material : Object
     {
@@ -53,7 +58,8 @@ namespace UnityEngine
         public float GetFloat(string n) => floats.TryGetValue(n, out var v) ? v : 0f;
         public void SetColor(string n, Color c) => colors[n] = c;
         public Color GetColor(string n) => colors.TryGetValue(n, out var c) ? c : Color.white;
-        public bool HasProperty(string n) => floats.ContainsKey(n) || colors.ContainsKey(n);
+        public void SetInt(string n, int v) => floats[n] = v;
+        public int GetInt(string n) => (int)GetFloat(n);
     }
 
     public class Animator : Behaviour
@@ -78,6 +84,7 @@ namespace UnityEngine
         public void Play() { isPlaying = true; time = 0; }
         public void Stop() => isPlaying = false;
         public void Pause() => isPlaying = false;
+        public void UnPause() => isPlaying = true;
         public void PlayOneShot(AudioClip c) { }
         public void PlayOneShot(AudioClip c, float volumeScale) { }
     }
@@ -87,6 +94,7 @@ namespace UnityEngine
         public bool isPlaying { get; private set; }
         internal Color startColorValue = Color.white;
         internal float simulationSpeedValue = 1, rateOverTimeValue = 10, radiusValue = 1;
+        internal Vector3 scaleValue = Vector3.one;
         public MainModule main => new MainModule(this);
         public EmissionModule emission => new EmissionModule(this);
         public ShapeModule shape => new ShapeModule(this);
@@ -126,6 +134,7 @@ namespace UnityEngine
             readonly ParticleSystem ps;
             internal ShapeModule(ParticleSystem ps) { this.ps = ps; }
             public float radius { get => ps.radiusValue; set => ps.radiusValue = value; }
+            public Vector3 scale { get => ps.scaleValue; set => ps.scaleValue = value; }
         }
     }
 
@@ -141,9 +150,19 @@ namespace UnityEngine
     public class Collider2D : Behaviour
     {
         public Vector2 offset { get; set; }
+        internal virtual Vector2 extent => Vector2.zero;
+        public Bounds bounds => new Bounds(transform.TransformPoint(offset), Vector2.Scale(extent, transform.lossyScale));
     }
-    public class BoxCollider2D : Collider2D { public Vector2 size { get; set; } = Vector2.one; }
-    public class CircleCollider2D : Collider2D { public float radius { get; set; } = 0.5f; }
+    public class BoxCollider2D : Collider2D
+    {
+        public Vector2 size { get; set; } = Vector2.one;
+        internal override Vector2 extent => size;
+    }
+    public class CircleCollider2D : Collider2D
+    {
+        public float radius { get; set; } = 0.5f;
+        internal override Vector2 extent => Vector2.one * radius * 2;
+    }
 
     public class Camera : Behaviour
     {
