@@ -30,11 +30,10 @@ public class CustomSlider : MonoBehaviour, GamepadHotspot
     public void UpdateHandle()
     {
 		print("UPDATE HANDLE");
-        // The handle is clamped to min..max and the value reported as (x - min) / max, which
-        // reaches 1 only when min is 0.
+        // The handle is clamped to min..max and the value reported as (x - min) / (max - min).
         sliderHandle.localPosition = new Vector3(Mathf.Clamp(sliderHandle.localPosition.x, min, max), 0);
 
-        onSliderChanged?.Invoke((sliderHandle.localPosition.x - min) / max);
+        onSliderChanged?.Invoke((sliderHandle.localPosition.x - min) / (max - min));
     }
 
     public void Init(float value)
@@ -42,7 +41,7 @@ public class CustomSlider : MonoBehaviour, GamepadHotspot
         // Takes a 0-100 value; with min 0 and max 100, 50 puts the handle at x 50.
         sliderHandle.localPosition = new Vector3(Mathf.Lerp(min, max, value / 100f), 0);
 
-        onSliderChanged?.Invoke((sliderHandle.localPosition.x - min) / max);
+        onSliderChanged?.Invoke((sliderHandle.localPosition.x - min) / (max - min));
     }
 
     void Update()
@@ -63,7 +62,7 @@ public class CustomSlider : MonoBehaviour, GamepadHotspot
             // Moves up to 5 local units per second at full stick.
             float move = Singleton<GamepadCursorManager>.instance.move.x * Time.deltaTime * 5;
             sliderHandle.localPosition = new Vector3(Mathf.Clamp(sliderHandle.localPosition.x + move, min, max), 0);
-            onSliderChanged?.Invoke((sliderHandle.localPosition.x - min) / max);
+            onSliderChanged?.Invoke((sliderHandle.localPosition.x - min) / (max - min));
         }
     }
 

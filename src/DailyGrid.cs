@@ -10,8 +10,10 @@ public class DailyGrid : Grid
     {
         MonoBehaviour.print("GENERATING WITH " + LOK + "/" + TLAK + "/" + TA + "/" + BE + "/" + X);
         // The generator is reseeded on every call, so the same seed string and tier give the same
-        // level.
-        LOKGenerator.SetSeed(seed.GetHashCode() + tier);
+        // level; the seed string is hashed here because string.GetHashCode() differs per run.
+        int hash = 0;
+        foreach (char c in seed) hash = hash * 31 + c;
+        LOKGenerator.SetSeed(hash + tier);
         generatedlevel = LOKGenerator.GenerateLevel(tier, LOK, TLAK, TA, BE, X);
         // The grid is built from the final board state of the generated level.
         levelTilesData = generatedlevel.GetLastBoard().ToData();

@@ -59,7 +59,7 @@ public class DailyMenu : MonoBehaviour
     public AudioSource asConveyor;
     
     /// <summary>
-    /// LOK, TLAK and TA start on; ToggleKeyword keeps at least one of LOK, TLAK, TA, BE on.
+    /// LOK, TLAK and TA start on; ToggleKeyword keeps at least one of LOK, TLAK, TA on.
     /// </summary>
     private bool LOKactive = true;
     private bool TLAKactive = true;
@@ -281,8 +281,9 @@ public class DailyMenu : MonoBehaviour
             Xactive = !Xactive;
         }
 
-        // X is not counted, so turning off the last of LOK, TLAK, TA and BE switches LOK back on.
-        if (!LOKactive && !TAactive && !TLAKactive && !BEactive)
+        // X and BE are not counted (the generator never ends a level on BE), so turning off the
+        // last of LOK, TLAK and TA switches LOK back on.
+        if (!LOKactive && !TAactive && !TLAKactive)
         {
             LOKactive = true;
         }

@@ -101,7 +101,7 @@ public class EchoGrid : Grid
                     tile.Setup(this, pos, letter, locked);
                     tile.ScaleZero();
                     objects.Add(tile);
-                    while(layers[yReversePos].Length > xReversePos + offsetX + 1 && layers[yReversePos][xReversePos + offsetX + 1].ToString() == "*")
+                    while(layers[yReversePos].Length > reversePos.x + offsetX + 1 && layers[yReversePos][reversePos.x + offsetX + 1].ToString() == "*")
                     {
                         tile.AddProtector(true);
                         offsetX++;

@@ -138,7 +138,7 @@ public class EditorGrid : Grid
     }
 
     /// <summary>
-    /// A win counts only in test-play, with no word being built, in NORMAL state and every tile
+    /// A win counts only in test-play, with no word being built, in SPELLING state and every tile
     /// blacked out.
     /// </summary>
     protected override void CheckWin()

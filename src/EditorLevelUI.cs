@@ -354,7 +354,8 @@ public class EditorLevelUI : MonoBehaviour
 
     public void HideSeal()
     {
-        // Fades only the colour; enabled stays true, and PressExport reads enabled.
+        // PressExport reads enabled as the seal flag.
+        sealSR.enabled = false;
         sealSR.DOColor(Color.clear, 0.2f);
     }
 

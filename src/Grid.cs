@@ -2638,8 +2638,7 @@ public class Grid : MonoBehaviour
     {
         if (state == State.GRIVA && !grivaFlag && !sameFrame)
         {
-            // A gamepad click aims at the screen centre. The OLKO branch sets grivaFlag instead of
-            // olkoFlag, so the two flags do not follow the same rule.
+            // A gamepad click aims at the screen centre.
             Vector2 mousePosition = (Vector2)Camera.main.ScreenToWorldPoint(new Vector3(Screen.width / 2, Screen.height / 2, 0));
             DoGriva(mousePosition);
             grivaFlag = true;
@@ -2649,7 +2648,7 @@ public class Grid : MonoBehaviour
         {
             Vector2 mousePosition = (Vector2)Camera.main.ScreenToWorldPoint(new Vector3(Screen.width / 2, Screen.height / 2, 0));
             DoOlko(mousePosition);
-            grivaFlag = true;
+            olkoFlag = true;
         }
     }
 

@@ -24,7 +24,10 @@ public class LOKSolver
 
     public static bool Solve(string level)
     {
-        return true;
+        LOKSolver solver = new LOKSolver { levelTilesData = level, stopAtFirstSolution = true };
+        solver.buildBoard();
+        solver.Solve();
+        return solver.solutions.Count > 0;
     }
     void Start()
     {
@@ -64,12 +67,10 @@ public class LOKSolver
                 if (letter == "#")
                     letter = " ";
 
-                // An '=' becomes a blank 1-hp tile and moves the read position back one. The next
-                // tile in the row then reads the same character again.
+                // An '=' becomes a blank 1-hp tile.
                 if (letter == "=")
                 {
                     letter = " ";
-                    offset--;
                 }
                 // Counting stops at the end of the row, so a trailing '*' never reads past the
                 // string.

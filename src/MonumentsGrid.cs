@@ -50,8 +50,7 @@ public class MonumentsGrid : Grid
         {
             LevelDatabaseFromFile.LevelData d = Singleton<LevelDatabase>.instance.getLevelData(worldId, levelId);
 
-            // d.level is read here before the null check below, so a missing entry throws first.
-            print("LEVEL DATA: " + d.level);
+            print("LEVEL DATA: " + d?.level);
 
             if (d != null)
             {

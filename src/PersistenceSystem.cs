@@ -334,6 +334,7 @@ public class PersistenceSystem : Singleton<PersistenceSystem>
         List<Resolution> unique = new List<Resolution>();
         foreach (Resolution r in resolutions)
         {
+            bool found = false;
             for(int i = 0; i < unique.Count; i++)
             {
                 Resolution u = unique[i];
@@ -343,11 +344,12 @@ public class PersistenceSystem : Singleton<PersistenceSystem>
                     {
                         unique[i] = r;
                     }
+                    found = true;
                     break;
                 }
             }
-            // Runs after every scan, whether or not a match was found.
-            unique.Add(r);
+            // Only a size not seen yet is added.
+            if (!found) unique.Add(r);
         }
 
         // Takes the last reported entry. This needs at least one entry, or two when the last is

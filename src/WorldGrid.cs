@@ -249,7 +249,7 @@ public class WorldGrid : Grid
         
         // A level opens only when no keyword matched and the first clicked tile is numbered; the
         // grid is then reset, so this click never counts toward a win.
-        if (state == State.NONE && !CheckForKeywords(word, doCommand) && clickedTiles[0].isNumber)
+        if (state == State.SPELLING && !CheckForKeywords(word, doCommand) && clickedTiles[0].isNumber)
         {
             lastLevelEntered = clickedTiles[0].GetLevel();
             world.clickLevelTile(clickedTiles[0].GetLevel());
@@ -259,7 +259,7 @@ public class WorldGrid : Grid
         }
 
 
-        if (state == State.NONE)
+        if (state == State.SPELLING)
             return false;
 
         if (onWordSpelledCallback != null)
@@ -373,7 +373,7 @@ public class WorldGrid : Grid
         if (currentWord != "")
             return;
 
-        if (state != State.NONE)
+        if (state != State.SPELLING)
             return;
         
         foreach (GridObject go in objects)

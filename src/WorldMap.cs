@@ -230,12 +230,12 @@ public class WorldMap : MonoBehaviour
     }
 
     /// <summary>
-    /// Takes an expansion's `World.index`. The early check compares it with the list position
-    /// `index`, which uses a different numbering. Only acts while already in expansion mode.
+    /// Takes an expansion's `World.index`, the numbering of `actualExpansionIndex`. Only acts while
+    /// already in expansion mode.
     /// </summary>
     public void travelToExpansion(int id){
 
-        if(index == id){
+        if(actualExpansionIndex == id){
             return;
         }
 
