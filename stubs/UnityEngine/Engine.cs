@@ -53,7 +53,9 @@ namespace UnityEngine
             foreach (var b in behaviours.ToList())
                 if (b is MonoBehaviour mb && mb.started && mb.isActiveAndEnabled && !mb.destroyed) Call(mb, "LateUpdate");
             StepCoroutines(true);
-            foreach (var o in destroyQueue.ToList()) { destroyQueue.Remove(o); DestroyNow(o); }
+            var queued = destroyQueue.ToList();
+            destroyQueue.Clear();
+            foreach (var o in queued) DestroyNow(o);
             Input.EndFrame();
         }
 
@@ -70,6 +72,13 @@ namespace UnityEngine
                 if (!co.done && co.Ready(endOfFrame)) co.Step();
                 if (co.done) coroutines.Remove(co);
             }
+        }
+
+        // Object's == treats every destroyed object as null, so lists of objects are searched by reference.
+        internal static void RemoveRef<T>(this List<T> list, T item) where T : class
+        {
+            int i = list.FindIndex(x => ReferenceEquals(x, item));
+            if (i >= 0) list.RemoveAt(i);
         }
 
         internal static void Later(float delay, Action action) => timers.Add((Time.time + delay, action));
@@ -117,8 +126,8 @@ namespace UnityEngine
                     if (mb.awoken) Call(mb, "OnDestroy");
                 }
                 c.destroyed = true;
-                c.gameObject.components.Remove(c);
-                if (c is Behaviour b) behaviours.Remove(b);
+                c.gameObject.components.RemoveRef(c);
+                if (c is Behaviour b) behaviours.RemoveRef(b);
             }
             else obj.destroyed = true;
         }
@@ -130,10 +139,10 @@ namespace UnityEngine
             {
                 if (c is MonoBehaviour mb && mb.awoken) Call(mb, "OnDestroy");
                 c.destroyed = true;
-                if (c is Behaviour b) behaviours.Remove(b);
+                if (c is Behaviour b) behaviours.RemoveRef(b);
             }
             go.destroyed = true;
-            GameObject.all.Remove(go);
+            GameObject.all.RemoveRef(go);
         }
 
         /// <summary>Ends the current scene: destroys every root object not kept by DontDestroyOnLoad.</summary>

@@ -393,7 +393,7 @@ namespace UnityEngine
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
         public Transform Find(string n) => children.FirstOrDefault(c => c.name == n);
         public int GetSiblingIndex() => parentTransform?.children.IndexOf(this) ?? 0;
-        public void SetSiblingIndex(int i) { if (parentTransform == null) return; var l = parentTransform.children; l.Remove(this); l.Insert(Math.Clamp(i, 0, l.Count), this); }
+        public void SetSiblingIndex(int i) { if (parentTransform == null) return; var l = parentTransform.children; l.RemoveRef(this); l.Insert(Math.Clamp(i, 0, l.Count), this); }
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
         public void SetAsFirstSibling() => SetSiblingIndex(0);
         public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentTransform) if (t == p) return true; return false; }
@@ -416,7 +416,7 @@ namespace UnityEngine
         static float Div(float a, float b) => b == 0 ? 0 : a / b;
         internal void AttachTo(Transform p)
         {
-            parentTransform?.children.Remove(this);
+            parentTransform?.children.RemoveRef(this);
             parentTransform = p;
             p?.children.Add(this);
         }

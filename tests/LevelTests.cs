@@ -1,0 +1,231 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using static LevelScreen;
+
+public class LevelTests
+{
+    static void Spell(Grid grid, params (int x, int y)[] cells)
+    {
+        foreach (var (x, y) in cells) Click(grid, x, y);
+    }
+
+    static bool Black(Grid grid, int x, int y) => Tile(grid, x, y).IsBlacked();
+
+    static string Row(Grid grid, int y, int from = 0) =>
+        string.Concat(Enumerable.Range(from, grid.size.x - from).Select(x => Tile(grid, x, y).letter));
+
+    [Fact]
+    public void LevelLoadsWithItsLettersPositionsAndProtectors()
+    {
+        Grid grid = Open(0, 2);
+
+        Assert.Equal(7, grid.objects.Count);
+        Assert.Equal("LOKE", Row(grid, 1));
+        Assert.Equal("LOK", Row(grid, 0, 1));
+        Assert.Null(Tile(grid, 0, 0));
+        Assert.Equal(new[] { 0, 0, 1, 0, 0, 0, 0 }, grid.objects.OrderBy(t => -t.pos.y).ThenBy(t => t.pos.x).Select(t => t.hp));
+        Assert.Equal(1, Tile(grid, 2, 1).protection.hp);
+        Assert.All(grid.objects, t => Assert.True(t.transform.localPosition == (Vector3)grid.GetLocalPositionFromPos(t.pos)));
+        Assert.Equal("A tile with a shield takes two hits.", grid.tmp.text);
+        Assert.Equal("1-3", UI.tmp.text);
+        Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
+    public void LokBlacksOutItsWordAndTheClickedTile()
+    {
+        Grid grid = Open(0, 1);
+        Spell(grid, (0, 1), (1, 1), (2, 1));
+        Assert.Equal(Grid.State.LOK, grid.state);
+
+        Click(grid, 3, 0);
+
+        Assert.Equal(Grid.State.SPELLING, grid.state);
+        Assert.Equal("LOKE", string.Concat(grid.objects.Where(t => t.IsBlacked()).OrderBy(t => t.pos.x).Select(t => t.letter)));
+        Assert.True(Black(grid, 3, 0) && !Black(grid, 3, 1) && !Black(grid, 0, 0));
+        Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
+    public void TlakBlacksOutTwoTilesInLine()
+    {
+        Grid grid = Open(2, 0);
+        Spell(grid, (0, 1), (1, 1), (2, 1), (3, 1));
+        Assert.Equal(Grid.State.TLAK, grid.state);
+
+        Click(grid, 0, 0);
+        Assert.False(Black(grid, 0, 0));
+        Click(grid, 3, 0);
+
+        Assert.All(grid.objects, t => Assert.True(t.IsBlacked()));
+        Assert.Equal(Grid.State.SPELLING, grid.state);
+        Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
+    public void TaBlacksOutEveryTileOfTheClickedLetter()
+    {
+        Grid grid = Open(1, 0);
+        Spell(grid, (0, 0), (1, 0));
+        Assert.Equal(Grid.State.TA, grid.state);
+
+        Click(grid, 2, 0);
+
+        Assert.All(grid.objects, t => Assert.True(t.IsBlacked()));
+        Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
+    public void BeWritesThePickedLetterOnABlankTile()
+    {
+        Grid grid = Open(2, 1);
+        Spell(grid, (0, 0), (1, 0));
+        Assert.Equal(Grid.State.BE, grid.state);
+        Click(grid, 0, 1);
+        Assert.False(grid.selectorSys.isKeySelectorOpen());
+
+        Click(grid, 2, 1);
+        Assert.True(grid.selectorSys.isKeySelectorOpen());
+        Key(KeyCode.K, "k");
+
+        Assert.False(grid.selectorSys.isKeySelectorOpen());
+        Assert.Equal("LOKE", Row(grid, 1));
+        Assert.True(Black(grid, 0, 0) && Black(grid, 1, 0) && !Black(grid, 2, 1));
+        Spell(grid, (0, 1), (1, 1), (2, 1), (3, 1));
+        Assert.All(grid.objects, t => Assert.True(t.IsBlacked()));
+        Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
+    public void UndoPutsBackTheWordInProgressThenTheLastMove()
+    {
+        Grid grid = Open(0, 1);
+        Spell(grid, (0, 1), (1, 1), (2, 1), (3, 1));
+        Spell(grid, (0, 0), (1, 0));
+
+        Key(KeyCode.Z);
+        Assert.Empty(grid.clickedTiles);
+        Assert.False(Tile(grid, 0, 0).IsClicked());
+        Assert.True(Black(grid, 3, 1));
+
+        Key(KeyCode.Z);
+        Assert.DoesNotContain(grid.objects, t => t.IsBlacked());
+        Assert.Equal(Grid.State.SPELLING, grid.state);
+        Spell(grid, (0, 0), (1, 0), (2, 0), (3, 0));
+        Spell(grid, (0, 1), (1, 1), (2, 1), (3, 1));
+        Assert.True(grid.IsSolved());
+        Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
+    public void ResetPutsBackTheWholeLevel()
+    {
+        Grid grid = Open(0, 2);
+        Spell(grid, (1, 0), (2, 0), (3, 0), (2, 1));
+        Spell(grid, (0, 1), (1, 1));
+
+        Key(KeyCode.R);
+
+        Assert.DoesNotContain(grid.objects, t => t.IsBlacked() || t.IsClicked());
+        Assert.Equal(1, Tile(grid, 2, 1).hp);
+        Assert.Empty(grid.clickedTiles);
+        Assert.Equal(0, grid.commandManager.index);
+        Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
+    public void BlackingOutEveryTileWinsOnceAndSavesTheLevel()
+    {
+        Grid grid = Open(0, 0);
+        int wins = 0;
+        grid.onCompleteCallback += () => wins++;
+
+        Spell(grid, (0, 0), (1, 0), (2, 0), (3, 0));
+        Assert.Equal(1, wins);
+        Click(grid, 0, 0);
+        Key(KeyCode.Z);
+        Key(KeyCode.R);
+        Engine.RunFor(3f);
+
+        Assert.Equal(1, wins);
+        Assert.All(grid.objects, t => Assert.True(t.IsBlacked()));
+        Assert.Equal(1, Manager.GetCurrentLevel().GetLevelNumber());
+        Assert.Empty(Engine.exceptions);
+        Program.Run(Folder);
+        Assert.True(PersistenceSystem.instance.GetGameData().isLevelCompleted(0, 0));
+        Assert.False(PersistenceSystem.instance.GetGameData().isLevelCompleted(0, 1));
+    }
+
+    [Fact]
+    public void OffLineClicksAndWordsThatAreNoPowerChangeNothing()
+    {
+        Grid grid = Open(0, 1);
+        Spell(grid, (1, 1), (2, 1), (3, 1));
+        Click(grid, 3, 0);
+        Click(grid, 0, 0);
+
+        Assert.Equal(new[] { Tile(grid, 1, 1), Tile(grid, 2, 1), Tile(grid, 3, 1) }, grid.clickedTiles);
+        Assert.False(Tile(grid, 3, 0).IsClicked() || Tile(grid, 0, 0).IsClicked());
+        Assert.Equal("OKE", LevelScreen.Display.GetWord());
+        Assert.Equal(Grid.State.SPELLING, grid.state);
+        Assert.Equal(0, grid.commandManager.index);
+        Assert.DoesNotContain(grid.objects, t => t.IsBlacked());
+        Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
+    public void ProtectorTakesAHitBeforeTheTileGoesDark()
+    {
+        Grid grid = Open(0, 2);
+        Spell(grid, (1, 0), (2, 0), (3, 0), (2, 1));
+
+        GridObject shielded = Tile(grid, 2, 1);
+        Assert.False(shielded.IsBlacked());
+        Assert.Equal(0, shielded.hp);
+        Assert.True(Black(grid, 1, 0) && Black(grid, 3, 0));
+
+        Spell(grid, (0, 1), (1, 1), (2, 1), (3, 1));
+        Assert.True(shielded.IsBlacked());
+        Assert.True(grid.IsSolved());
+        Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
+    public void FinalLevelWinsWhenItsRealTilesAreDark()
+    {
+        EchoGrid grid = OpenFinal();
+        Assert.Equal(16, grid.objects.Count);
+        Assert.Equal("LOKE", Row(grid, 0));
+        Assert.All(Enumerable.Range(0, 4), x => Assert.Equal(1, Tile(grid, x, 0).hp));
+
+        for (int y = 0; y < 4; y++) Spell(grid, (0, y), (1, y), (2, y), (3, y));
+        Assert.False(grid.IsSolved());
+        Spell(grid, (0, 0), (1, 0), (2, 0), (3, 0));
+        Engine.RunFor(1f);
+
+        Assert.True(grid.IsSolved());
+        Assert.True(PersistenceSystem.instance.GetGameData().isFinalLevelCompleted());
+        Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
+    public void MonumentIsBuiltWhenEveryPieceIsOnItsSlotsAndUndoReturnsAPiece()
+    {
+        MonumentsGrid grid = (MonumentsGrid)Open(12, 0);
+        MonumentPiece[] pieces = grid.GetComponentsInChildren<MonumentPiece>();
+        Drag(pieces[0].tiles[0], grid.GetPositionFromPos(new Vector2(0, 0)));
+        Assert.False(grid.IsBuilt());
+        Drag(pieces[1].tiles[0], grid.GetPositionFromPos(new Vector2(2, 0)));
+
+        Assert.True(grid.IsBuilt());
+        Assert.Equal("LOKE", Row(grid, 0));
+
+        Key(KeyCode.Z);
+        Assert.False(grid.IsBuilt());
+        Assert.Empty(grid.objects);
+        Assert.Equal(Vector2Int.one * -100, pieces[1].GetDroppedPos());
+        Assert.Equal(Vector2Int.zero, pieces[0].GetDroppedPos());
+        Assert.Empty(Engine.exceptions);
+    }
+}
