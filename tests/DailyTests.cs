@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using Steamworks;
 using TMPro;
@@ -84,15 +83,6 @@ public class DailyTests : IDisposable
         int millis = Clock(menu).GetTimeMillis();
         Engine.RunFor(4f, 0.1f);
         return millis;
-    }
-
-    static void Until(Func<bool> done)
-    {
-        for (int i = 0; i < 400 && !done(); i++)
-        {
-            Engine.RunFrame();
-            Thread.Sleep(5);
-        }
     }
 
     static List<LeaderboardDisplayRow> Rows(DailyMenu menu) =>
@@ -256,11 +246,11 @@ public class DailyTests : IDisposable
             Engine.RunFor(3f, 0.1f);
             Level(menu).ForceWin();
             int millis = Clock(menu).GetTimeMillis();
-            Until(() => server.Scores(menu.getDateString() + "-1") == 2);
+            LocalServer.Until(() => server.Scores(menu.getDateString() + "-1") == 2);
             Engine.RunFor(4f, 0.1f);
 
             menu.OnClickLeaderboard(1);
-            Until(() => Rows(menu).Count == 2);
+            LocalServer.Until(() => Rows(menu).Count == 2);
 
             Assert.Equal(new[] { "1 Player " + Time(millis) + " self", "2  01:39.00" }, Rows(menu).Select(Show));
             UnityWebRequest.HostMap = new Dictionary<string, string>();

@@ -4,10 +4,7 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
-using System.Threading;
-using System.Threading.Tasks;
 using System.Web;
 using Steamworks;
 using TMPro;
@@ -396,7 +393,7 @@ public class PersistenceTests : IDisposable
     public void NewsletterSignUpSavesTheFlagOnlyOnTheServersSuccess()
     {
         using var server = new NewsletterServer();
-        UnityWebRequest.HostMap = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) { ["newsletter.example"] = server.address };
+        UnityWebRequest.HostMap = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) { ["newsletter.example"] = server.Address };
         Program.Run(NewFolder());
         NewsletterButton button = Make<NewsletterButton>(b => b.errorText.SetActive(false));
         Engine.RunFrame();
@@ -408,61 +405,32 @@ public class PersistenceTests : IDisposable
         server.fails = true;
         button.inputField.text = "player@example.org";
         button.SendMessage("OnMouseDown");
-        Until(() => button.errorText.activeSelf);
+        LocalServer.Until(() => button.errorText.activeSelf);
         Assert.False(Persistence.GetNewsletterDone());
         Assert.Equal("player@example.org", button.inputField.text);
 
         server.fails = false;
         button.SendMessage("OnMouseDown");
-        Until(() => button.thanksText.activeSelf);
+        LocalServer.Until(() => button.thanksText.activeSelf);
         Assert.True(SavedSettings().didNewsletter);
         Assert.False(button.errorText.activeSelf);
         Assert.Equal(new[] { "player@example.org", "player@example.org" }, server.posts.Select(p => p["email"]));
         Assert.Empty(Engine.exceptions);
     }
 
-    static void Until(Func<bool> done)
-    {
-        for (int i = 0; i < 1000 && !done(); i++) { Engine.RunFrame(); Thread.Sleep(5); }
-        Assert.True(done());
-    }
-
     // Stand-in of the newsletter server: takes the subscribe form, answers 200 or, when told to fail, 500.
-    sealed class NewsletterServer : IDisposable
+    sealed class NewsletterServer : LocalServer
     {
-        readonly HttpListener listener = new HttpListener();
         public readonly List<NameValueCollection> posts = new List<NameValueCollection>();
-        public readonly string address;
         public volatile bool fails;
 
-        public NewsletterServer()
+        protected override (int status, string body) Answer(HttpListenerRequest request)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            address = "127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            listener.Prefixes.Add("http://" + address + "/");
-            listener.Start();
-            Task.Run(Serve);
+            using var reader = new StreamReader(request.InputStream);
+            NameValueCollection form = HttpUtility.ParseQueryString(reader.ReadToEnd());
+            lock (posts) posts.Add(form);
+            bool ok = !fails && request.HttpMethod == "POST" && request.Url.AbsolutePath == "/sendy/subscribe" && !string.IsNullOrEmpty(form["email"]);
+            return ok ? (200, "1") : (500, "error");
         }
-
-        async Task Serve()
-        {
-            while (listener.IsListening)
-            {
-                HttpListenerContext context;
-                try { context = await listener.GetContextAsync(); } catch (Exception) { return; }
-                using (var reader = new StreamReader(context.Request.InputStream))
-                {
-                    NameValueCollection form = HttpUtility.ParseQueryString(reader.ReadToEnd());
-                    lock (posts) posts.Add(form);
-                    bool ok = !fails && context.Request.HttpMethod == "POST" && context.Request.Url.AbsolutePath == "/sendy/subscribe" && !string.IsNullOrEmpty(form["email"]);
-                    context.Response.StatusCode = ok ? 200 : 500;
-                    context.Response.Close(System.Text.Encoding.UTF8.GetBytes(ok ? "1" : "error"), false);
-                }
-            }
-        }
-
-        public void Dispose() => listener.Close();
     }
 }

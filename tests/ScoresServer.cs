@@ -1,34 +1,15 @@
 // Stand-in for the scores server that LeaderboardManagerSteamCross calls (scores.leaderboard.example),
 // on 127.0.0.1: its three requests (a board's id by name, set a score, get the scores), boards kept in memory.
-using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Text.Json;
-using System.Threading.Tasks;
 
-public sealed class ScoresServer : IDisposable
+public sealed class ScoresServer : LocalServer
 {
-    readonly HttpListener listener = new HttpListener();
     readonly List<string> boards = new List<string>();
     readonly Dictionary<int, Dictionary<string, int>> scores = new Dictionary<int, Dictionary<string, int>>();
-
-    /// <summary>"127.0.0.1:port", for UnityWebRequest.HostMap.</summary>
-    public readonly string Address;
-
-    public ScoresServer()
-    {
-        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        Address = "127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        listener.Prefixes.Add("http://" + Address + "/");
-        listener.Start();
-        Task.Run(Serve);
-    }
 
     /// <summary>Sets another player's score on a board, as the server holds it.</summary>
     public void Put(string board, string steamId, int score)
@@ -53,20 +34,11 @@ public sealed class ScoresServer : IDisposable
         return boards.IndexOf(name) + 1;
     }
 
-    async Task Serve()
+    protected override (int status, string body) Answer(HttpListenerRequest request)
     {
-        while (listener.IsListening)
-        {
-            HttpListenerContext context;
-            try { context = await listener.GetContextAsync(); }
-            catch (Exception) { return; }
-            string answer;
-            lock (boards) answer = Answer(context.Request.QueryString);
-            byte[] body = Encoding.UTF8.GetBytes(answer ?? "bad request");
-            context.Response.StatusCode = answer == null ? 400 : 200;
-            context.Response.OutputStream.Write(body);
-            context.Response.Close();
-        }
+        string answer;
+        lock (boards) answer = Answer(request.QueryString);
+        return answer == null ? (400, "bad request") : (200, answer);
     }
 
     // ?get=leaderboard&name=N gives the board's id; ?set=score&steamid&leaderboardid&score sets it;
@@ -90,6 +62,4 @@ public sealed class ScoresServer : IDisposable
             leaderboardEntryInformation = new { appId = 0, leaderboardID = id, totalLeaderBoardEntryCount = ranked.Count, leaderboardEntries = rows.ToArray() }
         });
     }
-
-    public void Dispose() => listener.Close();
 }
