@@ -239,7 +239,6 @@ namespace Steamworks
 
     public static class SteamFriends
     {
-        public static string GetPersonaName() => GetFriendPersonaName(SteamStandIn.LocalUser);
         public static string GetFriendPersonaName(CSteamID steamIDFriend) =>
             SteamStandIn.names.TryGetValue(steamIDFriend.m_SteamID, out var n) ? n : "";
     }
@@ -257,12 +256,7 @@ namespace Steamworks
             return SteamStandIn.Complete(new LeaderboardFindResult_t { m_hSteamLeaderboard = new SteamLeaderboard_t(b.id), m_bLeaderboardFound = 1 });
         }
 
-        public static string GetLeaderboardName(SteamLeaderboard_t hSteamLeaderboard) => SteamStandIn.GetBoard(hSteamLeaderboard)?.name ?? "";
         public static int GetLeaderboardEntryCount(SteamLeaderboard_t hSteamLeaderboard) => SteamStandIn.GetBoard(hSteamLeaderboard)?.entries.Count ?? 0;
-        public static ELeaderboardSortMethod GetLeaderboardSortMethod(SteamLeaderboard_t hSteamLeaderboard) =>
-            SteamStandIn.GetBoard(hSteamLeaderboard)?.sort ?? ELeaderboardSortMethod.k_ELeaderboardSortMethodNone;
-        public static ELeaderboardDisplayType GetLeaderboardDisplayType(SteamLeaderboard_t hSteamLeaderboard) =>
-            SteamStandIn.GetBoard(hSteamLeaderboard)?.display ?? ELeaderboardDisplayType.k_ELeaderboardDisplayTypeNone;
 
         public static SteamAPICall_t UploadLeaderboardScore(SteamLeaderboard_t hSteamLeaderboard, ELeaderboardUploadScoreMethod eLeaderboardUploadScoreMethod, int nScore, int[] pScoreDetails, int cScoreDetailsCount)
         {

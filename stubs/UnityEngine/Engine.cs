@@ -171,7 +171,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; internal set; } = 1f / 60f;
         public static float time { get; internal set; }
         public static float unscaledTime { get; internal set; }
-        public static float realtimeSinceStartup => unscaledTime;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
     }
@@ -189,37 +188,33 @@ namespace UnityEngine
     /// this frame hold until the frame ends.</summary>
     public static class Input
     {
-        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
-        static readonly bool[] mouseHeld = new bool[3], mouseDown = new bool[3], mouseUp = new bool[3];
+        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
+        static readonly bool[] mouseHeld = new bool[3], mouseDown = new bool[3];
         public static Vector3 mousePosition { get; set; }
         public static string inputString { get; set; } = "";
         public static bool anyKeyDown => down.Count > 0 || mouseDown.Any(b => b);
-        public static bool anyKey => held.Count > 0 || mouseHeld.Any(b => b);
 
         public static bool GetKey(KeyCode k) => held.Contains(k);
         public static bool GetKeyDown(KeyCode k) => down.Contains(k);
-        public static bool GetKeyUp(KeyCode k) => up.Contains(k);
         public static bool GetMouseButton(int b) => mouseHeld[b];
         public static bool GetMouseButtonDown(int b) => mouseDown[b];
-        public static bool GetMouseButtonUp(int b) => mouseUp[b];
 
         /// <summary>Host: presses (or releases) a key for the coming frame.</summary>
         public static void SetKey(KeyCode k, bool pressed)
         {
             if (pressed && held.Add(k)) down.Add(k);
-            else if (!pressed && held.Remove(k)) up.Add(k);
+            else if (!pressed) held.Remove(k);
         }
         /// <summary>Host: presses (or releases) a mouse button for the coming frame.</summary>
         public static void SetMouseButton(int b, bool pressed)
         {
             if (pressed && !mouseHeld[b]) mouseDown[b] = true;
-            if (!pressed && mouseHeld[b]) mouseUp[b] = true;
             mouseHeld[b] = pressed;
         }
         internal static void EndFrame()
         {
-            down.Clear(); up.Clear(); inputString = "";
-            Array.Clear(mouseDown); Array.Clear(mouseUp);
+            down.Clear(); inputString = "";
+            Array.Clear(mouseDown);
         }
         internal static void Reset() { EndFrame(); held.Clear(); Array.Clear(mouseHeld); mousePosition = Vector3.zero; }
     }
@@ -255,7 +250,6 @@ namespace UnityEngine
         public RefreshRate refreshRateRatio;
         public override string ToString() => width + " x " + height;
     }
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
 
     public static class Screen
     {
@@ -317,7 +311,6 @@ namespace UnityEngine.SceneManagement
     {
         static string active = "";
         static readonly List<(string name, AsyncOperation op)> loading = new List<(string, AsyncOperation)>();
-        public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
         public static Scene GetActiveScene() => new Scene { name = active };
         public static void LoadScene(string name) => LoadSceneAsync(name);
@@ -340,10 +333,8 @@ namespace UnityEngine.SceneManagement
                 active = l.name;
                 Debug.Log("Scene loaded: " + l.name);
                 l.op.Finish();
-                sceneLoaded?.Invoke(GetActiveScene(), LoadSceneMode.Single);
             }
         }
-        internal static void Reset() { loading.Clear(); active = ""; sceneLoaded = null; }
+        internal static void Reset() { loading.Clear(); active = ""; }
     }
-    public enum LoadSceneMode { Single, Additive }
 }

@@ -14,7 +14,6 @@ namespace UnityEngine
         public Material material { get => instanceMaterial ??= sharedMaterial != null ? new Material(sharedMaterial) : new Material(); set => instanceMaterial = value; }
         public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
         public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
     }
 
@@ -23,8 +22,6 @@ namespace UnityEngine
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
         public Vector2 size { get; set; } = Vector2.one;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
     }
 
     public class Sprite : Object
@@ -59,7 +56,6 @@ namespace UnityEngine
         public void SetColor(string n, Color c) => colors[n] = c;
         public Color GetColor(string n) => colors.TryGetValue(n, out var c) ? c : Color.white;
         public void SetInt(string n, int v) => floats[n] = v;
-        public int GetInt(string n) => (int)GetFloat(n);
     }
 
     public class Animator : Behaviour
@@ -68,7 +64,6 @@ namespace UnityEngine
         public float speed { get; set; } = 1;
         public void Play(string stateName) => currentState = stateName;
         public void Play(string stateName, int layer, float normalizedTime = 0f) => currentState = stateName;
-        public void SetTrigger(string name) => currentState = name;
     }
 
     public class AudioClip : Object { public float length { get; set; } }
@@ -85,14 +80,11 @@ namespace UnityEngine
         public void Stop() => isPlaying = false;
         public void Pause() => isPlaying = false;
         public void UnPause() => isPlaying = true;
-        public void PlayOneShot(AudioClip c) { }
-        public void PlayOneShot(AudioClip c, float volumeScale) { }
     }
 
     public class ParticleSystem : Component
     {
         public bool isPlaying { get; private set; }
-        internal Color startColorValue = Color.white;
         internal float simulationSpeedValue = 1, rateOverTimeValue = 10, radiusValue = 1;
         internal Vector3 scaleValue = Vector3.one;
         public MainModule main => new MainModule(this);
@@ -110,17 +102,10 @@ namespace UnityEngine
             public MinMaxCurve(float constant) { this.constant = constant; }
             public static implicit operator MinMaxCurve(float f) => new MinMaxCurve(f);
         }
-        public struct MinMaxGradient
-        {
-            public Color color;
-            public MinMaxGradient(Color color) { this.color = color; }
-            public static implicit operator MinMaxGradient(Color c) => new MinMaxGradient(c);
-        }
         public struct MainModule
         {
             readonly ParticleSystem ps;
             internal MainModule(ParticleSystem ps) { this.ps = ps; }
-            public MinMaxGradient startColor { get => ps.startColorValue; set => ps.startColorValue = value.color; }
             public float simulationSpeed { get => ps.simulationSpeedValue; set => ps.simulationSpeedValue = value; }
         }
         public struct EmissionModule
@@ -142,9 +127,7 @@ namespace UnityEngine
     {
         Vector3[] positions = new Vector3[2];
         public float widthMultiplier { get; set; } = 1;
-        public int positionCount { get => positions.Length; set => Array.Resize(ref positions, value); }
         public void SetPosition(int index, Vector3 p) => positions[index] = p;
-        public Vector3 GetPosition(int index) => positions[index];
     }
 
     public class Collider2D : Behaviour

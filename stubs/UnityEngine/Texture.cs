@@ -36,7 +36,6 @@ namespace UnityEngine
         // Row 0 is the bottom row, as in Unity.
         public Color GetPixel(int x, int y) => pixels[Math.Clamp(y, 0, height - 1) * width + Math.Clamp(x, 0, width - 1)];
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
-        public Color[] GetPixels() => (Color[])pixels.Clone();
         public void Apply() { }
 
         /// <summary>Copies from the active RenderTexture, which nothing draws into: the area is

@@ -79,8 +79,6 @@ namespace VoxelBusters.EssentialKit
 
         public static void SetString(string key, string value) { local[key] = value; changedHere.Add(key); }
         public static string GetString(string key) => local.TryGetValue(key, out var v) ? v : null;
-        public static bool HasKey(string key) => local.ContainsKey(key);
-
         public static void Synchronize()
         {
             bool ok = EssentialKitStandIn.SynchronizeSucceeds;
