@@ -306,7 +306,8 @@ namespace UnityEngine
         static System.Random rng = new System.Random();
         public static void InitState(int seed) { rng = new System.Random(seed); }
         public static int Range(int min, int max) => min >= max ? min : rng.Next(min, max);
-        public static float Range(float min, float max) => min + (float)rng.NextDouble() * (max - min);
+        // Both ends included, as the engine's float Range.
+        public static float Range(float min, float max) => min + rng.Next(0, 16777217) / 16777216f * (max - min);
         public static float value => (float)rng.NextDouble();
         public static Vector2 insideUnitCircle
         {
