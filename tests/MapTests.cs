@@ -30,8 +30,7 @@ public class MapTests
         WorldLevelUI ui = Map.worldLevelUI;
         LevelScreen.Fill(ui.display = LevelScreen.Add<CurrentWordDisplay>(ui.gameObject, "CurrentWordDisplay"));
         ui.dictionaryButton.AddComponent<ResponsiveElement>();
-        foreach (LokDictionary dict in new[] { ui.dict, LevelScreen.UI.dictionary })
-            dict.words = Enumerable.Range(0, 7).Select(i => LevelScreen.Child(dict.gameObject, "Word" + i)).ToList();
+        ui.dict.words = Enumerable.Range(0, 7).Select(i => LevelScreen.Child(ui.dict.gameObject, "Word" + i)).ToList();
 
         BigMap big = LevelScreen.Add<BigMap>(scene, "BigMap");
         big.zoomPivot = LevelScreen.Add<Transform>(big.gameObject, "ZoomPivot");
