@@ -43,6 +43,7 @@ public static class Program
         levels.levelsRequiredToUnlockNextWorldShowcase = new List<int> { 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1 };
 
         Add<AchievementManager>(scene, "AchievementManager");
+        Add<AuthManager>(scene, "AuthManager");
         Add<ShopManager>(scene, "ShopManager");
 
         // Each manager is a non-persistent child of the system, which keeps them across scenes.

@@ -347,6 +347,8 @@ public class EditorLevelUI : MonoBehaviour
 
         sealSR.transform.DOScale(Vector3.one, 0.2f).SetDelay(1);
 
+        // A fade started by HideSeal would otherwise clear the colour set here.
+        sealSR.DOKill();
         var col = MainVFX.instance.getUIColor();
         col.a = 0.25f;
         sealSR.color = col;

@@ -254,6 +254,7 @@ public class EditorTests
         Assert.False(ui.sealSR.enabled);
         Load(path);
         Assert.True(ui.sealSR.enabled);
+        Assert.True(ui.sealSR.color.a > 0);
         Assert.Equal("4\n1\nLOK#\n", Code);
 
         ClickSlot(0, 0);

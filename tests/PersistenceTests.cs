@@ -139,7 +139,7 @@ public class PersistenceTests : IDisposable
         {
             Assert.False(Persistence.GetGameDataForSavefile(other).startedGame);
             Assert.Equal(0, Persistence.GetGameDataForSavefile(other).getTotalCompletedLevelCount());
-            Assert.Equal(Localization.instance.get("EMPTY"), menu.savefiles[other].tmpLevels.text);
+            Assert.Equal("Empty", menu.savefiles[other].tmpLevels.text);
         }
 
         Savefile savefile = menu.savefiles[1];

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using UnityEngine;
+using VoxelBusters.CoreLibrary;
+using VoxelBusters.EssentialKit;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -36,6 +38,31 @@ public class StartTests
 
         Assert.Equal("fr-fr", PersistenceSystem.instance.settingsData.language);
         Assert.Equal("Français", Localization.instance.get("LANGUAGE"));
+    }
+
+    [Fact]
+    public void OnMobileTheStartSignsThePlayerInAndGoesOnWhenSignInFails()
+    {
+        var statuses = new System.Collections.Generic.List<LocalPlayerAuthStatus>();
+        EventCallback<GameServicesAuthStatusChangeResult> record = (result, error) => statuses.Add(result.AuthStatus);
+        GameServices.OnAuthStatusChange += record;
+        try
+        {
+            PersistenceSystem.MOBILE = true;
+            Program.Run(NewFolder());
+            Assert.Equal(new[] { LocalPlayerAuthStatus.Authenticated }, statuses);
+
+            EssentialKitStandIn.SignInError = new Error("offline");
+            Program.Run(NewFolder());
+            Assert.Equal(LocalPlayerAuthStatus.NotAvailable, statuses[^1]);
+            Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        }
+        finally
+        {
+            PersistenceSystem.MOBILE = false;
+            GameServices.OnAuthStatusChange -= record;
+            EssentialKitStandIn.Reset();
+        }
     }
 
     [Fact]
