@@ -211,16 +211,18 @@ public class CursorManager : Singleton<CursorManager>
 
         this.isAba = isAba;
 
+        // The earlier fade is stopped so two tweens never set the invert amount at once.
+        if (abaInvertTween.IsActive()) abaInvertTween.Kill();
         if (isAba)
         {
-            DOVirtual.Float(0f, 1f, 0.2f, (v) =>
+            abaInvertTween = DOVirtual.Float(0f, 1f, 0.2f, (v) =>
             {
                 cursorSr.material.SetFloat("_InvertAmount", v);
             });
         }
         else
         {
-            DOVirtual.Float(1f, 0f, 0.2f, (v) =>
+            abaInvertTween = DOVirtual.Float(1f, 0f, 0.2f, (v) =>
             {
                 cursorSr.material.SetFloat("_InvertAmount", v);
             });

@@ -35,18 +35,18 @@ public class DecorationSpaceship : Decor
         Sequence s = DOTween.Sequence();
         Vector3 initialPosition = transform.localPosition;
         // Starts moveDistance units back along moveDirection from the resting position; a zero
-        // moveDirection normalizes to zero and the ship starts at the parent origin.
-        transform.localPosition = -moveDirection.normalized * moveDistance;
+        // moveDirection normalizes to zero and the ship starts at its resting position.
+        transform.localPosition = initialPosition - (Vector3)(moveDirection.normalized * moveDistance);
         // The ship stays hidden until its move tween actually plays, so it does not show at the
         // offset position during the delay.
-        s.Insert(delay, transform.DOLocalMove(initialPosition, duration).SetEase(Ease.OutCubic).OnPlay(()=>{
+        s.Insert(delay + bonusDelay, transform.DOLocalMove(initialPosition, duration).SetEase(Ease.OutCubic).OnPlay(()=>{
             shipSprite.enabled = true;
             asFly.Play();
         }));
-        s.Insert(delay + duration, cableSprite.material.DOFloat(1, "_Cutoff", 0.75f).SetEase(Ease.OutCubic));
+        s.Insert(delay + bonusDelay + duration, cableSprite.material.DOFloat(1, "_Cutoff", 0.75f).SetEase(Ease.OutCubic));
         // Starts 0.5s after the ship lands, while the 0.75s cable tween is still running; spawned
         // only becomes true once this last tween completes.
-        s.Insert(delay + duration + 0.275f + 0.225f, cableSprite.material.DOFloat(1, "_DudeScale", 0.225f).OnComplete(()=>{
+        s.Insert(delay + bonusDelay + duration + 0.275f + 0.225f, cableSprite.material.DOFloat(1, "_DudeScale", 0.225f).OnComplete(()=>{
             asPop.Play();
             spawned = true;
         }));

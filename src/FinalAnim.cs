@@ -17,6 +17,8 @@ public class FinalAnim : MonoBehaviour
     public void Play()
     {
         exitButton.HideInstant();
+        // A new ending is not finished, even after an earlier one was.
+        finishedAnim = false;
 
         foreach (Decor d in decors)
         {

@@ -41,10 +41,12 @@ public class GamepadCursorAnimation : MonoBehaviour
     }
 
     /// <summary>
-    /// Does not reset index, so the unlock reverses from whatever lock frame was reached.
+    /// Does not reset index, so the unlock reverses from whatever lock frame was reached. After a
+    /// tap the index counts tap frames, so it goes back to the unlocked frame 0.
     /// </summary>
     public void PlayUnlock()
     {
+        if (anim == ANIM.TAP) { index = 0; sr.sprite = lockSprites[0]; }
         anim = ANIM.UNLOCK;
 
         t = 0.05f;

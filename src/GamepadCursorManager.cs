@@ -733,9 +733,11 @@ public class GamepadCursorManager : Singleton<GamepadCursorManager>
 
         currentHSGroup = hsGroup;
 
-        // A null group hides the tile cursor and leaves gamepadMode as it was.
+        // A null group hides the tile cursor and leaves gamepadMode as it was, except that
+        // HOTSPOTS, which needs a group, falls back to NONE as in CloseHSGroup.
         if (hsGroup == null)
         {
+            if (gamepadMode == GAMEPADMODE.HOTSPOTS) gamepadMode = GAMEPADMODE.NONE;
             this.gridCursorVisible = false;
             tileCursor.GetComponent<SpriteRenderer>().color = new Color(1f, 1f, 1f, 0f);
             return;

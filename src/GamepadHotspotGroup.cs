@@ -180,8 +180,9 @@ public class GamepadHotspotGroup : MonoBehaviour
 
     public void Setup()
     {
-        // Input counts as delayed until inputDelay seconds pass in Update.
-        isInInputDelay = true;
+        // Input counts as delayed until inputDelay seconds pass in Update; no delay at all when
+        // inputDelay is not positive.
+        isInInputDelay = inputDelay > 0;
         t = inputDelay;
     }
 

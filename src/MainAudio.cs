@@ -157,8 +157,16 @@ public class MainAudio : Singleton<MainAudio>
         if (word == "W") { asWordEffects[6].Play(); }
     }
 
+    private Tween typewriterStopTween;
+
     public void PlayTypewriter()
     {
+        // A fade-out from StopTypewriter still running is undone, so it does not stop the clip.
+        if (typewriterStopTween.IsActive())
+        {
+            typewriterStopTween.Kill();
+            asTypewriter.DOFade(1f, 0.1f);
+        }
         // The guard keeps repeated calls from restarting the clip.
         if (!asTypewriter.isPlaying)
         {
@@ -169,7 +177,7 @@ public class MainAudio : Singleton<MainAudio>
 
     public void StopTypewriter()
     {
-        asTypewriter.DOFade(0f, 0.1f).OnComplete(() =>
+        typewriterStopTween = asTypewriter.DOFade(0f, 0.1f).OnComplete(() =>
         {
             asTypewriter.Stop();
         });

@@ -431,8 +431,8 @@ public class MainNavigation : Singleton<MainNavigation>
 
     void MoveCameraToPos(Vector2 pos, float time = 0.5f)
     {
-        // moving is cleared only when the tween completes. A move that is killed, as in
-        // SnapCameraToPos, leaves moving set until another move completes or something resets it.
+        // moving is cleared only when the tween completes; SnapCameraToPos completes a running
+        // move before snapping, so moving is cleared then too.
         moving = true;
         // z is fixed at -10 so the camera stays in front of the 2D content whatever the target.
         cam.transform.DOMove(new Vector3(pos.x, pos.y, -10), time).SetEase(Ease.OutCubic).OnComplete(() => moving = false);
@@ -440,8 +440,9 @@ public class MainNavigation : Singleton<MainNavigation>
 
     void SnapCameraToPos(Vector2 pos)
     {
-        // Kills any running move so it cannot pull the camera back away from the snapped position.
-        cam.transform.DOKill();
+        // Completes any running move so it cannot pull the camera back away from the snapped
+        // position, and its OnComplete still clears moving.
+        cam.transform.DOKill(true);
         cam.transform.position = new Vector3(pos.x, pos.y, -10); ;
     }
 
@@ -798,8 +799,8 @@ public class MainNavigation : Singleton<MainNavigation>
 
     void OnScreenSizeChanged()
     {
-        // Positions are recomputed first so the snap below uses the new layout. EDITOR and
-        // GRIVAEFFECT are not handled, so the camera keeps its old position.
+        // Positions are recomputed first so the snap below uses the new layout. GRIVAEFFECT is
+        // not handled, so the camera keeps its old position.
         SetScreenSizesAndOffsets();
 
         switch (state)
@@ -837,6 +838,10 @@ public class MainNavigation : Singleton<MainNavigation>
 
             case State.FINAL_LEVEL:
                 SnapCameraToPos(finalLevel.transform.position);
+                break;
+
+            case State.EDITOR:
+                SnapCameraToPos(editor.transform.position);
                 break;
         }
     }

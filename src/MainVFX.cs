@@ -50,6 +50,7 @@ public class MainVFX : Singleton<MainVFX>
     public Volume volume;
 
     private Tween waveTween;
+    private Tween waveTimeTween;
 
     public Material warpMaterial;
 
@@ -482,6 +483,10 @@ public class MainVFX : Singleton<MainVFX>
         {
             waveTween.Kill();
         }
+        if (waveTimeTween != null)
+        {
+            waveTimeTween.Kill();
+        }
 
         warpMaterial.SetFloat("_active", 1f);
         warpMaterial.SetFloat("_time", 0f);
@@ -489,14 +494,13 @@ public class MainVFX : Singleton<MainVFX>
         warpMaterial.SetFloat("_offsetY", offsetY);
         warpMaterial.SetFloat("_intensity", intensity);
         warpMaterial.SetFloat("_AR", Camera.main.aspect);
-        waveTween = DOVirtual.Float(0f, 1f, time, delegate(float value)
+        waveTimeTween = DOVirtual.Float(0f, 1f, time, delegate(float value)
         {
             warpMaterial.SetFloat("_time", value);
         }).OnComplete(delegate
         {
         });
-        // This reassignment means a later Kill only stops the fade-out tween, while the time tween
-        // from the line above keeps running to the end.
+        // The time tween is kept apart from the fade-out tween so a later wave kills both.
         waveTween = DOVirtual.Float(intensity, 0f, 0.5f, delegate(float value)
         {
             warpMaterial.SetFloat("_active", value);
@@ -512,6 +516,10 @@ public class MainVFX : Singleton<MainVFX>
         {
             waveTween.Kill();
         }
+        if (waveTimeTween != null)
+        {
+            waveTimeTween.Kill();
+        }
 
         warpMaterial.SetFloat("_active", 0f);
         warpMaterial.SetFloat("_offsetX", offsetX);
@@ -520,11 +528,11 @@ public class MainVFX : Singleton<MainVFX>
         waveTween = DOVirtual.Float(0f, 1f, time, delegate(float value)
         {
             warpMaterial.SetFloat("_time", 1f - value);
-            // time is the duration argument, not the tween value, so "_active" is 1 whenever time
-            // is at least 0.1.
-            warpMaterial.SetFloat("_active", Mathf.Min(1f, time * 10f));
+            // "_active" fades in over the first tenth of the wave.
+            warpMaterial.SetFloat("_active", Mathf.Min(1f, value * 10f));
         }).OnComplete(delegate
         {
+            warpMaterial.SetFloat("_active", 0f);
         });
     }
 

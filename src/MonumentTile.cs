@@ -33,9 +33,8 @@ public class MonumentTile : MonoBehaviour
             textImage.SetLetter(letter);
         }
 
-        // The y term is multiplied by 10 before the outer 10, so rows weigh 100 and columns 10. At
-        // pos (1, 2) this gives 1000 + (1 - 20) * 10 = 810.
-        sr.sortingOrder = (int)(1000 + (pos.x - pos.y * 10) * 10);
+        // The same weighting as UpdateSorting: at pos (1, 2) this gives 1000 + (1 - 2) * 10 = 990.
+        sr.sortingOrder = 1000 + Mathf.RoundToInt(pos.x - pos.y) * 10;
         textImage.SetSortingOrder(sr.sortingOrder + 1);
 
         print(cellSprites.Count);

@@ -423,7 +423,7 @@ public class MonumentsGrid : Grid
 
     public override void EndAnimation(bool forward = true)
     {
-        base.EndAnimation();
+        base.EndAnimation(forward);
 
         dualgrid.transform.DOLocalMove((Vector2)dualgrid.transform.localPosition + Vector2.down * 0.5f, 0.5f);
         dualgrid.FadeOut();

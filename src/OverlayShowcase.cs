@@ -57,6 +57,8 @@ public class OverlayShowcase : MonoBehaviour
     {
         if (showing)
         {
+            // A fade from Show still running would bring the overlay back, so it is stopped first.
+            overlay.DOKill();
             overlay.color = new Color(1, 1, 1, 0);
             tmp1.gameObject.SetActive(false);
             tmp2.gameObject.SetActive(false);

@@ -324,7 +324,7 @@ public class World : MonoBehaviour
         }
 
         // When asAmbience is set, the volume is zeroed right away and the fade below replaces this
-        // one. The code after this block uses asAmbience without a null check.
+        // one. A world without an ambience source skips both blocks.
         if (asAmbience != null) {
             asAmbience.Play();
             asAmbience.volume = 0;
@@ -334,26 +334,26 @@ public class World : MonoBehaviour
         if (asAmbience != null)
         {
             asAmbience.volume = 0;
-        }
-        // Only index 8 uses the longer 2.5 s fade after 1.5 s. Other first visits wait 3 s plus
-        // ambienceBonusDelay so the sound starts after the spawn animation.
-        if (wasJustSpawned)
-        {
-            asAmbience.DOKill();
-            if(index == 8)
+            // Only index 8 uses the longer 2.5 s fade after 1.5 s. Other first visits wait 3 s plus
+            // ambienceBonusDelay so the sound starts after the spawn animation.
+            if (wasJustSpawned)
             {
-                asAmbience.DOFade(ambienceTargetVolume, 2.5f).SetDelay(1.5f);
+                asAmbience.DOKill();
+                if(index == 8)
+                {
+                    asAmbience.DOFade(ambienceTargetVolume, 2.5f).SetDelay(1.5f);
+                }
+                else
+                {
+                    asAmbience.DOFade(ambienceTargetVolume, 0.5f).SetDelay(3 + ambienceBonusDelay);
+                }
+            
             }
             else
             {
-                asAmbience.DOFade(ambienceTargetVolume, 0.5f).SetDelay(3 + ambienceBonusDelay);
+                asAmbience.DOKill();
+                asAmbience.DOFade(ambienceTargetVolume, 0.5f);
             }
-            
-        }
-        else
-        {
-            asAmbience.DOKill();
-            asAmbience.DOFade(ambienceTargetVolume, 0.5f);
         }
 
 
@@ -378,7 +378,8 @@ public class World : MonoBehaviour
         }
         visiting = false;
 
-        asAmbience.DOFade(0f, 0.5f).OnComplete(() => { asAmbience.Stop(); });
+        if (asAmbience != null)
+            asAmbience.DOFade(0f, 0.5f).OnComplete(() => { asAmbience.Stop(); });
 
         foreach (Decor decor in decors)
         {
@@ -454,7 +455,8 @@ public class World : MonoBehaviour
             decor.Spawn(this, bonusDelay);
         }
         DOVirtual.DelayedCall(ambienceBonusDelay, () => {
-            asAmbience.Play();
+            if (asAmbience != null)
+                asAmbience.Play();
         });
     }
 

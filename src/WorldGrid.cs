@@ -88,7 +88,7 @@ public class WorldGrid : Grid
                 // Text rows run top to bottom but grid y runs bottom to top, so the row is flipped
                 // and then shifted by the padding.
                 var flipY = new Vector2Int(x, baseSize.y - y - 1);
-                flipY = flipY + new Vector2Int(padding, -padding);
+                flipY = flipY + new Vector2Int(padding, padding);
                 // offset skips the "*" characters already read in this row, so x counts tiles
                 // rather than characters.
                 string data = lines[p.y + 2][p.x + offset].ToString();

@@ -173,12 +173,11 @@ public class WorldIconsDisplay : MonoBehaviour
 
             hidden = true;
 
-            // This uses world position while ShowDisplay uses local position, so the two agree
-            // only when the parent has no offset.
+            // Local position, as in ShowDisplay, since startPos is the strip's local start.
             if (expansions)
-                iconsTransform.DOMove(startPos + Vector2.down,0.2f);
+                iconsTransform.DOLocalMove(startPos + Vector2.down,0.2f);
             else
-                iconsTransform.DOMove(startPos + Vector2.up, 0.2f);
+                iconsTransform.DOLocalMove(startPos + Vector2.up, 0.2f);
         }
     }
 

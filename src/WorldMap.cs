@@ -267,7 +267,9 @@ public class WorldMap : MonoBehaviour
     public void moveToWorld(
         float delay = 0.75f)
     {
-        // Remember the outgoing world so it can be deactivated once the camera arrives.
+        // Remember the outgoing world so it can be deactivated once the camera arrives. A world
+        // still waiting for an interrupted move, whose callback will never run, is kept in stale.
+        World stale = cameraMoveTween.IsActive() ? prevWorld : null;
         if (currentWorld != null) prevWorld = currentWorld;
 
         World newWorld = null;
@@ -288,6 +290,7 @@ public class WorldMap : MonoBehaviour
         UpdateWorlds();
     
         currentWorld = newWorld;
+        if (stale != null && stale != newWorld && stale != prevWorld) stale.gameObject.SetActive(false);
         newWorld.gameObject.SetActive(true);
 
         traveling = true;

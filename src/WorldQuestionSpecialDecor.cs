@@ -17,7 +17,7 @@ public class WorldQuestionSpecialDecor : Decor
         // Lines start off; the background and lines are both switched on together after the delay.
         Singleton<MainVFX>.instance.PlaySpeedLines(false,true);
 
-        DOVirtual.DelayedCall(delay,()=>{
+        DOVirtual.DelayedCall(delay + bonusDelay,()=>{
             Singleton<MainVFX>.instance.SetBlackBG(true,true);
             Singleton<MainVFX>.instance.PlaySpeedLines(true,true);
         },true);
