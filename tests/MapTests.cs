@@ -240,4 +240,101 @@ public class MapTests
         Assert.Equal(MainNavigation.State.WORLDMAP, Nav.GetState());
         Assert.Empty(Engine.exceptions);
     }
+
+    [Fact]
+    public void AWorldWithoutAmbienceAndWithPaddingIsLaidOutInsideItsGridVisitedAndLeft()
+    {
+        Compose(new[] { "3\n1\n000" });
+        Map.worlds[0].asAmbience = null;
+        Map.worlds[0].worldGrid.padding = 1;
+        WorldGrid grid = Enter(0);
+
+        Assert.Equal(new[] { "1", "2", "3" }, Enumerable.Range(1, 3).Select(x => LevelScreen.Tile(grid, x, 1).letter));
+        LevelScreen.Click(grid, 1, 1);
+        Engine.RunFor(1f);
+
+        Assert.Equal(MainNavigation.State.LEVEL, Nav.GetState());
+        Assert.False(Map.worlds[0].isVisited());
+        Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
+    public void ASecondArrowClickDuringTravelLeavesOnlyTheNewWorldActive()
+    {
+        Compose(new[] { "1\n1\n0", "1\n1\n0", "1\n1\n0" });
+        PersistenceSystem.instance.setSavefileUnlocked();
+        Enter(0);
+
+        Map.OnClickRight();
+        Engine.RunFor(0.2f);
+        Map.OnClickRight();
+        Engine.RunFor(1f);
+
+        Assert.Equal(new[] { false, false, true }, Map.worlds.Take(3).Select(w => w.gameObject.activeSelf));
+        Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
+    public void AScreenResizeDuringACameraMoveStillLetsTheBackActionWork()
+    {
+        Compose(new[] { "3\n1\n000" });
+        // The screens that MainNavigation lays out on a resize, and its resize hook from Start.
+        GameObject screens = new GameObject("Screens");
+        screens.SetActive(false);
+        Nav.daily = Nav.bookObject = Nav.creditsObject = Nav.settingsObject = Nav.editor = Nav.savefilesObject = screens;
+        Nav.introAnimation = screens.AddComponent<IntroAnimation>();
+        var hook = (MobileManager.ScreenSizeChanged)System.Delegate.CreateDelegate(typeof(MobileManager.ScreenSizeChanged), Nav, "OnScreenSizeChanged");
+        MobileManager.OnScreenSizeChanged += hook;
+        try
+        {
+            LevelScreen.Click(Enter(0), 0, 0);
+            Screen.SetResolution(1280, 720, Screen.fullScreen);
+            Engine.RunFor(1f);
+            Nav.OnClickExit();
+            Engine.RunFor(1f);
+            Assert.Equal(MainNavigation.State.WORLDMAP, Nav.GetState());
+            Assert.Empty(Engine.exceptions);
+        }
+        finally
+        {
+            MobileManager.OnScreenSizeChanged -= hook;
+            Screen.SetResolution(1920, 1080, Screen.fullScreen);
+        }
+    }
+
+    [Fact]
+    public void TheShowcaseOverlayHiddenRightAfterShowStaysClear()
+    {
+        LevelScreen.Compose();
+        OverlayShowcase overlay = LevelScreen.Add<OverlayShowcase>(Map.gameObject, "OverlayShowcase");
+        LevelScreen.Fill(overlay);
+        Engine.RunFrame();
+
+        overlay.Show();
+        Engine.RunFor(0.2f);
+        overlay.Hide();
+        Engine.RunFor(1f);
+
+        Assert.Equal(0f, overlay.overlay.color.a);
+    }
+
+    [Fact]
+    public void TheSpaceshipFliesInFromBesideItsRestingPlaceAfterTheWavesDelay()
+    {
+        LevelScreen.Compose();
+        DecorationSpaceship ship = LevelScreen.Add<DecorationSpaceship>(Map.gameObject, "Spaceship");
+        LevelScreen.Fill(ship);
+        ship.duration = 1f;
+        ship.moveDirection = Vector2.right;
+        ship.transform.localPosition = new Vector3(5, 2, 0);
+        Engine.RunFrame();
+
+        ship.Spawn(null, 1f);
+        Assert.Equal(new Vector3(-5, 2, 0), ship.transform.localPosition);
+        Engine.RunFor(1.2f);
+        Assert.False(ship.shipSprite.enabled);
+        Engine.RunFor(1.5f);
+        Assert.True(ship.shipSprite.enabled);
+        Assert.Equal(new Vector3(5, 2, 0), ship.transform.localPosition);
+    }
 }
