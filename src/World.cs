@@ -324,7 +324,7 @@ public class World : MonoBehaviour
         }
 
         // When asAmbience is set, the volume is zeroed right away and the fade below replaces this
-        // one. A world without an ambience source skips both blocks.
+        // one. A world without an ambience source skips the fades below as well.
         if (asAmbience != null) {
             asAmbience.Play();
             asAmbience.volume = 0;
@@ -334,26 +334,26 @@ public class World : MonoBehaviour
         if (asAmbience != null)
         {
             asAmbience.volume = 0;
-            // Only index 8 uses the longer 2.5 s fade after 1.5 s. Other first visits wait 3 s plus
-            // ambienceBonusDelay so the sound starts after the spawn animation.
-            if (wasJustSpawned)
+        }
+        // Only index 8 uses the longer 2.5 s fade after 1.5 s. Other first visits wait 3 s plus
+        // ambienceBonusDelay so the sound starts after the spawn animation.
+        if (wasJustSpawned && asAmbience != null)
+        {
+            asAmbience.DOKill();
+            if(index == 8)
             {
-                asAmbience.DOKill();
-                if(index == 8)
-                {
-                    asAmbience.DOFade(ambienceTargetVolume, 2.5f).SetDelay(1.5f);
-                }
-                else
-                {
-                    asAmbience.DOFade(ambienceTargetVolume, 0.5f).SetDelay(3 + ambienceBonusDelay);
-                }
-            
+                asAmbience.DOFade(ambienceTargetVolume, 2.5f).SetDelay(1.5f);
             }
             else
             {
-                asAmbience.DOKill();
-                asAmbience.DOFade(ambienceTargetVolume, 0.5f);
+                asAmbience.DOFade(ambienceTargetVolume, 0.5f).SetDelay(3 + ambienceBonusDelay);
             }
+            
+        }
+        else if (asAmbience != null)
+        {
+            asAmbience.DOKill();
+            asAmbience.DOFade(ambienceTargetVolume, 0.5f);
         }
 
 
