@@ -19,6 +19,11 @@ public class FeedbackButton : MonoBehaviour
         }
     }
 
+    void OnDestroy()
+    {
+        Localization.OnLanguageChanged -= OnLanguageChanged;
+    }
+
     public void OnClickFeedback()
     {
         if (!enabled)

@@ -19,6 +19,11 @@ public class GraphicsOption : MonoBehaviour, GamepadHotspot
         PersistenceSystem.OnGraphicsChanged += OnGraphicsChanged;
     }
 
+    private void OnDestroy()
+    {
+        PersistenceSystem.OnGraphicsChanged -= OnGraphicsChanged;
+    }
+
     public void Setup(string value, bool displayMode)
     {
         graphicsOption = value;

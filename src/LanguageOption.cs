@@ -18,6 +18,11 @@ public class LanguageOption : MonoBehaviour, GamepadHotspot
         GetComponent<BoxCollider2D>().offset = transform.GetChild(0).GetComponent<TextMeshPro>().textBounds.center;
     }
 
+    private void OnDestroy()
+    {
+        Localization.OnLanguageChanged -= OnLanguageChanged;
+    }
+
     /// <summary>
     /// language is the key compared against getLanguage. languageName is only displayed, in upper
     /// case.

@@ -9,6 +9,11 @@ public class ResolutionDebug : MonoBehaviour
         PersistenceSystem.OnGraphicsChanged += OnGraphicsChanged;
     }
 
+    private void OnDestroy()
+    {
+        PersistenceSystem.OnGraphicsChanged -= OnGraphicsChanged;
+    }
+
     /// <summary>
     /// Shows the stored display mode and resolution as "mode-resolution", refreshed on every
     /// graphics change.

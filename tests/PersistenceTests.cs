@@ -309,6 +309,27 @@ public class PersistenceTests : IDisposable
     }
 
     [Fact]
+    public void DestroyedButtonsAndOptionsAreNoLongerCalledOnLanguageOrGraphicsChanges()
+    {
+        Program.Run(NewFolder());
+        FeedbackButton feedback = Make<FeedbackButton>(f => f.gameObject.AddComponent<UIClickable>());
+        LanguageOption french = Make<LanguageOption>(o => { o.gameObject.AddComponent<BoxCollider2D>(); o.wavyText = o.tmp.gameObject.AddComponent<WavyText>(); o.wavyText.m_TextComponent = o.tmp; });
+        french.Setup("fr-fr", "Français");
+        ResolutionDebug debug = Make<ResolutionDebug>(d => d.gameObject.AddComponent<TextMeshPro>());
+        GraphicsOption window = Make<GraphicsOption>(o => { o.wavyText = o.tmp.gameObject.AddComponent<WavyText>(); o.wavyText.m_TextComponent = o.tmp; });
+        window.Setup("window", true);
+        Engine.RunFrame();
+        foreach (Component c in new Component[] { feedback, french, debug, window }) UnityEngine.Object.Destroy(c.gameObject);
+        Engine.RunFrame();
+
+        Localization.instance.setLanguage("fr-fr");
+        Persistence.UpdateDisplayMode("window");
+
+        Assert.Equal((0.25f, 0.5f), (french.tmp.color.a, window.tmp.color.a));
+        Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
     public void FoundWordUnlocksItsSteamAchievementOnce()
     {
         SteamStandIn.Reset();
