@@ -22,7 +22,7 @@ public class LeaderboardDisplay : MonoBehaviour
     public Image buttonFriends;
     public Image buttonGlobal;
     public Image buttonTop;
-    private int numEntries = 0;
+    private int numEntries = -1;
 
     private bool initialSetupDone = false;
 
@@ -52,6 +52,10 @@ public class LeaderboardDisplay : MonoBehaviour
     void OnDestroy()
     {
         MobileManager.OnScreenSizeChanged -= OnScreenSizeChanged;
+        // The manager outlives this display, so the handlers InitialSetup added are removed too.
+        LeaderboardManager manager = LeaderboardSystem.instance.GetManager();
+        manager.OnUpdateData -= ShowLeaderboard;
+        manager.OnUpdateNumEntries -= ShowNumEntries;
     }
 
     void Start()
@@ -191,6 +195,7 @@ public class LeaderboardDisplay : MonoBehaviour
 
         leaderboardTitle.text = title;
         entryCount.text = "";
+        numEntries = -1;
 
         print("GET DATA DISPLAY");
         print("LEADERBOARD: " + leaderboardName + " MODE: " + mode.ToString() + " DATE: " + date.ToString());
@@ -314,7 +319,7 @@ public class LeaderboardDisplay : MonoBehaviour
 		}
 
 		if (Input.GetKeyDown(KeyCode.Escape) || Input.GetMouseButtonDown(1)) {
-			dailyMenu.CloseLeaderboardDisplay ();
+			CloseDisplay ();
 		}
         if (GamepadCursorManager.instance.usingController) {
 

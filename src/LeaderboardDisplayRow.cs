@@ -70,8 +70,8 @@ public class LeaderboardDisplayRow : MonoBehaviour
 
     string SlurFilter(string s)
     {
-        s = s.Replace("nigger", "******");
-        s = s.Replace("faggot", "******");
+        s = s.Replace("nigger", "******", StringComparison.OrdinalIgnoreCase);
+        s = s.Replace("faggot", "******", StringComparison.OrdinalIgnoreCase);
         return s;
     }
 
@@ -79,7 +79,7 @@ public class LeaderboardDisplayRow : MonoBehaviour
     {
         // Keeps letters, digits, whitespace, the listed punctuation and the ideographic comma.
         // Everything else is removed.
-        string cleanedString = Regex.Replace(s, "[^\\p{L}\\p{N}\\s.,!?;:'\"()-–—_{}[\\]<>&\\u3001]", string.Empty);
+        string cleanedString = Regex.Replace(s, "[^\\p{L}\\p{N}\\s.,!?;:'\"()\\-–—_{}[\\]<>&\\u3001]", string.Empty);
 
         return cleanedString;
     }

@@ -8,6 +8,9 @@ public class LeaderboardManagerSteam : LeaderboardManager
 {
     SteamLeaderboard_t s_currentLeaderboard;
     bool s_initialized;
+    // The score upload keeps its own board and call results, so a fetch requested meanwhile
+    // neither cancels nor redirects it.
+    SteamLeaderboard_t s_updateLeaderboard;
     bool MOCK_DATA;
     int scoreMilliseconds;
     int leaderboardMode;
@@ -17,6 +20,8 @@ public class LeaderboardManagerSteam : LeaderboardManager
     private CallResult<LeaderboardScoreUploaded_t> m_uploadResult = CallResult<LeaderboardScoreUploaded_t>.Create();
     private CallResult<LeaderboardScoresDownloaded_t> m_downloadResult = CallResult<LeaderboardScoresDownloaded_t>.Create();
     private CallResult<LeaderboardScoresDownloaded_t> m_downloadResultGlobal = CallResult<LeaderboardScoresDownloaded_t>.Create();
+    private CallResult<LeaderboardFindResult_t> m_findResultUpdate = CallResult<LeaderboardFindResult_t>.Create();
+    private CallResult<LeaderboardScoresDownloaded_t> m_downloadResultPlayer = CallResult<LeaderboardScoresDownloaded_t>.Create();
     
     public override void Awake()
     {
@@ -25,15 +30,15 @@ public class LeaderboardManagerSteam : LeaderboardManager
         }
     }
 
-    private void UpdateScore(int score)
+    private void UpdateScore(int score, ELeaderboardUploadScoreMethod method = ELeaderboardUploadScoreMethod.k_ELeaderboardUploadScoreMethodForceUpdate)
     {
-        if (!s_initialized)
+        if (s_updateLeaderboard.m_SteamLeaderboard == 0)
         {
             Debug.LogError("Leaderboard not initialized");
             return;
         }
         SteamAPICall_t result = SteamUserStats.UploadLeaderboardScore(
-            s_currentLeaderboard, ELeaderboardUploadScoreMethod.k_ELeaderboardUploadScoreMethodForceUpdate,
+            s_updateLeaderboard, method,
             score, null, 0);
         m_uploadResult.Set(result, OnLeaderboardUploadResult);
     }
@@ -48,14 +53,19 @@ public class LeaderboardManagerSteam : LeaderboardManager
     public override void UpdateLeaderboardByName(string name, int score, DateTime dt){
         MonoBehaviour.print("ATTEMPT UPDATE LEADERBOARD " + name + ": " + score);
         SteamAPICall_t handle = SteamUserStats.FindOrCreateLeaderboard(name, ELeaderboardSortMethod.k_ELeaderboardSortMethodAscending, ELeaderboardDisplayType.k_ELeaderboardDisplayTypeTimeMilliSeconds);
-        m_findResult.Set(handle, OnLeaderboardFindResultUpdate);
-        s_initialized = false;
+        m_findResultUpdate.Set(handle, OnLeaderboardFindResultUpdate);
+        s_updateLeaderboard = default;
         scoreMilliseconds = score;
     }
 
     private void OnLeaderboardFindResultGetData(LeaderboardFindResult_t pCallback, bool failure)
     {
         Debug.Log(string.Format("Steam Leaderboard Find: Did it fail? {0}, Found: {1}, leaderboardID: {2}", failure, pCallback.m_bLeaderboardFound, pCallback.m_hSteamLeaderboard.m_SteamLeaderboard));
+        if (failure || pCallback.m_bLeaderboardFound == 0)
+        {
+            OnUpdateData?.Invoke(false, null);
+            return;
+        }
         s_currentLeaderboard = pCallback.m_hSteamLeaderboard;
         s_initialized = true;
 
@@ -68,14 +78,14 @@ public class LeaderboardManagerSteam : LeaderboardManager
         }
         
         int numOfEntries = SteamUserStats.GetLeaderboardEntryCount(s_currentLeaderboard);
-        OnUpdateNumEntries(numOfEntries);
+        OnUpdateNumEntries?.Invoke(numOfEntries);
     }
 
     private void OnLeaderboardFindResultUpdate(LeaderboardFindResult_t pCallback, bool failure)
     {
         Debug.Log(string.Format("Steam Leaderboard Find: Did it fail? {0}, Found: {1}, leaderboardID: {2}", failure, pCallback.m_bLeaderboardFound, pCallback.m_hSteamLeaderboard.m_SteamLeaderboard));
-        s_currentLeaderboard = pCallback.m_hSteamLeaderboard;
-        s_initialized = true;
+        if (failure || pCallback.m_bLeaderboardFound == 0) return;
+        s_updateLeaderboard = pCallback.m_hSteamLeaderboard;
 
         GetLeaderBoardDataPlayer();
     }
@@ -182,13 +192,13 @@ public class LeaderboardManagerSteam : LeaderboardManager
 
     public void GetLeaderBoardDataPlayer()
     {
-        if (!s_initialized)
+        if (s_updateLeaderboard.m_SteamLeaderboard == 0)
             return;
 
         //First get own
         CSteamID[] steamIDs = new CSteamID[1]{SteamUser.GetSteamID()};
-        SteamAPICall_t resultPlayer = SteamUserStats.DownloadLeaderboardEntriesForUsers(s_currentLeaderboard, steamIDs, steamIDs.Length);
-        m_downloadResult.Set(resultPlayer, OnLeaderboardDownloadResultToUpdate);
+        SteamAPICall_t resultPlayer = SteamUserStats.DownloadLeaderboardEntriesForUsers(s_updateLeaderboard, steamIDs, steamIDs.Length);
+        m_downloadResultPlayer.Set(resultPlayer, OnLeaderboardDownloadResultToUpdate);
     }
 
     private void OnLeaderboardDownloadResultToUpdate(LeaderboardScoresDownloaded_t pCallback, bool failure){
@@ -203,8 +213,9 @@ public class LeaderboardManagerSteam : LeaderboardManager
                 MonoBehaviour.print("ALREADY HAS SCORE PLAYER = " + pLeaderboardEntry.m_steamIDUser);
             }
         }else{
+            // The own entry is unknown, so a stored better score must be kept.
             MonoBehaviour.print("NEW SCORE");
-            UpdateScore(scoreMilliseconds);
+            UpdateScore(scoreMilliseconds, ELeaderboardUploadScoreMethod.k_ELeaderboardUploadScoreMethodKeepBest);
         }
     }
 

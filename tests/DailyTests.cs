@@ -232,6 +232,33 @@ public class DailyTests : IDisposable
     }
 
     [Fact]
+    public void BlockedNamesAreMaskedAndAScorePostedWithAFetchReachesItsBoardAfterTheDisplayIsGone()
+    {
+        DailyMenu menu = OpenDaily();
+        string board1 = menu.getDateString() + "-1", board2 = menu.getDateString() + "-2";
+        SteamStandIn.PutScore(board1, 3, 9000, "Faggot");
+        menu.OnClickLeaderboard(1);
+        menu.leaderboard.GetComponent<LeaderboardDisplay>().ChangeLeaderboardMode(2);
+        Engine.RunFor(0.2f);
+        Assert.Equal(new[] { "1 ****** 00:09.00" }, Rows(menu).Select(Show));
+
+        UnityEngine.Object.Destroy(menu.leaderboard);
+        Engine.RunFrame();
+        LeaderboardManager manager = LeaderboardSystem.instance.GetManager();
+        List<int> scores = null;
+        manager.OnUpdateData += (ok, rows) => scores = rows.Select(r => r.score).ToList();
+        manager.UpdateLeaderboardByName(board2, 5000, menu.getDate());
+        manager.GetDataFromLeaderboardByName(board1, 2, menu.getDate());
+        Engine.RunFor(0.2f);
+        Assert.Equal(new[] { 9000 }, scores);
+        manager.GetDataFromLeaderboardByName(board2, 2, menu.getDate());
+        Engine.RunFor(0.2f);
+        Assert.Equal(new[] { 5000 }, scores);
+        Assert.Empty(UnityEngine.Object.FindObjectsByType<LeaderboardDisplayRow>());
+        Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
     public void TheDemoLeaderboardRoundTripsAScoreThroughTheScoresServer()
     {
         (Dictionary<string, string> hosts, bool demo) = (UnityWebRequest.HostMap, PersistenceSystem.DEMO);
