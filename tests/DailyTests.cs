@@ -284,7 +284,7 @@ public class DailyTests : IDisposable
             menu.leaderboard.GetComponent<LeaderboardDisplay>().ChangeLeaderboardMode(2);
             Engine.RunFor(0.5f);
             Assert.Empty(Rows(menu));
-            Assert.True(menu.leaderboard.GetComponent<LeaderboardDisplay>().loadingImage.enabled);
+            Assert.False(menu.leaderboard.GetComponent<LeaderboardDisplay>().loadingImage.enabled);
             Assert.Empty(Engine.exceptions);
         }
         finally
