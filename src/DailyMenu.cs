@@ -678,7 +678,7 @@ public class DailyMenu : MonoBehaviour
         print("UPDATE TIMES");
 
         // A time counts only when both stored millis are above zero and the level is marked
-        // complete; otherwise the text is cleared and the old TimeSpan field is kept.
+        // complete; otherwise the text and the TimeSpan field are cleared.
         int millis = PersistenceSystem.instance.dailiesData.getDailyLevelMillis(date.Date, 1);
         if (millis > 0 && PersistenceSystem.instance.dailiesData.isDailyLevelCompleted(date.Date, 1))
         {
@@ -692,6 +692,7 @@ public class DailyMenu : MonoBehaviour
         }
         else
         {
+            time1 = TimeSpan.Zero;
             time1text.text = "";
             leaderboardButton1.SetActive(false);
         }
@@ -707,6 +708,7 @@ public class DailyMenu : MonoBehaviour
         }
         else
         {
+            time2 = TimeSpan.Zero;
             time2text.text = "";
             leaderboardButton2.SetActive(false);
         }
@@ -722,6 +724,7 @@ public class DailyMenu : MonoBehaviour
         }
         else
         {
+            time3 = TimeSpan.Zero;
             time3text.text = "";
             leaderboardButton3.SetActive(false);
         }
@@ -740,11 +743,16 @@ public class DailyMenu : MonoBehaviour
 
     /// <summary>
     /// Counts down the time left until midnight and the clock up each frame by deltaTime rather
-    /// than rereading the time source.
+    /// than rereading the time source, which is read again only once the countdown has run out.
     /// </summary>
     private void UpdateCountdown()
     {
         countdown = countdown.Subtract(TimeSpan.FromSeconds(Time.deltaTime));
+        // Past midnight the date rolls over to the new day, which restarts the countdown.
+        if (countdown < TimeSpan.Zero)
+        {
+            UpdateDate();
+        }
 
         countdownText.text = countdown.ToString(@"hh\:mm\:ss", CultureInfo.InvariantCulture);
 
@@ -769,6 +777,8 @@ public class DailyMenu : MonoBehaviour
 
                 DOVirtual.DelayedCall(1, () =>
                 {
+                    UpdateLevelCompleteness();
+                    UpdateTimes();
                     ProduceLevels();
                 });
 

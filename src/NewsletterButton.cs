@@ -55,7 +55,7 @@ public class NewsletterButton : MonoBehaviour
         wf.AddField("api_key", "YOUR_API_KEY");
         wf.AddField("referrer", "https://store.steampowered.com/app/2207440/LOK_Digital/?demo");
 
-        UnityWebRequest _www = UnityWebRequest.Post("https://newsletter.example/sendy/subscribe",wf);
+        using UnityWebRequest _www = UnityWebRequest.Post("https://newsletter.example/sendy/subscribe",wf);
         yield return _www.SendWebRequest();
         // Any non-success result shows the error text and keeps the input, so the player can click
         // again.

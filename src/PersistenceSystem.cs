@@ -32,6 +32,8 @@ public class PersistenceSystem : Singleton<PersistenceSystem>
     public DailiesData dailiesData;
 
     public static string saveVersion = "cerebral";
+    // The version the settings file held when last read, before any save stamped the current one.
+    string settingsFileVersion = saveVersion;
     public override void Awake()
     {
         base.Awake();
@@ -40,8 +42,8 @@ public class PersistenceSystem : Singleton<PersistenceSystem>
         {
             DEMO = true;
         }
-        // Settings must load before dailies, because the dailies check reads
-        // settingsData.saveVersion.
+        // Settings must load before dailies, because the dailies check reads the settings file's
+        // version.
         loadSettingsFromJson();
         loadDailiesFromJson();
         loadAllGamesDataFromJson();
@@ -256,6 +258,7 @@ public class PersistenceSystem : Singleton<PersistenceSystem>
             {
                 string json = File.ReadAllText(GetSettingsFileName());
                 settingsData = JsonUtility.FromJson<SettingsData>(json);
+                settingsFileVersion = settingsData.saveVersion;
                 print("FILE VERSION: " + settingsData.saveVersion);
                 print("GAME VERSION: " + saveVersion);
                 print("NO KEYBOARD: " + settingsData.noKeyboard);
@@ -305,7 +308,7 @@ public class PersistenceSystem : Singleton<PersistenceSystem>
         {
             string json = File.ReadAllText(GetDailiesFileName());
             dailiesData.data = JsonUtility.FromJson<DailyLevelsSaveData>(json);
-            if (settingsData.saveVersion != saveVersion)
+            if (settingsFileVersion != saveVersion)
             {
                 print("CLEAN SAVE BECAUSE NON COMPATIBLE");
                 dailiesData.data = new DailyLevelsSaveData();
@@ -850,7 +853,7 @@ public class PersistenceSystem : Singleton<PersistenceSystem>
     {
         GameData g = JsonUtility.FromJson<GameData>(CloudServices.GetString("save-data-" + (which - 1)));
         // compare count of completed levels
-        if (g.getTotalCompletedLevelCount() > savefiles[which-1].getTotalCompletedLevelCount())
+        if (g != null && g.getTotalCompletedLevelCount() > savefiles[which-1].getTotalCompletedLevelCount())
         {
             savefiles[which-1] = g;
         }

@@ -40,6 +40,11 @@ public class Savefile : MonoBehaviour, GamepadHotspot
         gamepadButtonAux2.SetActive(false);
     }
 
+    private void OnDestroy()
+    {
+        Singleton<GamepadCursorManager>.instance.onSpecialCallback -= OnGamepadSpecial;
+    }
+
     public void UpdateInfo()
     {
         var savegame = Singleton<PersistenceSystem>.instance.GetGameDataForSavefile(savefileIndex);

@@ -52,6 +52,7 @@ public class ScreenCaptureCommand : MonoBehaviour
         Destroy(renderTexture);
         
         byte[] bytes = screenShot.EncodeToPNG();
+        Destroy(screenShot);
         // Overwrites any existing file at path.
         File.WriteAllBytes(path, bytes);
         
