@@ -94,8 +94,9 @@ public class CurrentWordDisplay : MonoBehaviour
             chars.Add(dtcScript);
         }
 
-        UpdateText("", false, false, null);
+        // Set first, so the empty update below hides the pooled characters and the back square.
         inited = true;
+        UpdateText("", false, false, null);
     }
 
     /// <summary>
@@ -395,8 +396,9 @@ public class CurrentWordDisplay : MonoBehaviour
             lp.transform.position = transform.position;
         }
         lp.transform.parent = projectilesTransform;
-        // The projectile style follows the shown text, which excludes wildcard choices.
-        lp.ShootWithDelay(go.transform.position, go, 0.3f, text == "BE", text == "ABA", text == "LOLO");
+        // The projectile style follows the spelled word, with the letters chosen for wildcards.
+        string word = GetWord();
+        lp.ShootWithDelay(go.transform.position, go, 0.3f, word == "BE", word == "ABA", word == "LOLO");
         projectiles.Add(lp);
     }
 
@@ -483,7 +485,7 @@ public class CurrentWordDisplay : MonoBehaviour
             {
                 questionTextPointer--;
 
-                GoPrevQuestion();
+                GoPrevQuestion(true);
 
                 DeactivateEffects();
                 UpdateText(textWithXs, activated, true, clickedTiles);
@@ -687,10 +689,11 @@ public class CurrentWordDisplay : MonoBehaviour
     }
 
     /// <summary>
-    /// Clamps the pointer into the text, then searches back for an unset wildcard; if none exists
-    /// the pointer is parked at the end so nothing is highlighted.
+    /// Clamps the pointer into the text, then searches back for an unset wildcard, or with
+    /// revertFilled (DEL) for any wildcard, which is set back to "?"; if none exists the pointer is
+    /// parked at the end so nothing is highlighted.
     /// </summary>
-    void GoPrevQuestion()
+    void GoPrevQuestion(bool revertFilled = false)
     {
         while (questionTextPointer >= textWithXs.Length)
         {
@@ -721,7 +724,7 @@ public class CurrentWordDisplay : MonoBehaviour
             }
         }
 
-        if (temp >= 0 && textWithXs[temp] == '?' && questionText[temp] == "?")
+        if (temp >= 0 && textWithXs[temp] == '?' && (questionText[temp] == "?" || revertFilled))
         {
             questionTextPointer = temp;
             questionText[questionTextPointer] = "?";

@@ -24,18 +24,24 @@ public class EchoGrid : Grid
     private Vector2Int echoDirection = Vector2Int.zero;
     private Vector2Int echoSize = new Vector2Int(2, 2);
     private Tween spawnTween;
+    private Coroutine setupCoroutine;
 
     public override void Setup(int levelId = -1, int worldId = -1, bool pixel = false)
     {
-        // Every child of echoTileParent goes into the pool. Setup runs again on screen resize and
-        // adds the same children again, so the pool can hold duplicates.
+        // Every child of echoTileParent goes into the pool. Setup runs again on screen resize, so
+        // the pool is emptied first and holds each child once.
+        echoTilesPool.Clear();
         for (int i = 0; i < echoTileParent.childCount; i++)
         {
             GridObject echo = echoTileParent.GetChild(i).GetComponent<GridObject>();
             echoTilesPool.Add(echo);
             echo.gameObject.SetActive(false);
         }
-        StartCoroutine(CoroutineSetup());
+        // A setup still building echoes from an earlier resize is stopped, so it cannot fill the
+        // new echo list or start its own spawn.
+        if (setupCoroutine != null)
+            StopCoroutine(setupCoroutine);
+        setupCoroutine = StartCoroutine(CoroutineSetup());
         levelData = new LevelDatabaseFromFile.LevelData();
         // Hints are fixed here instead of being read from level data.
         levelData.hints = "TLAK\nABA\nBE\nLOLO\nLOK";
@@ -287,8 +293,11 @@ public class EchoGrid : Grid
             if (echo.y == -1)
                 echo.y += 4;
         }
-        // Only a successful search records the direction, so a blocked attempt leaves the previous
-        // line direction in place.
+        // Running out of steps or coming back round to tile1 means tile2 is not on this line.
+        if (echo != pos2 || found)
+            return false;
+        // Only a successful search records the direction, so a blocked or failed attempt leaves the
+        // previous line direction in place.
         lastDirection = dir;
         return true;
     }

@@ -132,8 +132,7 @@ public class EditorGridImageProcessor
 
             byte[] arrayLengthFromTex = new byte[] {ColorToByte(getImageColor(tex, 0)), ColorToByte(getImageColor(tex, 1)), ColorToByte(getImageColor(tex, 2)), ColorToByte(getImageColor(tex, 3)) };
 
-            // Uses only the lowest length byte, so the stored length must be below 256 to
-            // round-trip.
+            // The four length bytes are read back big-endian, as CreateImage stores them.
             var arrayLength = BytesToInt(arrayLengthFromTex);
             Debug.Log("LOADING: " + arrayLength);
             byte[] arr = new byte[arrayLength];
@@ -141,6 +140,7 @@ public class EditorGridImageProcessor
             {
                 arr[(i-4)] = ColorToByte(getImageColor(tex, i)); 
             }
+            Object.Destroy(tex);
             var storedString = Encoding.UTF8.GetString(arr, 0, arrayLength);
 
             string[] segments = storedString.Split("$");
@@ -184,7 +184,7 @@ public class EditorGridImageProcessor
     }
     private static int BytesToInt(byte[] bytes)
     {
-        return (int)((bytes[3] ));
+        return (bytes[0] << 24) | (bytes[1] << 16) | (bytes[2] << 8) | bytes[3];
     }
 
     private static Color32 ByteToColor(byte by)

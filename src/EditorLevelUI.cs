@@ -229,7 +229,9 @@ public class EditorLevelUI : MonoBehaviour
         }
 
         // Built before the dialog opens, so the image holds the frame last rendered at this
-        // moment.
+        // moment. The image of an earlier export is released first.
+        if (levelTexture != null)
+            Destroy(levelTexture);
         levelTexture = EditorGridImageProcessor.CreateImage(levelRenderTexture, code);
 
 

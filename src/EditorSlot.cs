@@ -88,13 +88,8 @@ public class EditorSlot : MonoBehaviour
     }
     void OnMouseExit()
     {
-        // Hover is not cleared while a dialog is open, so a slot left under the dialog stays
-        // hovered when it closes.
-        if (Singleton<MainNavigation>.instance.dialogOpen)
-        {
-            return;
-        }
-
+        // Cleared even while a dialog is open, so a slot left under the dialog does not take the
+        // next click after it closes.
         hover = false;
     }
 

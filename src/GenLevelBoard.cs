@@ -47,6 +47,7 @@ public class GenLevelBoard
 
         this.beTokens = beTokens;
         this.xTokens = xTokens;
+        data = ToData();
     }
 
     public GenLevelBoard Clone()

@@ -316,8 +316,9 @@ public class Grid : MonoBehaviour
                 if (Input.GetMouseButtonDown(0))
                 {
                     Vector2 mousePosition = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-                    DoOlko(mousePosition);
+                    // Set before DoOlko, whose level reset clears it again.
                     olkoFlag = true;
+                    DoOlko(mousePosition);
                 }
             }
         }
@@ -2647,8 +2648,8 @@ public class Grid : MonoBehaviour
         if (state == State.OLKO && !olkoFlag && !sameFrame)
         {
             Vector2 mousePosition = (Vector2)Camera.main.ScreenToWorldPoint(new Vector3(Screen.width / 2, Screen.height / 2, 0));
-            DoOlko(mousePosition);
             olkoFlag = true;
+            DoOlko(mousePosition);
         }
     }
 

@@ -37,15 +37,23 @@ public class GridObjectEcho : GridObject
         alwaysBlackedFromStart = false;
         UnejectLetter();
         ejected = false;
+        // The handler on the previous reference is taken off, so only this reference drives it.
+        if (reference != null)
+            reference.protection.onProtectorPlayAnim -= OnProtectionAnim;
         reference = refTile;
         Setup(grid, pos, reference.letter, false, false);
 
         protection.gameObject.SetActive(true);
         protection.SetHpValue(reference.GetHp());
         protection.PlayHpEffect(false);
-        // Subscribes with no matching unsubscribe here, so calling this again for the same
-        // reference adds a second handler.
+        // Taken off again by the next SetupRef or when this echo is destroyed.
         reference.protection.onProtectorPlayAnim += OnProtectionAnim;
+    }
+
+    private void OnDestroy()
+    {
+        if (reference != null)
+            reference.protection.onProtectorPlayAnim -= OnProtectionAnim;
     }
 
     public void Lift()

@@ -84,6 +84,12 @@ public class GrivaEffect : MonoBehaviour
         Singleton<GamepadCursorManager>.instance.onClickCallback += onClick;
     }
 
+    void OnDestroy()
+    {
+        // Subscribed in Awake, so released here once the effect is gone.
+        Singleton<GamepadCursorManager>.instance.onClickCallback -= onClick;
+    }
+
     void Start()
     {
         videoPlayer.prepareCompleted += onPrepareCompleted;

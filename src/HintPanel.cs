@@ -139,8 +139,8 @@ public class HintPanel : MonoBehaviour
 
     private List<string> hints = new List<string>();
     /// <summary>
-    /// Each line is one hint. Revealed count isn't reset here, so it can exceed the new list and
-    /// make UpdateHints index past its end.
+    /// Each line is one hint. Revealed count isn't reset here; it is only cut down to the new
+    /// list, so UpdateHints never indexes past its end.
     /// </summary>
     public void SetHint(string hint)
     {
@@ -151,5 +151,7 @@ public class HintPanel : MonoBehaviour
         {
             hints.Add(s[i]);
         }
+
+        revealedHints = Mathf.Min(revealedHints, hints.Count);
     }
 }

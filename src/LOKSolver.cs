@@ -7,7 +7,7 @@ using DG.Tweening;
 /// Depth-first solver: every spell lowers hit points, and a board is won when every tile sits at
 /// exactly zero hp.
 /// </summary>
-public class LOKSolver
+public class LOKSolver : MonoBehaviour
 {
     [Multiline]
     public string levelTilesData;
@@ -240,7 +240,7 @@ public class LOKSolver
     }
     /// <summary>
     /// For each distinct letter still alive, one step is made that hits every live tile with that
-    /// letter. Word tiles are hit only when their hp is above 1.
+    /// letter. Word tiles with that letter are hit only when their hp is above 1.
     /// </summary>
     void GenerateTASteps(LOKGraph graph, List<SolveStep> outSteps)
     {
@@ -264,7 +264,7 @@ public class LOKSolver
                 {
                     if (word.Contains(node2.index))
                     {
-                        if (node2.hp > 1)
+                        if (node2.letter == node.letter && node2.hp > 1)
                             tilesToet.Add(node2.index);
                     }
                     else if (node2.letter == node.letter && node2.hp > 0)

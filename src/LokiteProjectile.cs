@@ -19,7 +19,7 @@ public class LokiteProjectile : MonoBehaviour {
             float angle = Mathf.Atan2(dir.y, dir.x) * Mathf.Rad2Deg;
             this.transform.rotation = Quaternion.AngleAxis(angle+90, Vector3.forward);
             this.transform.position = Vector2.Lerp(startPos, (Vector2)go.transform.position+Vector2.up*.5f, v);
-        }).SetEase(Ease.InQuad).OnComplete(()=>{
+        }).SetEase(Ease.InQuad).SetTarget(this.transform).OnComplete(()=>{
         	this.transform.rotation = Quaternion.identity;
             if (beProjectile) {
                 t.GetComponent<Animator>().Play("SplashBE");
@@ -47,6 +47,8 @@ public class LokiteProjectile : MonoBehaviour {
     }
 
     public void DestroyImmediate() {
+        // The flight and the delayed calls have the transform as their target, so this stops them
+        // too.
         this.transform.DOKill();
         Destroy(this.gameObject);
     }
@@ -66,8 +68,8 @@ public class LokiteProjectile : MonoBehaviour {
                     this.t.GetComponent<Animator>().Play("Fly"+Random.Range(1,4).ToString());
                 }
                 
-            });
+            }).SetTarget(this.transform);
             Shoot(pos, go, be, aba, lolo);
-        });
+        }).SetTarget(this.transform);
     }
 }

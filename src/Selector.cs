@@ -47,7 +47,7 @@ public class Selector : MonoBehaviour
         // screen's top edge.
         if (top.transform.position.y > topRight.y) {
             print("mec");
-            transform.position = new Vector2(transform.position.x, topRight.y - top.transform.localPosition.y);
+            transform.position = new Vector3(transform.position.x, topRight.y - top.transform.localPosition.y, -1);
         }
     }
 
@@ -58,6 +58,8 @@ public class Selector : MonoBehaviour
     {
         if (!shown)
         {
+            // Stops an unfinished hide, whose end would otherwise deactivate the shown picker.
+            transform.DOKill();
             gameObject.SetActive(true);
 
             transform.localScale = new Vector3(0, 0, 1);

@@ -267,9 +267,9 @@ public class SelectorKey : Selector
                     return;
                 }
 
-                // Shift with Slash, LeftBracket or Minus gives a question mark, skipping the
-                // canQuestion check.
-                if (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift))
+                // Shift with Slash, LeftBracket or Minus gives a question mark, when the level
+                // allows one; see setMode.
+                if ((Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift)) && canQuestion)
                 {
                     if (Input.GetKeyDown(KeyCode.Slash))
                     {

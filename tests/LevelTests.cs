@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 using static LevelScreen;
@@ -11,6 +13,8 @@ public class LevelTests
     }
 
     static bool Black(Grid grid, int x, int y) => Tile(grid, x, y).IsBlacked();
+
+    static bool Handles(Delegate handlers, object target) => handlers != null && handlers.GetInvocationList().Any(d => d.Target == target);
 
     static string Row(Grid grid, int y, int from = 0) =>
         string.Concat(Enumerable.Range(from, grid.size.x - from).Select(x => Tile(grid, x, y).letter));
@@ -226,6 +230,147 @@ public class LevelTests
         Assert.Empty(grid.objects);
         Assert.Equal(Vector2Int.one * -100, pieces[1].GetDroppedPos());
         Assert.Equal(Vector2Int.zero, pieces[0].GetDroppedPos());
+        Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
+    public void WordDisplayStartsEmpty()
+    {
+        Open(0, 1);
+
+        Assert.Empty(LevelScreen.Display.charsTransform.GetComponentsInChildren<DisplayTextCharacter>());
+        Assert.Equal(Vector2.zero, LevelScreen.Display.backSquare.size);
+        Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
+    public void HintPanelReopensAfterItsHintsGetFewer()
+    {
+        Open(0, 1);
+        UI.hintPanel.ui = UI;
+        UI.OnClickHintButton();
+        UI.OnClickNextHintButton();
+        UI.OnClickNextHintButton();
+        Assert.Equal("LOK\nLOK", UI.hintPanel.hintText.text);
+
+        UI.hintPanel.SetHint("TA");
+        UI.OnClickHintButton();
+        UI.OnClickHintButton();
+
+        Assert.Equal("TA", UI.hintPanel.hintText.text);
+        Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
+    public void SolverInASceneSolvesItsLevelAndTaHitsOnlyTheAimedLetter()
+    {
+        Compose();
+        LOKSolver solver = Add<LOKSolver>(Map.gameObject, "Solver");
+        solver.levelTilesData = "4\n1\nLOKE";
+        Engine.RunFrame();
+        Assert.Equal("LOK", solver.firstSolution.Single().word);
+
+        // TA aimed at K: the T with a protector keeps one hp, so the level stays unsolved.
+        Assert.False(LOKSolver.Solve("3\n1\nT*AK"));
+        Assert.True(LOKSolver.Solve("3\n1\nTAK"));
+    }
+
+    [Fact]
+    public void UndoWhileTheProjectileWaitsStopsItsFlight()
+    {
+        Grid grid = Open(0, 1);
+        Spell(grid, (0, 1), (1, 1), (2, 1));
+        Click(grid, 3, 0);
+        Key(KeyCode.Z);
+        Engine.RunFor(2f);
+
+        Assert.Empty(LevelScreen.Display.projectilesTransform.GetComponentsInChildren<LokiteProjectile>());
+        Assert.DoesNotContain(grid.objects, t => t.IsBlacked());
+        Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
+    public void PickerStaysInFrontAtTheTopAndReopensRightAfterClosing()
+    {
+        Grid grid = Open(2, 1);
+        SelectorFixed picker = grid.selectorSys.keySelector.selectorFixed;
+        picker.Show();
+        Engine.RunFor(0.5f);
+        picker.Hide();
+        picker.Show();
+        Engine.RunFor(0.5f);
+        Assert.True(picker.gameObject.activeSelf);
+
+        Selector plain = Add<Selector>(grid.gameObject, "Picker");
+        plain.top = Add<Transform>(plain.gameObject, "Top");
+        plain.top.localPosition = new Vector3(0, 20, 0);
+        plain.SetTile(Tile(grid, 0, 1));
+        Assert.Equal(-1, plain.transform.position.z);
+        Assert.True(plain.transform.position.y < 0);
+        Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
+    public void DestroyedEndingLetsGoOfTheGamepadClick()
+    {
+        Grid grid = Open(0, 0);
+        GameObject go = new GameObject("GrivaEffect");
+        go.SetActive(false);
+        GrivaEffect effect = go.AddComponent<GrivaEffect>();
+        Fill(effect);
+        effect.olkoGrid = grid;
+        go.SetActive(true);
+        Assert.True(Handles(GamepadCursorManager.instance.onClickCallback, effect));
+
+        UnityEngine.Object.DestroyImmediate(go);
+
+        Assert.False(Handles(GamepadCursorManager.instance.onClickCallback, effect));
+        Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
+    public void EchoesStayWholeThroughTwoQuickResizesAndFollowOnlyTheirTile()
+    {
+        EchoGrid grid = OpenFinal();
+        int echoes = grid.echoTileParent.childCount - 16;
+        var list = (System.Collections.IList)typeof(EchoGrid).GetField("echoTiles", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(grid);
+        try
+        {
+            Screen.SetResolution(1280, 720, false);
+            Engine.RunFrame();
+            Screen.SetResolution(1920, 1080, false);
+            Engine.RunFor(3f);
+        }
+        finally
+        {
+            Screen.SetResolution(1920, 1080, false);
+        }
+        Assert.Equal(echoes, grid.echoTileParent.GetComponentsInChildren<GridObjectEcho>().Length);
+        Assert.Equal(echoes, list.Count);
+
+        GridObjectEcho echo = (GridObjectEcho)list[0];
+        GridObject first = Tile(grid, 0, 0), second = Tile(grid, 1, 0);
+        echo.SetupRef(first, echo.pos, grid);
+        echo.SetupRef(second, echo.pos, grid);
+        Assert.False(Handles(first.protection.onProtectorPlayAnim, echo));
+        UnityEngine.Object.DestroyImmediate(echo.gameObject);
+        Assert.False(Handles(second.protection.onProtectorPlayAnim, echo));
+        Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
+    public void EchoWordGoesOnOnlyAlongItsLine()
+    {
+        EchoGrid grid = OpenFinal();
+        Spell(grid, (0, 1), (1, 1), (2, 1), (1, 2));
+        Spell(grid, (0, 3), (1, 3), (2, 3), (3, 3));
+        Assert.True(Black(grid, 1, 2) && !Black(grid, 2, 2));
+
+        // Column 1 above O is dark, so a search up from O comes round to O again without K.
+        Spell(grid, (0, 0), (1, 0), (2, 2));
+
+        Assert.Equal(new[] { Tile(grid, 0, 0), Tile(grid, 1, 0) }, grid.clickedTiles);
+        Assert.Equal(Grid.State.SPELLING, grid.state);
         Assert.Empty(Engine.exceptions);
     }
 }

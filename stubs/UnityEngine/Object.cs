@@ -370,6 +370,10 @@ namespace UnityEngine
         {
             foreach (var co in Engine.coroutines) if (co.owner == this) co.done = true;
         }
+        public void StopCoroutine(Coroutine routine)
+        {
+            if (routine != null) routine.done = true;
+        }
         public static void print(object message) => Debug.Log(message);
     }
 
