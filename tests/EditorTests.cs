@@ -367,4 +367,34 @@ public class EditorTests
         Assert.NotNull(Slot(5, 4).gridObject);
         Assert.Empty(Engine.exceptions);
     }
+
+    [Fact]
+    public void ImageCodeOfMoreThan255BytesLoadsBackWhole()
+    {
+        string code = "2\n1\n" + new string('L', 300) + "\n$000";
+        Texture2D image = EditorGridImageProcessor.CreateImage(new RenderTexture(320, 180, 24), code);
+
+        Assert.Equal(code, EditorGridImageProcessor.Load(image.EncodeToPNG(), new Vector2Int(320, 180)));
+    }
+
+    [Fact]
+    public void BackspaceInTestPlayTakesBackTheChosenWildcardLetter()
+    {
+        OpenEditor();
+        ClickSlot(3, 5);
+        ClickSlot(4, 5);
+        Letter(3, 5, 'E');
+        Letter(4, 5, '?');
+        Press(ui.buttonPlay);
+        LevelScreen.Click(grid, 3, 5);
+        LevelScreen.Click(grid, 4, 5);
+        LevelScreen.Key(KeyCode.Q, "q");
+        Assert.Equal("EQ", menu.levelUI.display.GetWord());
+
+        LevelScreen.Key(KeyCode.Backspace);
+
+        Assert.Equal("E?", menu.levelUI.display.GetWord());
+        Assert.True(grid.selectorSys.questionSelector.IsShown());
+        Assert.Empty(Engine.exceptions);
+    }
 }

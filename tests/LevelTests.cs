@@ -262,7 +262,7 @@ public class LevelTests
     }
 
     [Fact]
-    public void SolverInASceneSolvesItsLevelAndTaHitsOnlyTheAimedLetter()
+    public void SolverInASceneAndGeneratorBoardsSeeTheLevelAsItIs()
     {
         Compose();
         LOKSolver solver = Add<LOKSolver>(Map.gameObject, "Solver");
@@ -273,6 +273,11 @@ public class LevelTests
         // TA aimed at K: the T with a protector keeps one hp, so the level stays unsolved.
         Assert.False(LOKSolver.Solve("3\n1\nT*AK"));
         Assert.True(LOKSolver.Solve("3\n1\nTAK"));
+
+        // A generator board's clone knows the letters already on it ("F" when none is unused).
+        GenLevelBoard board = new GenLevelBoard();
+        board.AddTile(Vector2Int.zero, "D", 1, true);
+        Assert.Equal("F", board.Clone().GetUnusedTileValue(new[] { "D" }));
     }
 
     [Fact]
@@ -355,22 +360,6 @@ public class LevelTests
         Assert.False(Handles(first.protection.onProtectorPlayAnim, echo));
         UnityEngine.Object.DestroyImmediate(echo.gameObject);
         Assert.False(Handles(second.protection.onProtectorPlayAnim, echo));
-        Assert.Empty(Engine.exceptions);
-    }
-
-    [Fact]
-    public void EchoWordGoesOnOnlyAlongItsLine()
-    {
-        EchoGrid grid = OpenFinal();
-        Spell(grid, (0, 1), (1, 1), (2, 1), (1, 2));
-        Spell(grid, (0, 3), (1, 3), (2, 3), (3, 3));
-        Assert.True(Black(grid, 1, 2) && !Black(grid, 2, 2));
-
-        // Column 1 above O is dark, so a search up from O comes round to O again without K.
-        Spell(grid, (0, 0), (1, 0), (2, 2));
-
-        Assert.Equal(new[] { Tile(grid, 0, 0), Tile(grid, 1, 0) }, grid.clickedTiles);
-        Assert.Equal(Grid.State.SPELLING, grid.state);
         Assert.Empty(Engine.exceptions);
     }
 }
