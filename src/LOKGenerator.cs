@@ -135,7 +135,7 @@ public class LOKGenerator : MonoBehaviour
 
                 if (word == "TA")
                 {
-                    level = AddTA(level, stackCount == cycles - 1, solveStep, false, canUseXs);
+                    level = AddTA(level, solveStep == cycles, solveStep, false, canUseXs);
                 }
 
                 if (word == "BE")
