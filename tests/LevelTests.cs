@@ -306,6 +306,7 @@ public class LevelTests
         Engine.RunFor(0.5f);
         Assert.True(picker.gameObject.activeSelf);
 
+        // A picker whose top would leave the screen moves down and stays in front of the grid.
         Selector plain = Add<Selector>(grid.gameObject, "Picker");
         plain.top = Add<Transform>(plain.gameObject, "Top");
         plain.top.localPosition = new Vector3(0, 20, 0);
@@ -337,6 +338,7 @@ public class LevelTests
     public void EchoesStayWholeThroughTwoQuickResizesAndFollowOnlyTheirTile()
     {
         EchoGrid grid = OpenFinal();
+        // The pool has an echo for every cell of the view; the 16 cells of the block take none.
         int echoes = grid.echoTileParent.childCount - 16;
         var list = (System.Collections.IList)typeof(EchoGrid).GetField("echoTiles", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(grid);
         try
