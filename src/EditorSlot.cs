@@ -88,8 +88,13 @@ public class EditorSlot : MonoBehaviour
     }
     void OnMouseExit()
     {
-        // Cleared even while a dialog is open, so a slot left under the dialog does not take the
-        // next click after it closes.
+        // Hover is not cleared while a dialog is open, so a slot left under the dialog stays
+        // hovered when it closes.
+        if (Singleton<MainNavigation>.instance.dialogOpen)
+        {
+            return;
+        }
+
         hover = false;
     }
 
