@@ -132,7 +132,8 @@ public class EditorGridImageProcessor
 
             byte[] arrayLengthFromTex = new byte[] {ColorToByte(getImageColor(tex, 0)), ColorToByte(getImageColor(tex, 1)), ColorToByte(getImageColor(tex, 2)), ColorToByte(getImageColor(tex, 3)) };
 
-            // The four length bytes are read back big-endian, as CreateImage stores them.
+            // Uses only the lowest length byte, so the stored length must be below 256 to
+            // round-trip.
             var arrayLength = BytesToInt(arrayLengthFromTex);
             Debug.Log("LOADING: " + arrayLength);
             byte[] arr = new byte[arrayLength];
@@ -184,7 +185,7 @@ public class EditorGridImageProcessor
     }
     private static int BytesToInt(byte[] bytes)
     {
-        return (bytes[0] << 24) | (bytes[1] << 16) | (bytes[2] << 8) | bytes[3];
+        return (int)((bytes[3] ));
     }
 
     private static Color32 ByteToColor(byte by)

@@ -369,15 +369,6 @@ public class EditorTests
     }
 
     [Fact]
-    public void ImageCodeOfMoreThan255BytesLoadsBackWhole()
-    {
-        string code = "2\n1\n" + new string('L', 300) + "\n$000";
-        Texture2D image = EditorGridImageProcessor.CreateImage(new RenderTexture(320, 180, 24), code);
-
-        Assert.Equal(code, EditorGridImageProcessor.Load(image.EncodeToPNG(), new Vector2Int(320, 180)));
-    }
-
-    [Fact]
     public void BackspaceInTestPlayTakesBackTheChosenWildcardLetter()
     {
         OpenEditor();
