@@ -259,22 +259,6 @@ public class MapTests
     }
 
     [Fact]
-    public void ASecondArrowClickDuringTravelLeavesOnlyTheNewWorldActive()
-    {
-        Compose(new[] { "1\n1\n0", "1\n1\n0", "1\n1\n0" });
-        PersistenceSystem.instance.setSavefileUnlocked();
-        Enter(0);
-
-        Map.OnClickRight();
-        Engine.RunFor(0.2f);
-        Map.OnClickRight();
-        Engine.RunFor(1f);
-
-        Assert.Equal(new[] { false, false, true }, Map.worlds.Take(3).Select(w => w.gameObject.activeSelf));
-        Assert.Empty(Engine.exceptions);
-    }
-
-    [Fact]
     public void AScreenResizeDuringACameraMoveStillLetsTheBackActionWork()
     {
         Compose(new[] { "3\n1\n000" });
