@@ -684,8 +684,7 @@ public class DailyMenu : MonoBehaviour
         {
             // Example: 83450 ms gives 83.45 s, shown as "01:23"; runs of an hour or more wrap,
             // since hours are not shown.
-            float wToSeconds = millis / 1000f;
-            time1 = TimeSpan.FromSeconds(wToSeconds);
+            time1 = TimeSpan.FromSeconds(millis / 1000f);
 
             time1text.text = time1.ToString(@"mm\:ss");
             leaderboardButton1.SetActive(!PersistenceSystem.MOBILE && PersistenceSystem.LEADERBOARD_ON);
@@ -700,8 +699,7 @@ public class DailyMenu : MonoBehaviour
         millis = PersistenceSystem.instance.dailiesData.getDailyLevelMillis(date.Date, 2);
         if (millis > 0 && PersistenceSystem.instance.dailiesData.isDailyLevelCompleted(date.Date, 2))
         {
-            float wToSeconds = millis / 1000f;
-            time2 = TimeSpan.FromSeconds(wToSeconds);
+            time2 = TimeSpan.FromSeconds(millis / 1000f);
 
             time2text.text = time2.ToString(@"mm\:ss");
             leaderboardButton2.SetActive(!PersistenceSystem.MOBILE && PersistenceSystem.LEADERBOARD_ON);
@@ -716,8 +714,7 @@ public class DailyMenu : MonoBehaviour
         millis = PersistenceSystem.instance.dailiesData.getDailyLevelMillis(date.Date, 3);
         if (millis > 0 && PersistenceSystem.instance.dailiesData.isDailyLevelCompleted(date.Date, 3))
         {
-            float wToSeconds = millis / 1000f;
-            time3 = TimeSpan.FromSeconds(wToSeconds);
+            time3 = TimeSpan.FromSeconds(millis / 1000f);
 
             time3text.text = time3.ToString(@"mm\:ss");
             leaderboardButton3.SetActive(!PersistenceSystem.MOBILE && PersistenceSystem.LEADERBOARD_ON);
