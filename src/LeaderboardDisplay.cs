@@ -72,9 +72,7 @@ public class LeaderboardDisplay : MonoBehaviour
     {
         LeaderboardManager manager = LeaderboardSystem.instance.GetManager();
         manager.OnUpdateData += ShowLeaderboard;
-
-        LeaderboardManager manager2 = LeaderboardSystem.instance.GetManager();
-        manager2.OnUpdateNumEntries += ShowNumEntries;
+        manager.OnUpdateNumEntries += ShowNumEntries;
 
         mode = PersistenceSystem.instance.dailiesData.getLeaderboardMode();
 
