@@ -176,7 +176,7 @@ public class LeaderboardDisplay : MonoBehaviour
         // The service key uses the invariant culture so the same day gives the same name in every
         // language, e.g. day 5, month 3 with level 2 gives "05/03/yyyy-2". The title below only
         // changes how the date is shown.
-        string dateNten = date.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+        string invariantDate = date.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
         string leaderboardtitle = date.ToString("dd/MM/yyyy");
         if (Localization.instance.getLanguage() == "en")
         {
@@ -187,7 +187,7 @@ public class LeaderboardDisplay : MonoBehaviour
             leaderboardtitle = date.ToString("yyyy/MM/dd", System.Globalization.CultureInfo.InvariantCulture).ToUpper();
         }
         // Key format is "dd/MM/yyyy-level"; changing it points at a different leaderboard.
-        string leaderboardName = dateNten + "-" + levelNum.ToString();
+        string leaderboardName = invariantDate + "-" + levelNum.ToString();
 
         string title = (leaderboardtitle + " - " + levelNum.ToString()).ToUpper();
 
