@@ -46,7 +46,6 @@ public class LeaderboardManagerSteamCross : LeaderboardManager
     public override void GetDataFromLeaderboardByName(string name, int mode, DateTime dt){
         CSteamID steamUserID = SteamUser.GetSteamID();
         MonoBehaviour.print("STEAM ID: " + steamUserID);
-        string leaderboardType = modeStringFromMode(mode);
         if(!leaderboardIDDict.ContainsKey(name)){
             StartCoroutine(GetRequestLeaderboardID("https://scores.leaderboard.example/?get=leaderboard&name=" + name, name, mode));
         }else{
@@ -79,7 +78,6 @@ public class LeaderboardManagerSteamCross : LeaderboardManager
                 case UnityWebRequest.Result.Success:
                     Debug.Log(pages[page] + ":\nReceived: " + webRequest.downloadHandler.text);
                     CSteamID steamUserID = SteamUser.GetSteamID();
-                    string leaderboardType = modeStringFromMode(mode);
 
                     leaderboardIDDict[name] = webRequest.downloadHandler.text;
 
