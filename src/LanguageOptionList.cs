@@ -23,7 +23,7 @@ public class LanguageOptionList : MonoBehaviour
             // name, the part after is the language key.
             string[] split = languages[i].Split('#');
             string key = split[1];
-            string id = split[0];
+            string languageName = split[0];
 
 
             // spawn the option bleh
@@ -34,7 +34,7 @@ public class LanguageOptionList : MonoBehaviour
             int vertDist = i - (horzDist * jumpRightAt);
             languageOptionObject.transform.SetParent(transform);
             languageOptionObject.transform.localPosition = new Vector2(jumpRightDist * horzDist, -vertDist * 0.6f);
-            languageOptionObject.GetComponent<LanguageOption>().Setup(key, id);
+            languageOptionObject.GetComponent<LanguageOption>().Setup(key, languageName);
 
             if (hotspotGroup != null)
             {
