@@ -38,28 +38,25 @@ public class SavefileAnimations : MonoBehaviour
         monolithInactive100.enabled = hundred;
     }
 
-    /// <summary>
-    /// The delay argument is passed as the tween duration.
-    /// </summary>
-    public void SetSelected(bool selected, float delay)
+    public void SetSelected(bool selected, float duration)
     {
         if (selected)
         {
-            savefileMovable.DOLocalMoveY(0, delay);
-            monolithActive.DOFade(1, delay);
-            monolithActiveCampaign.DOFade(1, delay);
-            monolithActive100.DOFade(1, delay);
-            shadow.DOFade(1, delay);
-            tmp.DOFade(1, delay);
+            savefileMovable.DOLocalMoveY(0, duration);
+            monolithActive.DOFade(1, duration);
+            monolithActiveCampaign.DOFade(1, duration);
+            monolithActive100.DOFade(1, duration);
+            shadow.DOFade(1, duration);
+            tmp.DOFade(1, duration);
         } else
         {
-            savefileMovable.DOLocalMoveY(-0.2f, delay);
-            monolithActive.DOFade(0, delay);
-            monolithActiveCampaign.DOFade(0, delay);
-            monolithActive100.DOFade(0, delay);
+            savefileMovable.DOLocalMoveY(-0.2f, duration);
+            monolithActive.DOFade(0, duration);
+            monolithActiveCampaign.DOFade(0, duration);
+            monolithActive100.DOFade(0, duration);
             // Unselected slots keep a half visible shadow and faint text instead of hiding them.
-            shadow.DOFade(0.5f, delay);
-            tmp.DOFade(0.3f, delay);
+            shadow.DOFade(0.5f, duration);
+            tmp.DOFade(0.3f, duration);
         }
     }
 }
