@@ -163,11 +163,11 @@ public class TileTextImage : MonoBehaviour
         transform.localPosition = Vector3.zero;
         transform.localScale = Vector3.zero;
         TurnBlackInstant();
-        transform.DOScale((Vector2)Vector2.one,0.1f);
+        transform.DOScale(Vector2.one,0.1f);
         // Pops from scale 0 to 1, rises 0.3 over 0.5s, then collapses to zero scale but stays
         // active.
         transform.DOLocalMoveY(0.3f,0.5f).OnComplete(()=>{
-            transform.DOScale((Vector2)Vector2.zero, 0f);
+            transform.DOScale(Vector2.zero, 0f);
         });
     }
     public void Hide(){
