@@ -473,9 +473,8 @@ public class EchoGrid : Grid
         ClearTiles();
         foreach(GridObject obj in objects)
         {
-            Component c = obj;
-            c.gameObject.SetActive(false);
-            Destroy(c.gameObject);
+            obj.gameObject.SetActive(false);
+            Destroy(obj.gameObject);
         }
         objects.Clear();
         foreach(GridObject echo in echoTiles)
