@@ -202,13 +202,13 @@ public class EchoGrid : Grid
         {
             // Delay grows with distance from the block center, 0.2s per tile plus 0.5s, so tiles
             // pop in as a ripple.
-            float delay = Vector2.Distance((Vector2)obj.GetPos(), new Vector2(size.x, size.y) / 2 + new Vector2(-0.5f, -0.5f)) / 5f + 0.5f;
+            float delay = Vector2.Distance(obj.GetPos(), new Vector2(size.x, size.y) / 2 + new Vector2(-0.5f, -0.5f)) / 5f + 0.5f;
             maxDelay = Mathf.Max(maxDelay, delay);
             obj.Spawn(delay);
         }
         foreach (GridObject obj in echoTiles)
         {
-            float delay = Vector2.Distance((Vector2)obj.GetPos(), new Vector2(size.x, size.y) / 2 + new Vector2(-0.5f, -0.5f)) / 5f + 0.5f;
+            float delay = Vector2.Distance(obj.GetPos(), new Vector2(size.x, size.y) / 2 + new Vector2(-0.5f, -0.5f)) / 5f + 0.5f;
             maxDelay = Mathf.Max(maxDelay, delay);
             obj.Spawn(delay);
         }
@@ -430,11 +430,11 @@ public class EchoGrid : Grid
                 obj.Wave();
                 // Letters eject starting 3s in, rippling outward from (1.5,1.5), the center of a
                 // 4x4 block.
-                float delay = 3 + Vector2.Distance((Vector2)obj.GetPos(), new Vector2(1.5f, 1.5f)) * 0.2f;
+                float delay = 3 + Vector2.Distance(obj.GetPos(), new Vector2(1.5f, 1.5f)) * 0.2f;
                 obj.EjectLetter(delay);
             }
             foreach (GridObject echo in echoTiles) {
-                float delay = 3 + Vector2.Distance((Vector2)echo.GetPos(), new Vector2(1.5f, 1.5f)) * 0.2f;
+                float delay = 3 + Vector2.Distance(echo.GetPos(), new Vector2(1.5f, 1.5f)) * 0.2f;
                 echo.EjectLetter(delay);
             }
             DOVirtual.DelayedCall(1f, () => {
