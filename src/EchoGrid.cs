@@ -347,7 +347,7 @@ public class EchoGrid : Grid
     {
         print("LOLO");
         Vector2Int pos = obj.pos;
-        List<GridObject> tilesToBlackout = new List<GridObject>();
+        List<GridObject> tiles = new List<GridObject>();
         // Steps back along the diagonal to just outside the grid, then scans forward with wrapping
         // to collect uncrossable tiles on that diagonal across the copies.
         while(pos.x >= 0 && pos.y >= 0)
@@ -357,21 +357,21 @@ public class EchoGrid : Grid
         while (pos.x < size.x*2 && pos.y < size.y*2)
         {
             Vector2Int reposition = new Vector2Int(pos.x % size.x, pos.y % size.y);
-            List<GridObject> objLokite = GetTilesInPos(reposition);
-            if (objLokite.Count > 0)
+            List<GridObject> tilesInPos = GetTilesInPos(reposition);
+            if (tilesInPos.Count > 0)
             {
-                GridObject t = objLokite[0];
-                if (t != null && !t.CanBeCrossed() && !tilesToBlackout.Contains(objLokite[0]))
-                    tilesToBlackout.Add(objLokite[0]);
+                GridObject t = tilesInPos[0];
+                if (t != null && !t.CanBeCrossed() && !tiles.Contains(tilesInPos[0]))
+                    tiles.Add(tilesInPos[0]);
             }
             pos += Vector2Int.one;
         }
-        display.ShootLokite(this.tilesToBlackout, tilesToBlackout);
-        foreach (GridObject t in tilesToBlackout)
+        display.ShootLokite(tilesToBlackout, tiles);
+        foreach (GridObject t in tiles)
             t.SetClicked(false);
         print("LOLO COMMAND");
         print(clickedTilesSaved.Count);
-        MultipleBlackoutCommand command = new MultipleBlackoutCommand(this, this.tilesToBlackout, tilesToBlackout, currentWord, display.GetQuestionWord(), clickedTilesSaved);
+        MultipleBlackoutCommand command = new MultipleBlackoutCommand(this, tilesToBlackout, tiles, currentWord, display.GetQuestionWord(), clickedTilesSaved);
         commandManager.AddCommand(command);
         command.Do();
         BackToSpelling();
