@@ -408,8 +408,7 @@ public class Grid : MonoBehaviour
 
     /// <summary>
     /// Off the nominal grid, a position still counts when it lies inside the bounding box of all
-    /// tiles. The names are swapped: maxHorizontal holds the smallest x and minHorizontal the
-    /// largest.
+    /// tiles.
     /// </summary>
     public virtual bool IsPosInBoundsGamepad(Vector2Int pos)
     {
@@ -418,21 +417,21 @@ public class Grid : MonoBehaviour
             return true;
         }
 
-        int maxHorizontal = 100;
-        int minHorizontal = -100;
+        int minHorizontal = 100;
+        int maxHorizontal = -100;
 
         int minVertical = 100;
         int maxVertical = -100;
 
         foreach (GridObject g in objects)
         {
-            if (g.pos.x > minHorizontal)
-            {
-                minHorizontal = g.pos.x;
-            }
-            if (g.pos.x < maxHorizontal)
+            if (g.pos.x > maxHorizontal)
             {
                 maxHorizontal = g.pos.x;
+            }
+            if (g.pos.x < minHorizontal)
+            {
+                minHorizontal = g.pos.x;
             }
             if (g.pos.y > maxVertical)
             {
@@ -444,7 +443,7 @@ public class Grid : MonoBehaviour
             }
         }
 
-        return pos.x >= maxHorizontal && pos.x <= minHorizontal && pos.y >= minVertical && pos.y <= maxVertical;
+        return pos.x >= minHorizontal && pos.x <= maxHorizontal && pos.y >= minVertical && pos.y <= maxVertical;
     }
 
     public Vector2Int ClampPosToGrid(Vector2Int pos)
