@@ -1465,7 +1465,7 @@ public class Grid : MonoBehaviour
 
     protected virtual bool PreLevelUndo()
     {
-        bool a = false;
+        bool unclicked = false;
 
         selectorSys.Hide();
         BackToSpelling();
@@ -1475,13 +1475,13 @@ public class Grid : MonoBehaviour
             if (g.IsClicked())
             {
                 g.UnsetClicked();
-                a = true;
+                unclicked = true;
             }
         }
 
-        print("PRE LEVEL UNDO " + a);
+        print("PRE LEVEL UNDO " + unclicked);
 
-        return a;
+        return unclicked;
     }
 
     public virtual bool ResetLevel(bool withKey = false, bool isWorldGrid = false, bool resetMonuments = true)
@@ -2435,20 +2435,20 @@ public class Grid : MonoBehaviour
         {
             if (textLocIdGamepad != "")
             {
-                string a = Localization.instance.get(textLocIdGamepad);
+                string text = Localization.instance.get(textLocIdGamepad);
                 if (MainVFX.instance.IsDarkMode())
                 {
                     // Gamepad text placeholders {a} and {b} become button sprites; dark mode uses
                     // sprites 0 and 1, light mode 2 and 3.
-                    a = a.Replace("{a}", "<sprite=0>");
-                    a = a.Replace("{b}", "<sprite=1>");
+                    text = text.Replace("{a}", "<sprite=0>");
+                    text = text.Replace("{b}", "<sprite=1>");
                 }
                 else
                 {
-                    a = a.Replace("{a}", "<sprite=2>");
-                    a = a.Replace("{b}", "<sprite=3>");
+                    text = text.Replace("{a}", "<sprite=2>");
+                    text = text.Replace("{b}", "<sprite=3>");
                 }
-                return a;
+                return text;
             }
         }
         return Localization.instance.get(textLocId);
