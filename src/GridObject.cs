@@ -794,7 +794,6 @@ public class GridObject : MonoBehaviour {
     }
 
     protected virtual void ShowHpAs(int i, bool animate = true) {
-        var shouldAnimate = protection.gameObject.activeSelf;
         protection.SetHpValue(i);
         if (animate) {
             protection.PlayHpEffect(animate);
@@ -951,7 +950,6 @@ public class GridObject : MonoBehaviour {
     public void ShowLetter() {
         if (!isNumber) {
             tileTextImage.Show();
-            var shouldAnimate = protection.gameObject.activeSelf;
         }
     }
 
