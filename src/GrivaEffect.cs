@@ -416,10 +416,10 @@ public class GrivaEffect : MonoBehaviour
     {
         // Restores the previously active target so other rendering is not left drawing into this
         // texture.
-        RenderTexture rt = RenderTexture.active;
+        RenderTexture previousActive = RenderTexture.active;
         RenderTexture.active = renderTexture;
         GL.Clear(true, true, Color.clear);
-        RenderTexture.active = rt;
+        RenderTexture.active = previousActive;
     }
 
     public void SkipVideo()
