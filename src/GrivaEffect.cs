@@ -262,7 +262,7 @@ public class GrivaEffect : MonoBehaviour
         // Orthographic view size in world units; with size 5 at 16:9 this gives height 10 and
         // width about 17.8.
         float height = Camera.main.orthographicSize * 2f;
-        float width = height * (float)Screen.width / (float)Screen.height;
+        float width = height * Screen.width / Screen.height;
 
         Vector2 start = (Vector2)Camera.main.transform.position + new Vector2(-width / 2f, -height / 2f);
 
@@ -275,7 +275,7 @@ public class GrivaEffect : MonoBehaviour
                 print("SETUP PROJECTILE");
                 GameObject p = Instantiate(grivaProjectile);
                 p.transform.position = tear.transform.position;
-                p.GetComponent<GrivaProjectile>().SetupShoot(start + new Vector2((width / 19f) * (float)a, (height / 19f) * (float)b), transform.position);
+                p.GetComponent<GrivaProjectile>().SetupShoot(start + new Vector2((width / 19f) * a, (height / 19f) * b), transform.position);
             
                 grivaProjectiles.Add(p);
             }
