@@ -185,7 +185,7 @@ public class EditorGridImageProcessor
     }
     private static int BytesToInt(byte[] bytes)
     {
-        return (int)((bytes[3] ));
+        return bytes[3];
     }
 
     private static Color32 ByteToColor(byte by)
