@@ -8,8 +8,7 @@ public class ClipboardGrid : Grid
     /// </summary>
     public override void Setup(int levelNumber = -1, int worldIndex = -1, bool pixel = false)
     {
-        string copy = GUIUtility.systemCopyBuffer;
-        levelTilesData = copy;
+        levelTilesData = GUIUtility.systemCopyBuffer;
         print(levelTilesData);
         try
         {

@@ -5,8 +5,7 @@ public class ClipboardGridSolve : Grid
 {
     public override void Setup(int levelNumber = -1, int worldIndex = -1, bool pixel = false)
     {
-        string copy = GUIUtility.systemCopyBuffer;
-        levelTilesData = copy;
+        levelTilesData = GUIUtility.systemCopyBuffer;
         base.Setup(levelNumber, worldIndex);
     }
 
