@@ -79,16 +79,16 @@ public class SelectorKey : Selector
         }
 
         // The keyboard popup is used only with a physical keyboard: no controller and not mobile.
-        bool key = !Singleton<GamepadCursorManager>.instance.usingController
+        bool useKeyboard = !Singleton<GamepadCursorManager>.instance.usingController
          && !PersistenceSystem.MOBILE;
 
 
-        if (Singleton<PersistenceSystem>.instance.settingsData.noKeyboard && key) {
-            key = false;
+        if (Singleton<PersistenceSystem>.instance.settingsData.noKeyboard && useKeyboard) {
+            useKeyboard = false;
         }
 
-        keyboardPopup.gameObject.SetActive(key);
-        selectorFixed.gameObject.SetActive(!key);
+        keyboardPopup.gameObject.SetActive(useKeyboard);
+        selectorFixed.gameObject.SetActive(!useKeyboard);
 
         
 
