@@ -209,12 +209,6 @@ public class SelectorFixed : Selector
         
 
         float height = Camera.main.orthographicSize;
-        float width = Camera.main.orthographicSize;
-
-        float ar = Camera.main.aspect;
-        // maxAr and finalAr are computed but not used below.
-        float maxAr = 2.17f/1.2f;
-        float finalAr = Mathf.Min(ar, maxAr);
 
         // Places the picker 1.25 units above the bottom of the camera view, raised further on
         // portrait screens.
