@@ -227,7 +227,7 @@ public class LOKGenerator : MonoBehaviour
         Vector2Int A = Vector2Int.zero;
         Vector2Int B = Vector2Int.zero;
 
-        int v = 0;
+        int failedTries = 0;
         Debug.Log("ADD TLAK TARGET");
         // Looks for an empty cell with an empty neighbour and throws after 100 failures so
         // AddSolveStep rerolls.
@@ -241,8 +241,8 @@ public class LOKGenerator : MonoBehaviour
             }
             catch (System.Exception)
             {
-                v++;
-                if (v >= 100)
+                failedTries++;
+                if (failedTries >= 100)
                 {
                     throw new System.Exception();
                 }
