@@ -25,7 +25,7 @@ public class UnblackoutCommand : Command
     }
 
     /// <summary>
-    /// Returns true, unlike the other commands here that return false.
+    /// Returns true, as ChangeTileLetterCommand does; the other commands return false.
     /// </summary>
     public bool ShouldPassThrough()
     {
