@@ -1401,7 +1401,7 @@ public class Grid : MonoBehaviour
     public bool Undo(bool withKey = false)
     {
         
-        bool val = true;
+        bool undone = true;
 
         if (state == State.NONE)
         {
@@ -1438,7 +1438,7 @@ public class Grid : MonoBehaviour
             selectorSys.Hide();
         } else
         {
-            val = PreLevelUndo();
+            undone = PreLevelUndo();
         }
 
         // In MOVE the pushed tile keeps its highlight unless it is spent. clickedTiles must not be
@@ -1460,7 +1460,7 @@ public class Grid : MonoBehaviour
 
         MainAudio.instance.DeactivateLowPass();
 
-        return val;
+        return undone;
     }
 
     protected virtual bool PreLevelUndo()
