@@ -66,18 +66,18 @@ public class EditorGrid : Grid
         {
             for (int x = 0; x < size.x; x++)
             {
-                EditorSlot temp = Instantiate(editorSlot, slotsParent);
+                EditorSlot slot = Instantiate(editorSlot, slotsParent);
                 // Stored as (y, x); GetSlotLetter compares against (i, j) in this same order.
-                temp.pos = new Vector2Int(y, x);
-                temp.grid = this;
+                slot.pos = new Vector2Int(y, x);
+                slot.grid = this;
 
                 if (y==0 && x==0)
                 {
-                    print("SLOT POS: " + GetPositionFromPos(temp.pos));
+                    print("SLOT POS: " + GetPositionFromPos(slot.pos));
                 }
 
-                temp.transform.position = GetPositionFromPos(temp.pos);
-                slots.Add(temp);
+                slot.transform.position = GetPositionFromPos(slot.pos);
+                slots.Add(slot);
             }
         }
 
