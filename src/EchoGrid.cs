@@ -202,13 +202,13 @@ public class EchoGrid : Grid
         {
             // Delay grows with distance from the block center, 0.2s per tile plus 0.5s, so tiles
             // pop in as a ripple.
-            float delay = Vector2.Distance((Vector2)obj.GetPos(), new Vector2(size.x, size.y) / 2 + new Vector2(-0.5f, -0.5f)) / 5f + 0.5f;
+            float delay = Vector2.Distance(obj.GetPos(), new Vector2(size.x, size.y) / 2 + new Vector2(-0.5f, -0.5f)) / 5f + 0.5f;
             maxDelay = Mathf.Max(maxDelay, delay);
             obj.Spawn(delay);
         }
         foreach (GridObject obj in echoTiles)
         {
-            float delay = Vector2.Distance((Vector2)obj.GetPos(), new Vector2(size.x, size.y) / 2 + new Vector2(-0.5f, -0.5f)) / 5f + 0.5f;
+            float delay = Vector2.Distance(obj.GetPos(), new Vector2(size.x, size.y) / 2 + new Vector2(-0.5f, -0.5f)) / 5f + 0.5f;
             maxDelay = Mathf.Max(maxDelay, delay);
             obj.Spawn(delay);
         }
@@ -347,7 +347,7 @@ public class EchoGrid : Grid
     {
         print("LOLO");
         Vector2Int pos = obj.pos;
-        List<GridObject> tilesToBlackout = new List<GridObject>();
+        List<GridObject> tiles = new List<GridObject>();
         // Steps back along the diagonal to just outside the grid, then scans forward with wrapping
         // to collect uncrossable tiles on that diagonal across the copies.
         while(pos.x >= 0 && pos.y >= 0)
@@ -357,21 +357,21 @@ public class EchoGrid : Grid
         while (pos.x < size.x*2 && pos.y < size.y*2)
         {
             Vector2Int reposition = new Vector2Int(pos.x % size.x, pos.y % size.y);
-            List<GridObject> objLokite = GetTilesInPos(reposition);
-            if (objLokite.Count > 0)
+            List<GridObject> tilesInPos = GetTilesInPos(reposition);
+            if (tilesInPos.Count > 0)
             {
-                GridObject t = objLokite[0];
-                if (t != null && !t.CanBeCrossed() && !tilesToBlackout.Contains(objLokite[0]))
-                    tilesToBlackout.Add(objLokite[0]);
+                GridObject t = tilesInPos[0];
+                if (t != null && !t.CanBeCrossed() && !tiles.Contains(tilesInPos[0]))
+                    tiles.Add(tilesInPos[0]);
             }
             pos += Vector2Int.one;
         }
-        display.ShootLokite(this.tilesToBlackout, tilesToBlackout);
-        foreach (GridObject t in tilesToBlackout)
+        display.ShootLokite(tilesToBlackout, tiles);
+        foreach (GridObject t in tiles)
             t.SetClicked(false);
         print("LOLO COMMAND");
         print(clickedTilesSaved.Count);
-        MultipleBlackoutCommand command = new MultipleBlackoutCommand(this, this.tilesToBlackout, tilesToBlackout, currentWord, display.GetQuestionWord(), clickedTilesSaved);
+        MultipleBlackoutCommand command = new MultipleBlackoutCommand(this, tilesToBlackout, tiles, currentWord, display.GetQuestionWord(), clickedTilesSaved);
         commandManager.AddCommand(command);
         command.Do();
         BackToSpelling();
@@ -430,11 +430,11 @@ public class EchoGrid : Grid
                 obj.Wave();
                 // Letters eject starting 3s in, rippling outward from (1.5,1.5), the center of a
                 // 4x4 block.
-                float delay = 3 + Vector2.Distance((Vector2)obj.GetPos(), new Vector2(1.5f, 1.5f)) * 0.2f;
+                float delay = 3 + Vector2.Distance(obj.GetPos(), new Vector2(1.5f, 1.5f)) * 0.2f;
                 obj.EjectLetter(delay);
             }
             foreach (GridObject echo in echoTiles) {
-                float delay = 3 + Vector2.Distance((Vector2)echo.GetPos(), new Vector2(1.5f, 1.5f)) * 0.2f;
+                float delay = 3 + Vector2.Distance(echo.GetPos(), new Vector2(1.5f, 1.5f)) * 0.2f;
                 echo.EjectLetter(delay);
             }
             DOVirtual.DelayedCall(1f, () => {
@@ -473,9 +473,8 @@ public class EchoGrid : Grid
         ClearTiles();
         foreach(GridObject obj in objects)
         {
-            Component c = obj;
-            c.gameObject.SetActive(false);
-            Destroy(c.gameObject);
+            obj.gameObject.SetActive(false);
+            Destroy(obj.gameObject);
         }
         objects.Clear();
         foreach(GridObject echo in echoTiles)

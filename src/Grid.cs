@@ -408,8 +408,7 @@ public class Grid : MonoBehaviour
 
     /// <summary>
     /// Off the nominal grid, a position still counts when it lies inside the bounding box of all
-    /// tiles. The names are swapped: maxHorizontal holds the smallest x and minHorizontal the
-    /// largest.
+    /// tiles.
     /// </summary>
     public virtual bool IsPosInBoundsGamepad(Vector2Int pos)
     {
@@ -418,21 +417,21 @@ public class Grid : MonoBehaviour
             return true;
         }
 
-        int maxHorizontal = 100;
-        int minHorizontal = -100;
+        int minHorizontal = 100;
+        int maxHorizontal = -100;
 
         int minVertical = 100;
         int maxVertical = -100;
 
         foreach (GridObject g in objects)
         {
-            if (g.pos.x > minHorizontal)
-            {
-                minHorizontal = g.pos.x;
-            }
-            if (g.pos.x < maxHorizontal)
+            if (g.pos.x > maxHorizontal)
             {
                 maxHorizontal = g.pos.x;
+            }
+            if (g.pos.x < minHorizontal)
+            {
+                minHorizontal = g.pos.x;
             }
             if (g.pos.y > maxVertical)
             {
@@ -444,7 +443,7 @@ public class Grid : MonoBehaviour
             }
         }
 
-        return pos.x >= maxHorizontal && pos.x <= minHorizontal && pos.y >= minVertical && pos.y <= maxVertical;
+        return pos.x >= minHorizontal && pos.x <= maxHorizontal && pos.y >= minVertical && pos.y <= maxVertical;
     }
 
     public Vector2Int ClampPosToGrid(Vector2Int pos)
@@ -1402,7 +1401,7 @@ public class Grid : MonoBehaviour
     public bool Undo(bool withKey = false)
     {
         
-        bool val = true;
+        bool undone = true;
 
         if (state == State.NONE)
         {
@@ -1439,7 +1438,7 @@ public class Grid : MonoBehaviour
             selectorSys.Hide();
         } else
         {
-            val = PreLevelUndo();
+            undone = PreLevelUndo();
         }
 
         // In MOVE the pushed tile keeps its highlight unless it is spent. clickedTiles must not be
@@ -1461,12 +1460,12 @@ public class Grid : MonoBehaviour
 
         MainAudio.instance.DeactivateLowPass();
 
-        return val;
+        return undone;
     }
 
     protected virtual bool PreLevelUndo()
     {
-        bool a = false;
+        bool unclicked = false;
 
         selectorSys.Hide();
         BackToSpelling();
@@ -1476,13 +1475,13 @@ public class Grid : MonoBehaviour
             if (g.IsClicked())
             {
                 g.UnsetClicked();
-                a = true;
+                unclicked = true;
             }
         }
 
-        print("PRE LEVEL UNDO " + a);
+        print("PRE LEVEL UNDO " + unclicked);
 
-        return a;
+        return unclicked;
     }
 
     public virtual bool ResetLevel(bool withKey = false, bool isWorldGrid = false, bool resetMonuments = true)
@@ -2436,20 +2435,20 @@ public class Grid : MonoBehaviour
         {
             if (textLocIdGamepad != "")
             {
-                string a = Localization.instance.get(textLocIdGamepad);
+                string text = Localization.instance.get(textLocIdGamepad);
                 if (MainVFX.instance.IsDarkMode())
                 {
                     // Gamepad text placeholders {a} and {b} become button sprites; dark mode uses
                     // sprites 0 and 1, light mode 2 and 3.
-                    a = a.Replace("{a}", "<sprite=0>");
-                    a = a.Replace("{b}", "<sprite=1>");
+                    text = text.Replace("{a}", "<sprite=0>");
+                    text = text.Replace("{b}", "<sprite=1>");
                 }
                 else
                 {
-                    a = a.Replace("{a}", "<sprite=2>");
-                    a = a.Replace("{b}", "<sprite=3>");
+                    text = text.Replace("{a}", "<sprite=2>");
+                    text = text.Replace("{b}", "<sprite=3>");
                 }
-                return a;
+                return text;
             }
         }
         return Localization.instance.get(textLocId);
