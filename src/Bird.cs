@@ -125,11 +125,11 @@ public class Bird : MonoBehaviour {
         Vector3 collisionAvoid = Vector3.zero;
 
         foreach (Bird b in Birds.instance.activeBirdList) {
-            // This holds the plain distance, not a squared one; the push grows as distance - d.
+            // The push grows as distance - dist.
             // The bird's own entry adds zero.
-            float sqrDist = Vector3.Distance(b.position, position);
-            if (sqrDist < distance)
-                collisionAvoid += (position - b.position) * (distance - sqrDist);
+            float dist = Vector3.Distance(b.position, position);
+            if (dist < distance)
+                collisionAvoid += (position - b.position) * (distance - dist);
         }
 
         return collisionAvoid * power;
