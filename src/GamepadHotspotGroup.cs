@@ -100,7 +100,7 @@ public class GamepadHotspotGroup : MonoBehaviour
     public GamepadHotspot GetNext(GamepadHotspot current, Vector2 dir)
     {
         GamepadHotspot closest = current;
-        float angleMin = 1000;
+        float bestScore = 1000;
 
         for (int i = 0; i < hotspots.Count; i++)
         {
@@ -115,11 +115,11 @@ public class GamepadHotspotGroup : MonoBehaviour
             float angle = Vector2.Angle(dir, hotspots[i].GetPosition() - current.GetPosition());
             float dist = (hotspots[i].GetPosition() - current.GetPosition()).magnitude;
 
-            float val = angle + dist * 25;
+            float score = angle + dist * 25;
 
-            if (val < angleMin && angle < 60)
+            if (score < bestScore && angle < 60)
             {
-                angleMin = val;
+                bestScore = score;
                 closest = hotspots[i];
             }
         }
