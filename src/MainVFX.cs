@@ -406,10 +406,10 @@ public class MainVFX : Singleton<MainVFX>
         chromAberr = Mathf.Lerp(chromAberr, tchromAberr, 0.1f);
         if (chromAberr != tchromAberr)
         {
-            if (volume.profile.TryGet<ChromaticAberration>(out var component))
+            if (volume.profile.TryGet<ChromaticAberration>(out var chromaticAberration))
             {
-                component.active = true;
-                component.intensity.value = chromAberr;
+                chromaticAberration.active = true;
+                chromaticAberration.intensity.value = chromAberr;
             }
 
             if (Mathf.Abs(chromAberr - tchromAberr) < 0.01f)
@@ -423,11 +423,11 @@ public class MainVFX : Singleton<MainVFX>
         tLutContribution = Mathf.Lerp(tLutContribution, lutContribution, 0.05f);
         if (lutContribution != tLutContribution)
         {
-            if (volume.profile.TryGet<ColorLookup>(out var component2))
+            if (volume.profile.TryGet<ColorLookup>(out var colorLookup))
             {
-                component2.contribution.value = tLutContribution;
-                component2.contribution.overrideState = true;
-                component2.active = true;
+                colorLookup.contribution.value = tLutContribution;
+                colorLookup.contribution.overrideState = true;
+                colorLookup.active = true;
             }
 
             if (Mathf.Abs(lutContribution - tLutContribution) < 0.01f)
@@ -451,14 +451,14 @@ public class MainVFX : Singleton<MainVFX>
         // Input is a fraction, clamped to 0..1; Start passes the saved percentage divided by 100.
         print("BRIGHTNESS: " + amount.ToString());
         amount = Mathf.Clamp(amount, 0f, 1f);
-        if (volume.profile.TryGet<ColorAdjustments>(out var component))
+        if (volume.profile.TryGet<ColorAdjustments>(out var colorAdjustments))
         {
-            // Maps brightness 0..1 to post exposure -1.5..0. For example 0.5 gives num 0.75 and
+            // Maps brightness 0..1 to post exposure -1.5..0. For example 0.5 gives level 0.75 and
             // exposure -0.75; 1 leaves exposure at 0.
-            float num = 0.5f + amount * 0.5f;
-            component.postExposure.value = (0f - (1f - num)) * 3f;
-            component.postExposure.overrideState = true;
-            component.active = true;
+            float level = 0.5f + amount * 0.5f;
+            colorAdjustments.postExposure.value = (0f - (1f - level)) * 3f;
+            colorAdjustments.postExposure.overrideState = true;
+            colorAdjustments.active = true;
         }
     }
 
@@ -613,25 +613,25 @@ public class MainVFX : Singleton<MainVFX>
         }
 
         // Bird counts 3, 6 and 10 map to expansion ids 0, 1 and 2. Any other count shows nothing.
-        int num = -1;
+        int worldId = -1;
         if (birdCount == 3)
         {
-            num = 0;
+            worldId = 0;
         }
 
         if (birdCount == 6)
         {
-            num = 1;
+            worldId = 1;
         }
 
         if (birdCount == 10)
         {
-            num = 2;
+            worldId = 2;
         }
 
-        if (num != -1)
+        if (worldId != -1)
         {
-            PlayNotificationExpansionUnlock(num);
+            PlayNotificationExpansionUnlock(worldId);
         }
     }
 
@@ -675,12 +675,12 @@ public class MainVFX : Singleton<MainVFX>
         if (!(speedLines == null))
         {
             ParticleSystem.ShapeModule shape = speedLines.shape;
-            ParticleSystem.ShapeModule shape2 = speedLinesWhite.shape;
+            ParticleSystem.ShapeModule shapeWhite = speedLinesWhite.shape;
             Vector2 horizontalOffset = Singleton<MobileManager>.instance.GetHorizontalOffset();
             Vector2 verticalOffset = Singleton<MobileManager>.instance.GetVerticalOffset();
             // The spawn area is 80% of the horizontal offset's x and the vertical offset's y.
             shape.scale = new Vector2(horizontalOffset.x * 0.8f, verticalOffset.y * 0.8f);
-            shape2.scale = new Vector2(horizontalOffset.x * 0.8f, verticalOffset.y * 0.8f);
+            shapeWhite.scale = new Vector2(horizontalOffset.x * 0.8f, verticalOffset.y * 0.8f);
         }
     }
 
