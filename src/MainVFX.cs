@@ -456,7 +456,7 @@ public class MainVFX : Singleton<MainVFX>
             // Maps brightness 0..1 to post exposure -1.5..0. For example 0.5 gives level 0.75 and
             // exposure -0.75; 1 leaves exposure at 0.
             float level = 0.5f + amount * 0.5f;
-            colorAdjustments.postExposure.value = (0f - (1f - level)) * 3f;
+            colorAdjustments.postExposure.value = -(1f - level) * 3f;
             colorAdjustments.postExposure.overrideState = true;
             colorAdjustments.active = true;
         }
@@ -672,7 +672,7 @@ public class MainVFX : Singleton<MainVFX>
     {
         // Only speedLines is null-checked; speedLinesWhite is assumed to be assigned whenever
         // speedLines is.
-        if (!(speedLines == null))
+        if (speedLines != null)
         {
             ParticleSystem.ShapeModule shape = speedLines.shape;
             ParticleSystem.ShapeModule shapeWhite = speedLinesWhite.shape;
