@@ -415,7 +415,7 @@ public class GamepadCursorManager : Singleton<GamepadCursorManager>
 
             bool exit = false;
 
-            bool iAmBecomingABird = currentGrid is EchoGrid;
+            bool isEchoGrid = currentGrid is EchoGrid;
 
             // Walks one step at a time along dir until it leaves the gamepad bounds. Unlocked, it
             // stops at the first in-bounds cell, tile or empty. Locked in, it skips empty cells
@@ -434,7 +434,7 @@ public class GamepadCursorManager : Singleton<GamepadCursorManager>
 
                 print("IN BOUNDS");
                 GridObject target_tile;
-                if (iAmBecomingABird)
+                if (isEchoGrid)
                 {
                     target_tile = (currentGrid as EchoGrid).GetTileInPosEcho(target);
                 } else
@@ -471,7 +471,7 @@ public class GamepadCursorManager : Singleton<GamepadCursorManager>
 
             // On an EchoGrid the target is reset even when the position is unchanged, so a
             // locked-in press still sends its direction through ForceEchoDirection.
-            if (newPos != currentPosInGrid || iAmBecomingABird)
+            if (newPos != currentPosInGrid || isEchoGrid)
             {
                 currentPosInGrid = newPos;
                 SetNewTarget(target_go, dir);
@@ -651,14 +651,14 @@ public class GamepadCursorManager : Singleton<GamepadCursorManager>
 
     void SetNewTarget(GridObject newTarget, Vector2 dir)
     {
-        bool iAmBecomingABird = currentGrid is EchoGrid;
+        bool isEchoGrid = currentGrid is EchoGrid;
         previousGridTarget = currentGridTarget;
         currentGridTarget = newTarget;
         // Only a locked-in cursor clicks the tile it lands on, which is what adds letters to the
         // word while moving.
         if (this.tileCursorLockedIn && currentGridTarget != null)
         {
-            if (iAmBecomingABird)
+            if (isEchoGrid)
             {
                 // dir is cut to unit length and rounded, so ForceEchoDirection gets a step of -1,
                 // 0 or 1 on each axis.
