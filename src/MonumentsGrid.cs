@@ -164,18 +164,18 @@ public class MonumentsGrid : Grid
 
         print("SETUP PIECES");
 
-        var removeEmptyLines = new[] { "---\n" };
-        var removeEmptyLines2 = new[] { "%\n" };
+        var pieceSeparator = new[] { "---\n" };
+        var positionSeparator = new[] { "%\n" };
         // Pieces are separated by "---" lines. Each one can end with "%" followed by an "x/y"
         // start position given in cells; y points down.
-        string[] pieceStrings = monumentsPieces.Split(removeEmptyLines, System.StringSplitOptions.None);
+        string[] pieceStrings = monumentsPieces.Split(pieceSeparator, System.StringSplitOptions.None);
         piecesTransform.localPosition = new Vector2(-5, 3) * cellSize;
 
-        List<GamepadHotspot> list = new List<GamepadHotspot>();
+        List<GamepadHotspot> hotspots = new List<GamepadHotspot>();
 
         for (int i = 0; i < pieceStrings.Length; i++)
         {
-            string[] pieceStringAndPos = pieceStrings[i].Split(removeEmptyLines2, System.StringSplitOptions.None);
+            string[] pieceStringAndPos = pieceStrings[i].Split(positionSeparator, System.StringSplitOptions.None);
             GameObject piece = Instantiate(monumentPiece_prefab);
             piece.transform.SetParent(piecesTransform);
             piece.transform.localScale = Vector2.one;
@@ -199,14 +199,14 @@ public class MonumentsGrid : Grid
 
             piece.GetComponent<MonumentPiece>().Setup(this, pieceStringAndPos[0]);
             pieces.Add(piece.GetComponent<MonumentPiece>());
-            list.Add(piece.GetComponent<MonumentPiece>());
+            hotspots.Add(piece.GetComponent<MonumentPiece>());
 
             // -100 marks a piece that is not on the board. Every list here stays index-aligned
             // with pieces.
             pieceLocations.Add(new Vector2Int(-100, -100));
         }
 
-        piecesHotspotGroup.ForceHotspotList(list);
+        piecesHotspotGroup.ForceHotspotList(hotspots);
         foreach (MonumentPiece p in pieces)
         {
             p.Spawn();
