@@ -112,10 +112,10 @@ public class WorldIcon : MonoBehaviour
     /// The argument order is swapped: the first sprite is the grey one and the second the black
     /// one.
     /// </summary>
-    public void SetImages(Sprite spr1, Sprite spr2)
+    public void SetImages(Sprite greySprite, Sprite blackSprite)
     {
-        this.blackSprite = spr2;
-        this.greySprite = spr1;
+        this.blackSprite = blackSprite;
+        this.greySprite = greySprite;
     }
 
     public void SetInverted(bool inverted)
