@@ -64,7 +64,7 @@ public class WorldGrid : Grid
 
         // Numbered tiles get level numbers in reading order starting at 1, so the first "0" in the
         // text becomes tile "1", the next "2", and so on.
-        int widx = 1;
+        int nextLevelNumber = 1;
         // Layout text: line 0 is the width, line 1 the height, then one row per line; "-" is
         // empty, "#" a plain tile, "=" a special solution tile, "0" a level tile, and each "*"
         // after a character adds a protector to that tile.
@@ -106,8 +106,8 @@ public class WorldGrid : Grid
                     else if (data == "=") { data = ""; secretLetter = ""; special = true; solution = true; }
                     else if (data == "0")
                     {
-                        data = widx.ToString();
-                        widx++;
+                        data = nextLevelNumber.ToString();
+                        nextLevelNumber++;
                         numeric = true;
                     }
                     else { data = ""; }
