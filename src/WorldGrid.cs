@@ -243,9 +243,8 @@ public class WorldGrid : Grid
         if (clickedTiles.Count <= 0)
             return false;
 
-        string word = display.GetWord();
         // "X" is stripped before matching keywords, so it never takes part in a command word.
-        word = display.GetWord().Replace("X", "");
+        string word = display.GetWord().Replace("X", "");
         
         // A level opens only when no keyword matched and the first clicked tile is numbered; the
         // grid is then reset, so this click never counts toward a win.
