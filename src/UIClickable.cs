@@ -518,9 +518,9 @@ public class UIClickable : MonoBehaviour, GamepadHotspot {
         if (adaptColliderToText)
         {
             var size = GetComponent<TextMeshPro>().textBounds.size;
-            var left = new Vector2(size.x / 2, 0);
+            var halfWidth = new Vector2(size.x / 2, 0);
 
-            return transform.position + GetComponent<TextMeshPro>().textBounds.center + (Vector3)left;
+            return transform.position + GetComponent<TextMeshPro>().textBounds.center + (Vector3)halfWidth;
         }
 
         return transform.position;
