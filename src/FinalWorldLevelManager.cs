@@ -21,19 +21,19 @@ public class FinalWorldLevelManager : WorldLevelManager
 
     protected void SpawnFinalLevel()
     {
-        GameObject temp = Instantiate(levelPrefabEcho);
+        GameObject level = Instantiate(levelPrefabEcho);
         levelPosition.transform.localPosition = Vector3.zero;
-        temp.transform.parent = levelPosition;
-        temp.transform.localPosition = Vector2.zero;
+        level.transform.parent = levelPosition;
+        level.transform.localPosition = Vector2.zero;
 
         levelUI.transform.localPosition = Vector2.zero;
 
-        currentLevel = temp.GetComponent<Grid>();
+        currentLevel = level.GetComponent<Grid>();
 
         currentLevel.SetUI(levelUI);
 
         // The echo grid must get its tile pool before Setup runs.
-        temp.GetComponent<EchoGrid>().ConnectPool(echoTilePool);
+        level.GetComponent<EchoGrid>().ConnectPool(echoTilePool);
 
         currentLevel.Setup(levelId, worldId, false);
 
@@ -44,7 +44,7 @@ public class FinalWorldLevelManager : WorldLevelManager
         currentLevel.StartAnimation();
 
         // spawn ui
-        levelUI.transform.position = temp.transform.position;
+        levelUI.transform.position = level.transform.position;
 
         levelUI.setCurrentLevel(currentLevel, false);
 
