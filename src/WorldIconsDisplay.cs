@@ -40,8 +40,8 @@ public class WorldIconsDisplay : MonoBehaviour
         this.wm = wm;
         for (int i = 0; i < worlds.Count; i++)
         {
-            var c = Instantiate(worldIcon_prefab, iconsTransform);
-            var wi = c.GetComponent<WorldIcon>();
+            var iconObject = Instantiate(worldIcon_prefab, iconsTransform);
+            var wi = iconObject.GetComponent<WorldIcon>();
 
             wi.SetImages(worlds[i].worldIcon, worlds[i].worldIconCompleted);
             wi.SetupWorldIcon(this, worlds[i].getIndex());
