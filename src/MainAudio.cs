@@ -92,9 +92,9 @@ public class MainAudio : Singleton<MainAudio>
                 {
                     // A track released less than 30 seconds ago resumes where it was paused;
                     // otherwise it restarts. For example, released at t=100 and requested at t=120
-                    // gives r=20, so it resumes.
-                    float r = t - timeOfRelease[i];
-                    if (asMusicTracks[i].time > 0 && r < 30)
+                    // gives 20, so it resumes.
+                    float sinceRelease = t - timeOfRelease[i];
+                    if (asMusicTracks[i].time > 0 && sinceRelease < 30)
                     {
                         asMusicTracks[i].UnPause();
                     }
@@ -198,11 +198,11 @@ public class MainAudio : Singleton<MainAudio>
     public void DeactivateLowPass()
     {
         if (olkoFadeTween.IsActive()) { olkoFadeTween.Kill(); }
-        float a = 500f;
+        float startCutoff = 500f;
         // The fade starts from the current cutoff, so deactivating mid-activation does not jump.
         // It falls back to 500 if the parameter cannot be read.
-        float f; if (mixer.GetFloat("cutoffFreq", out f)) { a = f; }
-        olkoFadeTween = DOVirtual.Float(a, 22000f, 1f, (float v) =>
+        float cutoff; if (mixer.GetFloat("cutoffFreq", out cutoff)) { startCutoff = cutoff; }
+        olkoFadeTween = DOVirtual.Float(startCutoff, 22000f, 1f, (float v) =>
         {
             mixer.SetFloat("cutoffFreq", v);
         });
@@ -222,9 +222,9 @@ public class MainAudio : Singleton<MainAudio>
     public void DeactivateLowPassLokboy()
     {
         if (lokboyFadeTween.IsActive()) { lokboyFadeTween.Kill(); }
-        float a = 500f;
-        float f; if (mixer.GetFloat("cutoffFreqLokboy", out f)) { a = f; }
-        lokboyFadeTween = DOVirtual.Float(a, 22000f, 1f, (float v) =>
+        float startCutoff = 500f;
+        float cutoff; if (mixer.GetFloat("cutoffFreqLokboy", out cutoff)) { startCutoff = cutoff; }
+        lokboyFadeTween = DOVirtual.Float(startCutoff, 22000f, 1f, (float v) =>
         {
             mixer.SetFloat("cutoffFreqLokboy", v);
         });
