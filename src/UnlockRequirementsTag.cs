@@ -24,7 +24,7 @@ public class UnlockRequirementsTag : MonoBehaviour
             // Shows either the key or the bird icon, never both.
             spriteKey.enabled = !requiresBirds;
             spriteBird.enabled = requiresBirds;
-            text.text = numberRequired.ToString() ?? "";
+            text.text = numberRequired.ToString();
         }
     }
 }
