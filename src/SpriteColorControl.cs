@@ -47,7 +47,6 @@ public class SpriteColorControl : MonoBehaviour
     public void IgnoreDarkMode()
     {
 
-        var col = new Color(.1f, .1f, .1f, 1);
         this.enabled = false;
     }
 
