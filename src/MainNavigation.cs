@@ -288,7 +288,7 @@ public class MainNavigation : Singleton<MainNavigation>
                 daily.GetComponent<DailyMenu>().ExitLevel();
                 // Returns to the daily menu, not to the main menu, so a second back action is
                 // needed to leave.
-                MoveCameraToPos((Vector2)daily.transform.position, 0.5f);
+                MoveCameraToPos(daily.transform.position, 0.5f);
                 if(!silent)
                 {
                     Singleton<MainAudio>.instance.PlayWhoosh();
@@ -443,7 +443,7 @@ public class MainNavigation : Singleton<MainNavigation>
         // Completes any running move so it cannot pull the camera back away from the snapped
         // position, and its OnComplete still clears moving.
         cam.transform.DOKill(true);
-        cam.transform.position = new Vector3(pos.x, pos.y, -10); ;
+        cam.transform.position = new Vector3(pos.x, pos.y, -10);
     }
 
     public State GetState()
