@@ -448,8 +448,6 @@ public class World : MonoBehaviour
             asWood.Play();
         });
 
-        Vector2 center = (size - new Vector2(1, 1)) / 2.0f;
-
         foreach (Decor decor in decors)
         {
             decor.Spawn(this, bonusDelay);
