@@ -78,8 +78,7 @@ public class WorldLevelManager : MonoBehaviour
         }
         this.levelId = levelId;
         this.worldId = worldId;
-        bool level = SpawnLevel(worldId, levelId, go);
-        if(level){
+        if(SpawnLevel(worldId, levelId, go)){
             levelUI.Show();
             unlockedNext = false;
             return true;
