@@ -39,7 +39,7 @@ public class DecorationLokite : Decor
 
     float easeInOutSine(float x)
     {
-        return -(Mathf.Cos(3.1415927f * x) - 1) / 2f;
+        return -(Mathf.Cos(Mathf.PI * x) - 1) / 2f;
     }
 
     float easeInOutCubic(float x)
