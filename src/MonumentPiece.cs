@@ -17,10 +17,10 @@ public class MonumentPiece : MonoBehaviour, GamepadHotspot
     private bool locked;
     private Vector2 launchOffset;
 
-    public void Setup(MonumentsGrid grid, string s)
+    public void Setup(MonumentsGrid grid, string layout)
     {
         this.grid = grid;
-        string[] lines = s.Split('\n');
+        string[] lines = layout.Split('\n');
 
 
         for (int h=0; h<lines.Length; h++)
