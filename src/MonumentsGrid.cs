@@ -71,10 +71,10 @@ public class MonumentsGrid : Grid
     public override void SetupFromData(bool pixel = false, bool spawnPieces = true)
     {
         // Rows 0 and 1 hold width and height; the letter rows follow, top row first.
-        string[] grid = levelTilesData.Split('\n');
+        string[] lines = levelTilesData.Split('\n');
 
-        size.x = int.Parse(grid[0]);
-        size.y = int.Parse(grid[1]);
+        size.x = int.Parse(lines[0]);
+        size.y = int.Parse(lines[1]);
 
         slots = new GridSlot[size.x, size.y];
 
@@ -84,7 +84,7 @@ public class MonumentsGrid : Grid
             {
                 // The row index is flipped so slot y = 0 is the bottom text row. '#' and 'X' both
                 // mark monument slots, and 'X' also makes them fake.
-                string letter = grid[size.y - 1 - i + 2][j].ToString();
+                string letter = lines[size.y - 1 - i + 2][j].ToString();
 
                 GridSlot tile = Instantiate(gridTile_prefab).GetComponent<GridSlot>();
                 tile.transform.parent = slotsParent;
