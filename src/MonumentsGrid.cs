@@ -71,10 +71,10 @@ public class MonumentsGrid : Grid
     public override void SetupFromData(bool pixel = false, bool spawnPieces = true)
     {
         // Rows 0 and 1 hold width and height; the letter rows follow, top row first.
-        string[] grid = levelTilesData.Split('\n');
+        string[] lines = levelTilesData.Split('\n');
 
-        size.x = int.Parse(grid[0]);
-        size.y = int.Parse(grid[1]);
+        size.x = int.Parse(lines[0]);
+        size.y = int.Parse(lines[1]);
 
         slots = new GridSlot[size.x, size.y];
 
@@ -84,7 +84,7 @@ public class MonumentsGrid : Grid
             {
                 // The row index is flipped so slot y = 0 is the bottom text row. '#' and 'X' both
                 // mark monument slots, and 'X' also makes them fake.
-                string letter = grid[size.y - 1 - i + 2][j].ToString();
+                string letter = lines[size.y - 1 - i + 2][j].ToString();
 
                 GridSlot tile = Instantiate(gridTile_prefab).GetComponent<GridSlot>();
                 tile.transform.parent = slotsParent;
@@ -164,18 +164,18 @@ public class MonumentsGrid : Grid
 
         print("SETUP PIECES");
 
-        var removeEmptyLines = new[] { "---\n" };
-        var removeEmptyLines2 = new[] { "%\n" };
+        var pieceSeparator = new[] { "---\n" };
+        var positionSeparator = new[] { "%\n" };
         // Pieces are separated by "---" lines. Each one can end with "%" followed by an "x/y"
         // start position given in cells; y points down.
-        string[] pieceStrings = monumentsPieces.Split(removeEmptyLines, System.StringSplitOptions.None);
+        string[] pieceStrings = monumentsPieces.Split(pieceSeparator, System.StringSplitOptions.None);
         piecesTransform.localPosition = new Vector2(-5, 3) * cellSize;
 
-        List<GamepadHotspot> list = new List<GamepadHotspot>();
+        List<GamepadHotspot> hotspots = new List<GamepadHotspot>();
 
         for (int i = 0; i < pieceStrings.Length; i++)
         {
-            string[] pieceStringAndPos = pieceStrings[i].Split(removeEmptyLines2, System.StringSplitOptions.None);
+            string[] pieceStringAndPos = pieceStrings[i].Split(positionSeparator, System.StringSplitOptions.None);
             GameObject piece = Instantiate(monumentPiece_prefab);
             piece.transform.SetParent(piecesTransform);
             piece.transform.localScale = Vector2.one;
@@ -199,14 +199,14 @@ public class MonumentsGrid : Grid
 
             piece.GetComponent<MonumentPiece>().Setup(this, pieceStringAndPos[0]);
             pieces.Add(piece.GetComponent<MonumentPiece>());
-            list.Add(piece.GetComponent<MonumentPiece>());
+            hotspots.Add(piece.GetComponent<MonumentPiece>());
 
             // -100 marks a piece that is not on the board. Every list here stays index-aligned
             // with pieces.
             pieceLocations.Add(new Vector2Int(-100, -100));
         }
 
-        piecesHotspotGroup.ForceHotspotList(list);
+        piecesHotspotGroup.ForceHotspotList(hotspots);
         foreach (MonumentPiece p in pieces)
         {
             p.Spawn();
