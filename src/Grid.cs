@@ -146,11 +146,10 @@ public class Grid : MonoBehaviour
                 string letter = lines[gridPos.y + 2][gridPos.x+ addedPieces].ToString();
 
                 // '-' leaves the cell empty with no tile at all, '#' gives a tile with no letter,
-                // and '=' gives a letterless tile created blacked (protecc is passed as the
-                // blacked argument).
+                // and '=' gives a letterless tile created blacked.
                 if (letter != "-")
                 {
-                    bool protecc = false;
+                    bool blacked = false;
                     if (letter == "#")
                     {
                         letter = "";
@@ -158,10 +157,10 @@ public class Grid : MonoBehaviour
                     if(letter == "=")
                     {
                         letter = "";
-                        protecc = true;
+                        blacked = true;
                     }
 
-                    GridObject obj = spawnTile(pos, letter, protecc, pixel);
+                    GridObject obj = spawnTile(pos, letter, blacked, pixel);
 
                     // Every '*' right after a tile adds one protector to that tile; the length
                     // check stops at the end of the line, so a trailing '*' run is safe.
@@ -214,7 +213,7 @@ public class Grid : MonoBehaviour
                 // Blank lines inside the stored level text are collapsed, so every row sits on
                 // consecutive lines as CoroutineSetup expects. One pass only turns a run of three
                 // newlines into two.
-                levelTilesData = data.level.Replace("\n\n", "\n"); ;
+                levelTilesData = data.level.Replace("\n\n", "\n");
                 isSpecial = data.isSpecial;
 
                 levelData = data;

@@ -259,20 +259,20 @@ public class LOKSolver : MonoBehaviour
                 var s = new SolveStep();
                 s.word = "TA";
                 s.wordTiles = word;
-                var tilesToet = new List<int>();
+                var targetTiles = new List<int>();
                 foreach(var node2 in graph.nodes)
                 {
                     if (word.Contains(node2.index))
                     {
                         if (node2.letter == node.letter && node2.hp > 1)
-                            tilesToet.Add(node2.index);
+                            targetTiles.Add(node2.index);
                     }
                     else if (node2.letter == node.letter && node2.hp > 0)
                     {
-                        tilesToet.Add(node2.index);
+                        targetTiles.Add(node2.index);
                     }
                 }
-                s.targetTiles = tilesToet;
+                s.targetTiles = targetTiles;
                 outSteps.Add(s);
             }
         }
