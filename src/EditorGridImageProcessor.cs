@@ -179,7 +179,7 @@ public class EditorGridImageProcessor
           (byte)(intValue >> 24),
           (byte)(intValue >> 16),
           (byte)(intValue >> 8),
-          (byte)intValue }; ;
+          (byte)intValue };
 
         return intBytes;
     }
