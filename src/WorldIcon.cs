@@ -108,10 +108,6 @@ public class WorldIcon : MonoBehaviour
         feather.localScale = Vector3.zero;
     }
 
-    /// <summary>
-    /// The argument order is swapped: the first sprite is the grey one and the second the black
-    /// one.
-    /// </summary>
     public void SetImages(Sprite greySprite, Sprite blackSprite)
     {
         this.blackSprite = blackSprite;
