@@ -16,21 +16,21 @@ public class AudioSettings : MonoBehaviour
 
         // Init runs after the handlers are attached, so the saved volumes reach the mixer at
         // startup.
-        musicSlider.Init(Singleton<PersistenceSystem>.instance.settingsData.musicVolume);
-        sfxSlider.Init(Singleton<PersistenceSystem>.instance.settingsData.sfxVolume);
+        musicSlider.Init(PersistenceSystem.instance.settingsData.musicVolume);
+        sfxSlider.Init(PersistenceSystem.instance.settingsData.sfxVolume);
     }
 
     private void OnMusicSliderChanged(float value)
     {
         // Settings are stored on a 0-100 scale, while the audio system gets the 0-1 value.
-        Singleton<PersistenceSystem>.instance.UpdateMusicVolume(value * 100f);
-        Singleton<MainAudio>.instance.SetMusicVolume(value);
+        PersistenceSystem.instance.UpdateMusicVolume(value * 100f);
+        MainAudio.instance.SetMusicVolume(value);
     }
 
     private void OnSfxSliderChanged(float value)
     {
-        Singleton<PersistenceSystem>.instance.UpdateSfxVolume(value * 100f);
-        Singleton<MainAudio>.instance.SetSfxVolume(value);
+        PersistenceSystem.instance.UpdateSfxVolume(value * 100f);
+        MainAudio.instance.SetSfxVolume(value);
     }
 
 

@@ -14,6 +14,6 @@ public class BookMenu : MonoBehaviour
     public void visit()
     {
         gameObject.SetActive(true);
-        Singleton<GamepadCursorManager>.instance.SetHotspotGroup(gamepadHotspotGroup);
+        GamepadCursorManager.instance.SetHotspotGroup(gamepadHotspotGroup);
     }
 }

@@ -10,6 +10,6 @@ public class BuyButton : MonoBehaviour
     /// </summary>
     private void OnMouseDown()
     {
-        Singleton<ShopManager>.instance.BuyFullGame();
+        ShopManager.instance.BuyFullGame();
     }
 }

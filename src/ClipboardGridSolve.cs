@@ -30,7 +30,7 @@ public class ClipboardGridSolve : Grid
                 currentWord = "";
                 UpdateTextDisplay();
 
-                Singleton<MainAudio>.instance.PlayJingle();
+                MainAudio.instance.PlayJingle();
 
                 foreach (GridObject go in objects)
                 {

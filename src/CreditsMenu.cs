@@ -14,6 +14,6 @@ public class CreditsMenu : MonoBehaviour
     public void Visit()
     {
         gameObject.SetActive(true);
-        Singleton<GamepadCursorManager>.instance.SetHotspotGroup(gamepadHotspotGroup);
+        GamepadCursorManager.instance.SetHotspotGroup(gamepadHotspotGroup);
     }
 }

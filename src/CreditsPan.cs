@@ -61,10 +61,10 @@ public class CreditsPan : MonoBehaviour
             offset += pointer.y - lastPointer.y;
             lastPointer = pointer;
         }
-        else if (Singleton<GamepadCursorManager>.instance.usingController)
+        else if (GamepadCursorManager.instance.usingController)
         {
             // Pushing the stick down reads further down the credits, which moves them up.
-            offset -= Singleton<GamepadCursorManager>.instance.move2.y * stickSpeed * Time.deltaTime;
+            offset -= GamepadCursorManager.instance.move2.y * stickSpeed * Time.deltaTime;
         }
 
         offset = Mathf.Clamp(offset, 0, length);

@@ -292,7 +292,7 @@ public class CurrentWordDisplay : MonoBehaviour
 
             }
 
-            if (Singleton<MainVFX>.instance.IsDarkMode() && !showBackSquare)
+            if (MainVFX.instance.IsDarkMode() && !showBackSquare)
             {
                 psDark.Play();
             }
@@ -301,7 +301,7 @@ public class CurrentWordDisplay : MonoBehaviour
                 ps.Play();
             }
 
-            Singleton<MainVFX>.instance.PlaySpeedLines(true);
+            MainVFX.instance.PlaySpeedLines(true);
         }
         else
         {
@@ -355,7 +355,7 @@ public class CurrentWordDisplay : MonoBehaviour
         ps.Stop();
         psDark.Stop();
 
-        Singleton<MainVFX>.instance.PlaySpeedLines(false);
+        MainVFX.instance.PlaySpeedLines(false);
 
         foreach (Lokite lokite in lokites)
         {
@@ -434,7 +434,7 @@ public class CurrentWordDisplay : MonoBehaviour
     public void GrivaEffect()
     {
         asEffectNoise.Stop(0.4f);
-        Singleton<MainVFX>.instance.PlaySpeedLines(false);
+        MainVFX.instance.PlaySpeedLines(false);
         asEffect2.Stop();
     }
 
@@ -508,7 +508,7 @@ public class CurrentWordDisplay : MonoBehaviour
         questionTextPointer++;
         GoNextQuestion();
 
-        Singleton<AchievementManager>.instance.UnlockAchievementByName("?");
+        AchievementManager.instance.UnlockAchievementByName("?");
     }
 
     public int GetQuestionTargetIndex()

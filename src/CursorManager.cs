@@ -103,7 +103,7 @@ public class CursorManager : Singleton<CursorManager>
         }
 
         // With a controller, the mouse is not used to place the cursor.
-        if (Singleton<GamepadCursorManager>.instance.usingController) {
+        if (GamepadCursorManager.instance.usingController) {
             return;
         }
 
@@ -152,7 +152,7 @@ public class CursorManager : Singleton<CursorManager>
     }
 
     void FixedUpdate() {
-        if (Singleton<GamepadCursorManager>.instance.usingController) {
+        if (GamepadCursorManager.instance.usingController) {
             return;
         }
 
@@ -163,7 +163,7 @@ public class CursorManager : Singleton<CursorManager>
     }
 
     void LateUpdate() {
-        if (Singleton<GamepadCursorManager>.instance.usingController) {
+        if (GamepadCursorManager.instance.usingController) {
             return;
         }
 

@@ -47,20 +47,20 @@ public class CustomSlider : MonoBehaviour, GamepadHotspot
     void Update()
     {
         // Holding the gamepad click locks the cursor to the slider so the stick moves the handle.
-        if (selected && Singleton<GamepadCursorManager>.instance.click && !hold) {
+        if (selected && GamepadCursorManager.instance.click && !hold) {
             hold = true;
-            Singleton<GamepadCursorManager>.instance.Hold();
+            GamepadCursorManager.instance.Hold();
         }
 
-        if (selected && !Singleton<GamepadCursorManager>.instance.click && hold) {
+        if (selected && !GamepadCursorManager.instance.click && hold) {
             hold = false;
-            Singleton<GamepadCursorManager>.instance.Unhold();
+            GamepadCursorManager.instance.Unhold();
         }
 
 
-        if (selected && Singleton<GamepadCursorManager>.instance.usingController && hold) {
+        if (selected && GamepadCursorManager.instance.usingController && hold) {
             // Moves up to 5 local units per second at full stick.
-            float move = Singleton<GamepadCursorManager>.instance.move.x * Time.deltaTime * 5;
+            float move = GamepadCursorManager.instance.move.x * Time.deltaTime * 5;
             sliderHandle.localPosition = new Vector3(Mathf.Clamp(sliderHandle.localPosition.x + move, min, max), 0);
             onSliderChanged?.Invoke((sliderHandle.localPosition.x - min) / (max - min));
         }

@@ -13,12 +13,12 @@ public class CustomSliderHandle : MonoBehaviour
     private void OnMouseDown()
     {
 		// Ignored while a dialog is open.
-		if (Singleton<MainNavigation>.instance.dialogOpen) {
+		if (MainNavigation.instance.dialogOpen) {
 			return;
 		}
         grabbed = true;
 
-        Singleton<MainAudio>.instance.PlayClick();
+        MainAudio.instance.PlayClick();
     }
 
     void Update()
@@ -26,7 +26,7 @@ public class CustomSliderHandle : MonoBehaviour
         if (grabbed && !Input.GetMouseButton(0))
         {
             grabbed = false;
-            Singleton<MainAudio>.instance.PlayClick();
+            MainAudio.instance.PlayClick();
         }
 
         Vector2 mousePos = Camera.main.ScreenToWorldPoint(Input.mousePosition);

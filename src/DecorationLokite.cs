@@ -54,7 +54,7 @@ public class DecorationLokite : Decor
 
         DOVirtual.DelayedCall(delay + bonusDelay, 
         () => {
-            Singleton<MainAudio>.instance.PlayLokitePop();
+            MainAudio.instance.PlayLokitePop();
         });
     }
 

@@ -106,7 +106,7 @@ public class DisplayTextCharacter : MonoBehaviour
     /// </summary>
     void UpdateColor(bool force)
     {
-        bool light = !ignoreDarkMode && Singleton<MainVFX>.instance.IsDarkModeOrBlack();
+        bool light = !ignoreDarkMode && MainVFX.instance.IsDarkModeOrBlack();
         if (!force && light == lightLetter)
         {
             return;

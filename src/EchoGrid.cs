@@ -196,7 +196,7 @@ public class EchoGrid : Grid
     void StartAnimationAfterCoroutine()
     {
 
-        DOVirtual.DelayedCall(0.5f, ()=>Singleton<MainAudio>.instance.PlayWoodclick());
+        DOVirtual.DelayedCall(0.5f, ()=>MainAudio.instance.PlayWoodclick());
         float maxDelay = 0;
         foreach (GridObject obj in objects)
         {
@@ -213,7 +213,7 @@ public class EchoGrid : Grid
             obj.Spawn(delay);
         }
         // For a 4x4 grid this gives 16/2/20 - 0.75 = -0.35s, so the settle sound plays right away.
-        DOVirtual.DelayedCall((size.x*size.y) / 2f / 20f - 0.75f, () => Singleton<MainAudio>.instance.PlaySettle());
+        DOVirtual.DelayedCall((size.x*size.y) / 2f / 20f - 0.75f, () => MainAudio.instance.PlaySettle());
         spawnTween = DOVirtual.DelayedCall(1.5f, () => {
             spawned = true;
         });
@@ -424,8 +424,8 @@ public class EchoGrid : Grid
         onCompleteCallback?.Invoke();
         completed = true;
         DOVirtual.DelayedCall(0.75f, () => {
-            Singleton<MainAudio>.instance.PlayJingle();
-            Singleton<MainAudio>.instance.SwapMusicTrack(-1);
+            MainAudio.instance.PlayJingle();
+            MainAudio.instance.SwapMusicTrack(-1);
             foreach (GridObject obj in objects) {
                 obj.Wave();
                 // Letters eject starting 3s in, rippling outward from (1.5,1.5), the center of a
@@ -442,7 +442,7 @@ public class EchoGrid : Grid
             });
         });
         
-        Singleton<PersistenceSystem>.instance.setFinalLevelCompleted();
+        PersistenceSystem.instance.setFinalLevelCompleted();
     }
 
     public void ConnectPool(Transform echoTilePool)

@@ -17,7 +17,7 @@ public class EditorSlot : MonoBehaviour
     {
 
         // While a dialog is open, no clicks reach the grid.
-        if (Singleton<MainNavigation>.instance.dialogOpen)
+        if (MainNavigation.instance.dialogOpen)
         {
             return;
         }
@@ -60,7 +60,7 @@ public class EditorSlot : MonoBehaviour
     /// </summary>
     void OnMouseEnter()
     {
-        if (Singleton<MainNavigation>.instance.dialogOpen)
+        if (MainNavigation.instance.dialogOpen)
         {
             return;
         }
@@ -90,7 +90,7 @@ public class EditorSlot : MonoBehaviour
     {
         // Hover is not cleared while a dialog is open, so a slot left under the dialog stays
         // hovered when it closes.
-        if (Singleton<MainNavigation>.instance.dialogOpen)
+        if (MainNavigation.instance.dialogOpen)
         {
             return;
         }
@@ -192,7 +192,7 @@ public class EditorSlot : MonoBehaviour
                 gridObject.SetLetter("");
             }
             grid.HideSeal();
-            Singleton<MainAudio>.instance.PlayUndo();
+            MainAudio.instance.PlayUndo();
         }
     }
     void OnionRemove(bool isDrag = false)

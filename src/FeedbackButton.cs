@@ -35,7 +35,7 @@ public class FeedbackButton : MonoBehaviour
     {
         // Any language but English hides both sprites and blocks clicks; English restores all
         // four.
-        if(Singleton<Localization>.instance.getLanguage()!="en")
+        if(Localization.instance.getLanguage()!="en")
         {
             sr1.enabled = false;
             sr2.enabled = false;

@@ -8,12 +8,12 @@ public class FinalLevel : MonoBehaviour
     public void Visit()
     {
         wlm.StartFinalLevel();
-        Singleton<MainVFX>.instance.backButton.ForceBlack();
+        MainVFX.instance.backButton.ForceBlack();
     }
     public void Leave()
     {
         wlm.OnLevelClickExit();
-        Singleton<MainVFX>.instance.backButton.UnforceBlack();
+        MainVFX.instance.backButton.UnforceBlack();
         finalAnim.LeaveDecors();
     }
 
@@ -33,7 +33,7 @@ public class FinalLevel : MonoBehaviour
     public void Exit()
     {
         wlm.Leave();
-        Singleton<MainNavigation>.instance.OnClickExit(false, true, false);
+        MainNavigation.instance.OnClickExit(false, true, false);
     }
 
     public void ExitFinalAnim()

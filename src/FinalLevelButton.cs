@@ -52,7 +52,7 @@ public class FinalLevelButton : MonoBehaviour, GamepadHotspot
     {
         // With a controller in use, mouse hover is ignored so gamepad selection alone drives the
         // highlight.
-        if (Singleton<GamepadCursorManager>.instance.usingController)
+        if (GamepadCursorManager.instance.usingController)
         {
             return;
         }
@@ -67,7 +67,7 @@ public class FinalLevelButton : MonoBehaviour, GamepadHotspot
 
     private void OnMouseExit()
     {
-        if (Singleton<GamepadCursorManager>.instance.usingController)
+        if (GamepadCursorManager.instance.usingController)
         {
             return;
         }
@@ -82,15 +82,15 @@ public class FinalLevelButton : MonoBehaviour, GamepadHotspot
     private void OnMouseDown()
     {
         // Debug mode lets a locked button be clicked; a transition in progress always blocks it.
-        if (!accessible && !Singleton<PersistenceSystem>.instance.isDebugMode())
+        if (!accessible && !PersistenceSystem.instance.isDebugMode())
         {
             return;
         }
-        if (Singleton<MainNavigation>.instance.moving)
+        if (MainNavigation.instance.moving)
         {
             return;
         }
-        Singleton<MainNavigation>.instance.BigmapToFinalLevel();
+        MainNavigation.instance.BigmapToFinalLevel();
     }
 
     /// <summary>
@@ -101,10 +101,10 @@ public class FinalLevelButton : MonoBehaviour, GamepadHotspot
     {
         requirements.SetActive(false);
         accessible = false;
-        int birdCount = Singleton<PersistenceSystem>.instance.GetGameData().getBirdCount();
-        int keyCount = Singleton<PersistenceSystem>.instance.GetGameData().getKeyCount();
-        if (Singleton<PersistenceSystem>.instance.GetGameData().isFinalLevelUnlocked()) {
-            if (Singleton<PersistenceSystem>.instance.GetGameData().isFinalLevelCompleted()) {
+        int birdCount = PersistenceSystem.instance.GetGameData().getBirdCount();
+        int keyCount = PersistenceSystem.instance.GetGameData().getKeyCount();
+        if (PersistenceSystem.instance.GetGameData().isFinalLevelUnlocked()) {
+            if (PersistenceSystem.instance.GetGameData().isFinalLevelCompleted()) {
                 state = 2;
                 accessible = true;
             }
@@ -115,7 +115,7 @@ public class FinalLevelButton : MonoBehaviour, GamepadHotspot
         }
         else{
             state = 0;
-            if (Singleton<PersistenceSystem>.instance.GetGameData().areFinalLevelRequirementsVisible()) {
+            if (PersistenceSystem.instance.GetGameData().areFinalLevelRequirementsVisible()) {
                 requirements.SetActive(true);
             }
         }

@@ -273,7 +273,7 @@ public class GameData
     /// </summary>
     public bool isNextWorldUnlockable(int worldId)
     {
-        if (Singleton<PersistenceSystem>.instance.isDebugMode())
+        if (PersistenceSystem.instance.isDebugMode())
         {
             return true;
         }
@@ -282,7 +282,7 @@ public class GameData
         {
             // worldId is the world just finished, so 3 here guards unlocking world 4. This matches
             // index > 3 in isWorldUnlocked.
-            if (worldId >= 3 && !Singleton<ShopManager>.instance.IsGameUnlocked())
+            if (worldId >= 3 && !ShopManager.instance.IsGameUnlocked())
             {
                 return false;
             }    
@@ -299,12 +299,12 @@ public class GameData
             return true;
         }
 
-        return getLevelsCompletedForWorldCount(worldId) >= Singleton<LevelDatabase>.instance.getLevelsRequiredToUnlockNextWorld(worldId);
+        return getLevelsCompletedForWorldCount(worldId) >= LevelDatabase.instance.getLevelsRequiredToUnlockNextWorld(worldId);
     }
 
     public bool isWorldUnlocked(int index)
     {
-        if (Singleton<PersistenceSystem>.instance.isDebugMode())
+        if (PersistenceSystem.instance.isDebugMode())
         {
             return true;
         }
@@ -312,7 +312,7 @@ public class GameData
         // The paywall is checked before saveFileUnlocked, as in isNextWorldUnlockable.
         if (PersistenceSystem.MOBILE)
         {
-            if (index > 3 && !Singleton<ShopManager>.instance.IsGameUnlocked())
+            if (index > 3 && !ShopManager.instance.IsGameUnlocked())
             {
                 return false;
             }
@@ -390,14 +390,14 @@ public class GameData
     /// </summary>
     public bool isExpansionUnlocked(int index)
     {
-        if (Singleton<PersistenceSystem>.instance.isDebugMode())
+        if (PersistenceSystem.instance.isDebugMode())
         {
             return true;
         }
 
         if (PersistenceSystem.MOBILE)
         {
-            if (index > 0 && !Singleton<ShopManager>.instance.IsGameUnlocked())
+            if (index > 0 && !ShopManager.instance.IsGameUnlocked())
             {
                 return false;
             }
@@ -431,7 +431,7 @@ public class GameData
 
         if (PersistenceSystem.MOBILE)
         {
-            if(index > 0 && !Singleton<ShopManager>.instance.IsGameUnlocked())
+            if(index > 0 && !ShopManager.instance.IsGameUnlocked())
             {
                 Debug.Log("EXPANSION BLOCKED CAUSE UNPAID");
                 return false;
@@ -486,9 +486,9 @@ public class GameData
 
     public bool isWorldCompleted(int worldId)
     {
-        int levelCount = Singleton<LevelDatabase>.instance.getLevelCountForWorld(worldId);
+        int levelCount = LevelDatabase.instance.getLevelCountForWorld(worldId);
 
-        return Singleton<PersistenceSystem>.instance.GetGameData().getLevelsCompletedForWorldCount(worldId) >= levelCount;
+        return PersistenceSystem.instance.GetGameData().getLevelsCompletedForWorldCount(worldId) >= levelCount;
     }
 
     public bool isWorldBlacked(int index)

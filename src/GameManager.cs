@@ -23,7 +23,7 @@ public class GameManager : MonoBehaviour
         switch (state)
         {
             case State.BIGMAP:
-                Singleton<MainVFX>.instance.doCover(0.5f);
+                MainVFX.instance.doCover(0.5f);
                 break;
             case State.WORLDMAP:
                 MapToBigmap();
@@ -33,12 +33,12 @@ public class GameManager : MonoBehaviour
 
     public bool BigmapToMap(int index, bool expansion)
     {
-        Singleton<MainVFX>.instance.doCover(0.5f);
+        MainVFX.instance.doCover(0.5f);
         // The camera jumps only after the 0.5 second cover has fully hidden the screen, then
         // uncovers.
         DOVirtual.DelayedCall(0.5f, () => {
             MoveCameraToPosInstant(worldMap.transform.position);
-            Singleton<MainVFX>.instance.doUncover(0.5f);
+            MainVFX.instance.doUncover(0.5f);
         });
         bigMap.FadeOut(index, expansion);
         worldMap.SetCurrentWorld(index, expansion);
@@ -48,10 +48,10 @@ public class GameManager : MonoBehaviour
     }
     public bool MapToBigmap()
     {
-        Singleton<MainVFX>.instance.doCover(0.5f);
+        MainVFX.instance.doCover(0.5f);
         DOVirtual.DelayedCall(0.5f, () => {
             MoveCameraToPosInstant(bigMap.transform.position);
-            Singleton<MainVFX>.instance.doUncover(0.5f);
+            MainVFX.instance.doUncover(0.5f);
             bigMap.FadeIn(worldMap.getCurrentWorldIndex(), false);
         });
         // Buttons refresh right away while the cover plays, so they are current when the big map

@@ -182,7 +182,7 @@ public class GamepadCursorManager : Singleton<GamepadCursorManager>
 
         // The cursor fades in and takes input only while the grid cursor is shown, navigation is
         // still, clickables are allowed and no notification is open.
-        bool enableManually = usingController && gridCursorVisible && !Singleton<MainNavigation>.instance.moving && Singleton<MainNavigation>.instance.CanUseClickables() && !Singleton<MainVFX>.instance.IsNotificationOpen();
+        bool enableManually = usingController && gridCursorVisible && !MainNavigation.instance.moving && MainNavigation.instance.CanUseClickables() && !MainVFX.instance.IsNotificationOpen();
 
         if (enableManually && gamepadMode == GAMEPADMODE.GRID)
         {
@@ -302,7 +302,7 @@ public class GamepadCursorManager : Singleton<GamepadCursorManager>
     void MoveInGrid(Vector2 offset)
     {
         if (!gridCursorVisible) return;
-        bool ok = usingController && gridCursorVisible && !Singleton<MainNavigation>.instance.moving && Singleton<MainNavigation>.instance.CanUseClickables();
+        bool ok = usingController && gridCursorVisible && !MainNavigation.instance.moving && MainNavigation.instance.CanUseClickables();
         if (!ok) return;
 
         if(Mathf.Abs(move.x) < 0.1f && Mathf.Abs(move.y) < 0.1f)
@@ -388,7 +388,7 @@ public class GamepadCursorManager : Singleton<GamepadCursorManager>
     void MoveCursor(Vector2Int dir)
     {
         if (held) return;
-        bool ok = usingController && gridCursorVisible && !Singleton<MainNavigation>.instance.moving && Singleton<MainNavigation>.instance.CanUseClickables();
+        bool ok = usingController && gridCursorVisible && !MainNavigation.instance.moving && MainNavigation.instance.CanUseClickables();
         if (!ok) return;
             if (awaitingInput()) return;
             Vector2Int forcedDirection;
@@ -493,7 +493,7 @@ public class GamepadCursorManager : Singleton<GamepadCursorManager>
     void MoveCursorAnalog(Vector2 dir)
     {
         if (held) return;
-        bool ok = usingController && !Singleton<MainNavigation>.instance.moving && Singleton<MainNavigation>.instance.CanUseClickables();
+        bool ok = usingController && !MainNavigation.instance.moving && MainNavigation.instance.CanUseClickables();
         if (!ok) return;
         if (awaitingInput()) return;
         if (gamepadMode == GAMEPADMODE.HOTSPOTS)
@@ -526,7 +526,7 @@ public class GamepadCursorManager : Singleton<GamepadCursorManager>
         {
             if (awaitingInput())
             {
-                Singleton<MainVFX>.instance.CloseNotification();
+                MainVFX.instance.CloseNotification();
                 return;
             }
             else
@@ -613,11 +613,11 @@ public class GamepadCursorManager : Singleton<GamepadCursorManager>
         // are tried only when the grid had nothing to undo.
         if(currentGrid != null && gridCursorVisible == true && currentGrid.Undo())
         {
-            Singleton<MainAudio>.instance.PlayUndo();
+            MainAudio.instance.PlayUndo();
             return;
         }
 
-        if(Singleton<MainNavigation>.instance.GetState() == MainNavigation.State.DAILY && Singleton<MainNavigation>.instance.CloseLeaderboard())
+        if(MainNavigation.instance.GetState() == MainNavigation.State.DAILY && MainNavigation.instance.CloseLeaderboard())
         {
             return;
         }
@@ -635,12 +635,12 @@ public class GamepadCursorManager : Singleton<GamepadCursorManager>
             return;
         }
 
-        if (Singleton<MainNavigation>.instance.megadisabled) return;
+        if (MainNavigation.instance.megadisabled) return;
 
         if (awaitingInput()) return;
         if (currentGrid != null && currentGrid.ResetLevel(false, false, true))
         {
-            Singleton<MainAudio>.instance.PlayReset();
+            MainAudio.instance.PlayReset();
         }
     }
 
@@ -777,15 +777,15 @@ public class GamepadCursorManager : Singleton<GamepadCursorManager>
         if (awaitingInput()) return;
         // Outside movement, and with navigation enabled, Back is an ordinary exit; the GRIVAEFFECT
         // exit runs only when that one can't.
-        if (!Singleton<MainNavigation>.instance.moving && !Singleton<MainNavigation>.instance.disabled)
+        if (!MainNavigation.instance.moving && !MainNavigation.instance.disabled)
         {
-            Singleton<MainNavigation>.instance.OnClickExit(true);
+            MainNavigation.instance.OnClickExit(true);
             return;
         }
 
-        if(Singleton<MainNavigation>.instance.GetState() == MainNavigation.State.GRIVAEFFECT)
+        if(MainNavigation.instance.GetState() == MainNavigation.State.GRIVAEFFECT)
         {
-            Singleton<MainNavigation>.instance.OnClickExit(true, true, true);
+            MainNavigation.instance.OnClickExit(true, true, true);
             return;
         }
     }
@@ -822,19 +822,19 @@ public class GamepadCursorManager : Singleton<GamepadCursorManager>
         if (awaitingInput()) return;
         // Outside the world map the same button opens the dictionary in a level or the final
         // level, and the leaderboard in daily.
-        if (Singleton<MainNavigation>.instance.GetState() == MainNavigation.State.WORLDMAP)
+        if (MainNavigation.instance.GetState() == MainNavigation.State.WORLDMAP)
         {
-            Singleton<MainNavigation>.instance.worldMap.OnClickNext();
+            MainNavigation.instance.worldMap.OnClickNext();
         }
-        if (Singleton<MainNavigation>.instance.GetState() == MainNavigation.State.LEVEL)
+        if (MainNavigation.instance.GetState() == MainNavigation.State.LEVEL)
         {
             currentGrid.GetUI().OnClickDictionaryButton();
         }
-        if (Singleton<MainNavigation>.instance.GetState() == MainNavigation.State.DAILY)
+        if (MainNavigation.instance.GetState() == MainNavigation.State.DAILY)
         {
-            Singleton<MainNavigation>.instance.DailyClickLeaderboard();
+            MainNavigation.instance.DailyClickLeaderboard();
         }
-        if (Singleton<MainNavigation>.instance.GetState() == MainNavigation.State.FINAL_LEVEL)
+        if (MainNavigation.instance.GetState() == MainNavigation.State.FINAL_LEVEL)
         {
             currentGrid.GetUI().OnClickDictionaryButton();
         }
@@ -850,15 +850,15 @@ public class GamepadCursorManager : Singleton<GamepadCursorManager>
         }
 
         if (awaitingInput()) return;
-        if (Singleton<MainNavigation>.instance.GetState() == MainNavigation.State.WORLDMAP)
+        if (MainNavigation.instance.GetState() == MainNavigation.State.WORLDMAP)
         {
-            Singleton<MainNavigation>.instance.worldMap.OnClickLeft();
+            MainNavigation.instance.worldMap.OnClickLeft();
         }
-        if (Singleton<MainNavigation>.instance.GetState() == MainNavigation.State.LEVEL)
+        if (MainNavigation.instance.GetState() == MainNavigation.State.LEVEL)
         {
             currentGrid.GetUI().OnClickHintButton();
         }
-        if (Singleton<MainNavigation>.instance.GetState() == MainNavigation.State.FINAL_LEVEL)
+        if (MainNavigation.instance.GetState() == MainNavigation.State.FINAL_LEVEL)
         {
             currentGrid.GetUI().OnClickHintButton();
         }
@@ -972,11 +972,11 @@ public class GamepadCursorManager : Singleton<GamepadCursorManager>
         }
 
         if (awaitingInput()) return;
-        if (Singleton<MainNavigation>.instance.GetState() == MainNavigation.State.LEVEL)
+        if (MainNavigation.instance.GetState() == MainNavigation.State.LEVEL)
         {
             currentGrid.GetUI().OnClickNextHintButton();
         }
-        if (Singleton<MainNavigation>.instance.GetState() == MainNavigation.State.FINAL_LEVEL)
+        if (MainNavigation.instance.GetState() == MainNavigation.State.FINAL_LEVEL)
         {
             currentGrid.GetUI().OnClickNextHintButton();
         }
@@ -1043,7 +1043,7 @@ public class GamepadCursorManager : Singleton<GamepadCursorManager>
 
     bool awaitingInput()
     {
-        return Singleton<MainVFX>.instance.IsNotificationOpen();
+        return MainVFX.instance.IsNotificationOpen();
     }
 
     void releaseLockIn()

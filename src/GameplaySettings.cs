@@ -40,11 +40,11 @@ public class GameplaySettings : MonoBehaviour
 
     private void Start()
     {
-        if (Singleton<PersistenceSystem>.instance.settingsData.noKeyboard) noKeyboardSprite.sprite = toggleOn;
+        if (PersistenceSystem.instance.settingsData.noKeyboard) noKeyboardSprite.sprite = toggleOn;
         else noKeyboardSprite.sprite = toggleOff;
 
         // Both battery sprites always show the same state, one for each battery section.
-        if (Singleton<PersistenceSystem>.instance.settingsData.batterySaveMode)
+        if (PersistenceSystem.instance.settingsData.batterySaveMode)
         {
             batterySaveSprite1.sprite = toggleOn;
             batterySaveSprite2.sprite = toggleOn;
@@ -71,7 +71,7 @@ public class GameplaySettings : MonoBehaviour
         {
             if (PersistenceSystem.MOBILE)
             {
-                if (Singleton<ShopManager>.instance.IsGameUnlocked())
+                if (ShopManager.instance.IsGameUnlocked())
                 {
                     ifPurchased.SetActive(true);
                     ifNotPurchased.SetActive(false);
@@ -98,15 +98,15 @@ public class GameplaySettings : MonoBehaviour
     /// </summary>
     public void OnClickUnlockEverything()
     {
-        if (Singleton<PersistenceSystem>.instance.GetGameData().getSavefileUnlocked())
+        if (PersistenceSystem.instance.GetGameData().getSavefileUnlocked())
         {
             alreadyUnlockedPopup.SetActive(true);
-            Singleton<MainNavigation>.instance.dialogOpen = true;
+            MainNavigation.instance.dialogOpen = true;
         }
         else
         {
             unlockEverythingPopup.SetActive(true);
-            Singleton<MainNavigation>.instance.dialogOpen = true;
+            MainNavigation.instance.dialogOpen = true;
         }
     }
 
@@ -117,8 +117,8 @@ public class GameplaySettings : MonoBehaviour
     public void ConfirmUnlockEverything()
     {
         unlockEverythingPopup.SetActive(false);
-        Singleton<MainNavigation>.instance.dialogOpen = false;
-        Singleton<PersistenceSystem>.instance.setSavefileUnlocked();
+        MainNavigation.instance.dialogOpen = false;
+        PersistenceSystem.instance.setSavefileUnlocked();
         cancelButton.UnhoverInstant();
         confirmButton.UnhoverInstant();
     }
@@ -130,7 +130,7 @@ public class GameplaySettings : MonoBehaviour
     {
         unlockEverythingPopup.SetActive(false);
         alreadyUnlockedPopup.SetActive(false);
-        Singleton<MainNavigation>.instance.dialogOpen = false;
+        MainNavigation.instance.dialogOpen = false;
         cancelButton.UnhoverInstant();
         confirmButton.UnhoverInstant();
         alreadyUnlockedCancelButton.UnhoverInstant();
@@ -143,7 +143,7 @@ public class GameplaySettings : MonoBehaviour
     {
         if (PersistenceSystem.MOBILE)
         {
-            if (Singleton<ShopManager>.instance.IsGameUnlocked())
+            if (ShopManager.instance.IsGameUnlocked())
             {
                 ifPurchased.SetActive(true);
                 ifNotPurchased.SetActive(false);
@@ -161,15 +161,15 @@ public class GameplaySettings : MonoBehaviour
     /// </summary>
     public void OnToggleNoKeyboard()
     {
-        Singleton<PersistenceSystem>.instance.ToggleNoKeyboard();
-        if (Singleton<PersistenceSystem>.instance.settingsData.noKeyboard) noKeyboardSprite.sprite = toggleOn;
+        PersistenceSystem.instance.ToggleNoKeyboard();
+        if (PersistenceSystem.instance.settingsData.noKeyboard) noKeyboardSprite.sprite = toggleOn;
         else noKeyboardSprite.sprite = toggleOff;
     }
 
     public void OnToggleBatterySave()
     {
-        Singleton<PersistenceSystem>.instance.ToggleBatterySave();
-        if (Singleton<PersistenceSystem>.instance.settingsData.batterySaveMode)
+        PersistenceSystem.instance.ToggleBatterySave();
+        if (PersistenceSystem.instance.settingsData.batterySaveMode)
         {
             batterySaveSprite1.sprite = toggleOn;
             batterySaveSprite2.sprite = toggleOn;
@@ -183,6 +183,6 @@ public class GameplaySettings : MonoBehaviour
 
     public void OnRestorePurchase()
     {
-        Singleton<ShopManager>.instance.RestorePurchase();
+        ShopManager.instance.RestorePurchase();
     }
 }

@@ -37,29 +37,29 @@ public class GraphicsOption : MonoBehaviour, GamepadHotspot
     /// </summary>
     private void OnMouseDown()
     {
-        if (Singleton<MainNavigation>.instance.dialogOpen) return;
+        if (MainNavigation.instance.dialogOpen) return;
         print("click option");
         if (isDisplayMode)
         {
-            if (Singleton<PersistenceSystem>.instance.settingsData.graphicsDisplayMode != graphicsOption)
+            if (PersistenceSystem.instance.settingsData.graphicsDisplayMode != graphicsOption)
             {
-                Singleton<PersistenceSystem>.instance.UpdateDisplayMode(graphicsOption);
-                Singleton<MainAudio>.instance.PlayClick();
+                PersistenceSystem.instance.UpdateDisplayMode(graphicsOption);
+                MainAudio.instance.PlayClick();
             }
         }
         else
         {
-            if (Singleton<PersistenceSystem>.instance.settingsData.graphicsResolution != graphicsOption)
+            if (PersistenceSystem.instance.settingsData.graphicsResolution != graphicsOption)
             {
-                Singleton<PersistenceSystem>.instance.UpdateResolution(graphicsOption);
-                Singleton<MainAudio>.instance.PlayClick();
+                PersistenceSystem.instance.UpdateResolution(graphicsOption);
+                MainAudio.instance.PlayClick();
             }
         }
     }
 
     private void OnMouseEnter()
     {
-        if (Singleton<MainNavigation>.instance.dialogOpen) return;
+        if (MainNavigation.instance.dialogOpen) return;
         wavyText.ActivateWave();
     }
 
@@ -74,10 +74,10 @@ public class GraphicsOption : MonoBehaviour, GamepadHotspot
     /// </summary>
     private void OnGraphicsChanged()
     {
-        print("THIS: " + graphicsOption + " CURRENT: " + Singleton<PersistenceSystem>.instance.settingsData.graphicsDisplayMode);
+        print("THIS: " + graphicsOption + " CURRENT: " + PersistenceSystem.instance.settingsData.graphicsDisplayMode);
         if (isDisplayMode)
         {
-            if (Singleton<PersistenceSystem>.instance.settingsData.graphicsDisplayMode == graphicsOption)
+            if (PersistenceSystem.instance.settingsData.graphicsDisplayMode == graphicsOption)
             {
                 tmp.color = new Color(tmp.color.r, tmp.color.g, tmp.color.b, 1f);
                 wavyText.ForceUpdate();

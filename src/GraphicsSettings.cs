@@ -5,7 +5,7 @@ public class GraphicsSettings : MonoBehaviour
     public CustomSlider slider;
     private void Start()
     {
-        slider.Init(Singleton<PersistenceSystem>.instance.settingsData.brightness);
+        slider.Init(PersistenceSystem.instance.settingsData.brightness);
         slider.onSliderChanged += OnBrightnessSliderChanged;
     }
 
@@ -15,8 +15,8 @@ public class GraphicsSettings : MonoBehaviour
     /// </summary>
     private void OnBrightnessSliderChanged(float value)
     {
-        Singleton<PersistenceSystem>.instance.UpdateBrightness (value * 100f);
-        Singleton<MainVFX>.instance.setBrightness(value);
+        PersistenceSystem.instance.UpdateBrightness (value * 100f);
+        MainVFX.instance.setBrightness(value);
     }
 
     /// <summary>
@@ -25,7 +25,7 @@ public class GraphicsSettings : MonoBehaviour
     /// </summary>
     public void ToggleDarkMode()
     {
-        Singleton<MainVFX>.instance.ToggleDarkMode();
-        Singleton<PersistenceSystem>.instance.SetDarkMode(Singleton<MainVFX>.instance.IsDarkMode());
+        MainVFX.instance.ToggleDarkMode();
+        PersistenceSystem.instance.SetDarkMode(MainVFX.instance.IsDarkMode());
     }
 }

@@ -235,7 +235,7 @@ public class Grid : MonoBehaviour
 
         if(worldId == 1 && levelId == 1)
         {
-            Singleton<PersistenceSystem>.instance.setDictionaryDiscovered();
+            PersistenceSystem.instance.setDictionaryDiscovered();
         }
     }
 
@@ -1988,7 +1988,7 @@ public class Grid : MonoBehaviour
         {
             return false;
         }
-        if (PersistenceSystem.DEMO && requiresNewsletter && !Singleton<PersistenceSystem>.instance.GetNewsletterDone())
+        if (PersistenceSystem.DEMO && requiresNewsletter && !PersistenceSystem.instance.GetNewsletterDone())
         {
             return false;
         }
@@ -2348,8 +2348,8 @@ public class Grid : MonoBehaviour
         Destroy(gameObject);
         if(worldId == 8)
         {
-            Singleton<PersistenceSystem>.instance.setLevelCompleted(8, 0);
-            Singleton<PersistenceSystem>.instance.setWorldBlacked(8);
+            PersistenceSystem.instance.setLevelCompleted(8, 0);
+            PersistenceSystem.instance.setWorldBlacked(8);
         }
     }
 

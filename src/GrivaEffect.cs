@@ -81,13 +81,13 @@ public class GrivaEffect : MonoBehaviour
             mobileSkipCredits.SetActive(false);
         }
 
-        Singleton<GamepadCursorManager>.instance.onClickCallback += onClick;
+        GamepadCursorManager.instance.onClickCallback += onClick;
     }
 
     void OnDestroy()
     {
         // Subscribed in Awake, so released here once the effect is gone.
-        Singleton<GamepadCursorManager>.instance.onClickCallback -= onClick;
+        GamepadCursorManager.instance.onClickCallback -= onClick;
     }
 
     void Start()
@@ -98,7 +98,7 @@ public class GrivaEffect : MonoBehaviour
         videoPlayer.gameObject.SetActive(true);
         videoPlayer.Prepare();
 
-        Singleton<MainVFX>.instance.HideBackButton();
+        MainVFX.instance.HideBackButton();
 
         // Clears the shared render texture so the first video frame does not show whatever was
         // last drawn into it.
@@ -107,7 +107,7 @@ public class GrivaEffect : MonoBehaviour
         tmpSkipController.alpha = 0;
         tmpSkipPC.alpha = 0f;
 
-        if (Singleton<GamepadCursorManager>.instance.usingController)
+        if (GamepadCursorManager.instance.usingController)
         {
             tmpSkip = tmpSkipController;
         }
@@ -143,7 +143,7 @@ public class GrivaEffect : MonoBehaviour
         videoPlayer.Play();
         outroAS.Play();
         videoPlaying = true;
-        Singleton<MainVFX>.instance.ending = true;
+        MainVFX.instance.ending = true;
 
         if (PersistenceSystem.MOBILE)
         {
@@ -178,14 +178,14 @@ public class GrivaEffect : MonoBehaviour
     {
         this.sourceGrid = sourceGrid;
 
-        Singleton<MainNavigation>.instance.Disable();
+        MainNavigation.instance.Disable();
 
-        Singleton<MainNavigation>.instance.MegaDisable();
+        MainNavigation.instance.MegaDisable();
 
         // Shoot is the entry point; it must run before Start because Start reads sourceGrid.
-        Singleton<MainNavigation>.instance.GoGrivaEffect();
+        MainNavigation.instance.GoGrivaEffect();
 
-        Singleton<MainAudio>.instance.SwapMusicTrack(-1);
+        MainAudio.instance.SwapMusicTrack(-1);
 
         tear.transform.position = pos;
 
@@ -201,7 +201,7 @@ public class GrivaEffect : MonoBehaviour
         screenPosA.x = (screenPosA.x / Screen.width) - 0.5f;
         screenPosA.y = (screenPosA.y / Screen.height) - 0.5f;
 
-        Singleton<MainVFX>.instance.PlayWave(2f, 1f, screenPosA.x, screenPosA.y);
+        MainVFX.instance.PlayWave(2f, 1f, screenPosA.x, screenPosA.y);
 
         // Projectiles fire at 5s and the circle expands from 7s to 9s; ClearProjectiles at 9s
         // removes them, so the splash phase lasts about 4s.
@@ -235,14 +235,14 @@ public class GrivaEffect : MonoBehaviour
     {
         creditsRoll = true;
 
-        Singleton<MainNavigation>.instance.moving = false;
+        MainNavigation.instance.moving = false;
 
         // The source grid is only demolished once the credits start, keeping it under the splashes
         // until then.
         sourceGrid.Demolish();
 
-        Singleton<MainAudio>.instance.DeactivateLowPass();
-        Singleton<MainAudio>.instance.SwapMusicTrack(15);
+        MainAudio.instance.DeactivateLowPass();
+        MainAudio.instance.SwapMusicTrack(15);
 
         if (PersistenceSystem.MOBILE)
         {
@@ -286,11 +286,11 @@ public class GrivaEffect : MonoBehaviour
 
     public void OnClickThanks()
     {
-        Singleton<MainAudio>.instance.SwapMusicTrack(-1);
+        MainAudio.instance.SwapMusicTrack(-1);
 
         // If world 8's reward is already found, the bonus grid is skipped and the exit sequence
         // runs at once.
-        if (Singleton<PersistenceSystem>.instance.GetGameData().isOlkoFound(8))
+        if (PersistenceSystem.instance.GetGameData().isOlkoFound(8))
         {
             thanksButton.Hide();
             thanksButton.GetComponent<TextMeshPro>().DOFade(0f, 0.5f);
@@ -319,7 +319,7 @@ public class GrivaEffect : MonoBehaviour
             olkoGrid.SetWorld(8);
 
             // Input returns one second after the grid appears, once its start animation has begun.
-            DOVirtual.DelayedCall(1f, () => { Singleton<MainNavigation>.instance.Reenable(); Singleton<GamepadCursorManager>.instance.SetGrid(olkoGrid); }, true);
+            DOVirtual.DelayedCall(1f, () => { MainNavigation.instance.Reenable(); GamepadCursorManager.instance.SetGrid(olkoGrid); }, true);
 
         }, true);
     }
@@ -342,24 +342,24 @@ public class GrivaEffect : MonoBehaviour
         overlay.DOFade(1f, 0.5f).SetDelay(2.5f).OnComplete(
             () =>
             {
-                Singleton<MainNavigation>.instance.GrivaToBigmap();
+                MainNavigation.instance.GrivaToBigmap();
                 Destroy(circle.gameObject);
                 Destroy(tear.gameObject);
                 Destroy(creditsPan.gameObject);
 
-                Singleton<MainVFX>.instance.ending = false;
-                Singleton<MainVFX>.instance.ShowBack();
+                MainVFX.instance.ending = false;
+                MainVFX.instance.ShowBack();
 
                 DOVirtual.DelayedCall(3f, () =>
                 {
-                    Singleton<MainAudio>.instance.SwapMusicTrack(0);
+                    MainAudio.instance.SwapMusicTrack(0);
 
                     overlay.DOFade(0f, 2f).OnComplete(() =>
                     {
                         // Destroying this object also ends its Update, which would otherwise keep
                         // moving the overlay.
                         Destroy(gameObject);
-                        Singleton<MainNavigation>.instance.Reenable();
+                        MainNavigation.instance.Reenable();
                     });
                 }, true);
             }

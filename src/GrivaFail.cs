@@ -13,11 +13,11 @@ public class GrivaFail : MonoBehaviour
     public void Shoot(Vector2 pos, Grid sourceGrid)
     {
 
-        Singleton<MainNavigation>.instance.Disable();
+        MainNavigation.instance.Disable();
 
-        track = Singleton<MainAudio>.instance.getCurrentMusicTrack();
+        track = MainAudio.instance.getCurrentMusicTrack();
 
-        Singleton<MainAudio>.instance.SwapMusicTrack(-1);
+        MainAudio.instance.SwapMusicTrack(-1);
 
         tear.transform.position = pos;
 
@@ -30,11 +30,11 @@ public class GrivaFail : MonoBehaviour
         screenPosA.x = (screenPosA.x / Screen.width) - 0.5f;
         screenPosA.y = (screenPosA.y / Screen.height) - 0.5f;
 
-        Singleton<MainVFX>.instance.PlayWave(1f, 0.5f, screenPosA.x, screenPosA.y);
+        MainVFX.instance.PlayWave(1f, 0.5f, screenPosA.x, screenPosA.y);
 
         grivaFailAS.Play();
 
-        Singleton<MainAudio>.instance.DeactivateLowPass();
+        MainAudio.instance.DeactivateLowPass();
     }
 
     /// <summary>
@@ -42,14 +42,14 @@ public class GrivaFail : MonoBehaviour
     /// </summary>
     public void GrivaFailEnd()
     {
-        Singleton<MainAudio>.instance.SwapMusicTrack(track);
-        Singleton<MainAudio>.instance.DeactivateLowPass();
+        MainAudio.instance.SwapMusicTrack(track);
+        MainAudio.instance.DeactivateLowPass();
         Destroy(gameObject);
 
-        Singleton<MainAudio>.instance.PlayReset();
+        MainAudio.instance.PlayReset();
 
-        Singleton<MainNavigation>.instance.Reenable();
-        Singleton<MainNavigation>.instance.GetCurrentLevel().Undo(false);
+        MainNavigation.instance.Reenable();
+        MainNavigation.instance.GetCurrentLevel().Undo(false);
     }
 
     public void InvertedWave()
@@ -60,6 +60,6 @@ public class GrivaFail : MonoBehaviour
         screenPosA.y = (screenPosA.y / Screen.height) - 0.5f;
 
         // Uses the same centred coordinates as Shoot so the inverted wave starts at the tear.
-        Singleton<MainVFX>.instance.PlayWaveInverted(1f, 0.5f, screenPosA.x, screenPosA.y);
+        MainVFX.instance.PlayWaveInverted(1f, 0.5f, screenPosA.x, screenPosA.y);
     }
 }

@@ -20,7 +20,7 @@ public class HoverJuice : MonoBehaviour
     {
         // Grows to 1.2 times the starting scale only while hovered, not navigating and usable;
         // otherwise eases back.
-        if(hovered && (Singleton<MainNavigation>.instance.moving == false) && clickable.IsUsable())
+        if(hovered && (MainNavigation.instance.moving == false) && clickable.IsUsable())
         {
             // Half the remaining gap each frame, so speed depends on frame rate; Vector2 drops z,
             // which becomes 0.

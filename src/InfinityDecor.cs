@@ -37,7 +37,7 @@ public class InfinityDecor : Decor
             DOVirtual.Float(0f, 1, 1.5f, (v)=> {
                 sr.color = grad.Evaluate(v);
             });
-            Singleton<MainAudio>.instance.PlaySmokebomb();
+            MainAudio.instance.PlaySmokebomb();
         });
     }
 

@@ -39,11 +39,11 @@ public class LanguageOption : MonoBehaviour, GamepadHotspot
     /// </summary>
     private void OnMouseDown()
     {
-        if (Singleton<MainNavigation>.instance.dialogOpen) return;
-        if (Singleton<Localization>.instance.getLanguage() != langOption)
+        if (MainNavigation.instance.dialogOpen) return;
+        if (Localization.instance.getLanguage() != langOption)
         {
-            Singleton<Localization>.instance.setLanguage(langOption);
-            Singleton<MainAudio>.instance.PlayClick();
+            Localization.instance.setLanguage(langOption);
+            MainAudio.instance.PlayClick();
         }
     }
 
@@ -53,7 +53,7 @@ public class LanguageOption : MonoBehaviour, GamepadHotspot
     /// </summary>
     private void OnLanguageChanged()
     {
-        if (Singleton<Localization>.instance.getLanguage() == langOption)
+        if (Localization.instance.getLanguage() == langOption)
         {
             tmp.color = new Color(tmp.color.r, tmp.color.g, tmp.color.b, 1f);
             wavyText.ForceUpdate();
@@ -67,7 +67,7 @@ public class LanguageOption : MonoBehaviour, GamepadHotspot
 
     private void OnMouseEnter()
     {
-        if (Singleton<MainNavigation>.instance.dialogOpen) return;
+        if (MainNavigation.instance.dialogOpen) return;
         wavyText.ActivateWave();
     }
 

@@ -26,7 +26,7 @@ public class LevelTile : MonoBehaviour
     /// </summary>
     public void UpdateCompleteness()
     {
-        bool completed = Singleton<PersistenceSystem>.instance.GetGameData().isLevelCompleted(world.getPersistenceId(), levelId);
+        bool completed = PersistenceSystem.instance.GetGameData().isLevelCompleted(world.getPersistenceId(), levelId);
         sr.sprite = completed ? spriteCompleted : spriteNotCompleted;
     }
 }

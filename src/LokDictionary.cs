@@ -32,37 +32,37 @@ public class LokDictionary : MonoBehaviour
     public void UpdateDictionary()
     {
         List<GameObject> discoveredWords = new List<GameObject>();
-        if (Singleton<PersistenceSystem>.instance.isWordDiscovered("LOK"))
+        if (PersistenceSystem.instance.isWordDiscovered("LOK"))
         {
             discoveredWords.Add(words[0]);
         }
 
-        if (Singleton<PersistenceSystem>.instance.isWordDiscovered("TLAK"))
+        if (PersistenceSystem.instance.isWordDiscovered("TLAK"))
         {
             discoveredWords.Add(words[1]);
         }
 
-        if (Singleton<PersistenceSystem>.instance.isWordDiscovered("TA"))
+        if (PersistenceSystem.instance.isWordDiscovered("TA"))
         {
             discoveredWords.Add(words[2]);
         }
 
-        if (Singleton<PersistenceSystem>.instance.isWordDiscovered("BE"))
+        if (PersistenceSystem.instance.isWordDiscovered("BE"))
         {
             discoveredWords.Add(words[3]);
         }
 
-        if (Singleton<PersistenceSystem>.instance.isWordDiscovered("LOLO"))
+        if (PersistenceSystem.instance.isWordDiscovered("LOLO"))
         {
             discoveredWords.Add(words[4]);
         }
 
-        if (Singleton<PersistenceSystem>.instance.isWordDiscovered("ABA"))
+        if (PersistenceSystem.instance.isWordDiscovered("ABA"))
         {
             discoveredWords.Add(words[5]);
         }
 
-        if (Singleton<PersistenceSystem>.instance.isWordDiscovered("OLKO"))
+        if (PersistenceSystem.instance.isWordDiscovered("OLKO"))
         {
             discoveredWords.Add(words[6]);
         }

@@ -39,24 +39,24 @@ public class LokboyPowerButton : Decor
     {
         // Audio starts muffled when the saved state is off, so a fresh scene matches the dark
         // screen before any click.
-        if (!Singleton<PersistenceSystem>.instance.GetGameData().lokboyOn)
+        if (!PersistenceSystem.instance.GetGameData().lokboyOn)
         {
-            Singleton<MainAudio>.instance.ActivateLowPassLokboy();
+            MainAudio.instance.ActivateLowPassLokboy();
         }
 
         // Subscribed here and removed in OnDestroy so the singleton never calls back into a
         // destroyed button.
-        Singleton<GamepadCursorManager>.instance.onSpecialCallback += OnPressSpecial;
+        GamepadCursorManager.instance.onSpecialCallback += OnPressSpecial;
     }
 
     private void OnDestroy()
     {
-        Singleton<GamepadCursorManager>.instance.onSpecialCallback -= OnPressSpecial;
+        GamepadCursorManager.instance.onSpecialCallback -= OnPressSpecial;
     }
 
     void Update()
     {
-        gamepadButtonSprite.enabled = Singleton<GamepadCursorManager>.instance.usingController;
+        gamepadButtonSprite.enabled = GamepadCursorManager.instance.usingController;
     }
 
     void OnPressSpecial()
@@ -84,7 +84,7 @@ public class LokboyPowerButton : Decor
         // console as on.
         if (!on)
         {
-            Singleton<PersistenceSystem>.instance.setLokboyOn(true);
+            PersistenceSystem.instance.setLokboyOn(true);
             on = true;
 
             tween1 = DOVirtual.DelayedCall(1f, () =>
@@ -113,7 +113,7 @@ public class LokboyPowerButton : Decor
                      decor.Spawn();
                  }
 
-                 Singleton<MainAudio>.instance.DeactivateLowPassLokboy();
+                 MainAudio.instance.DeactivateLowPassLokboy();
              });
         }
         else
@@ -130,7 +130,7 @@ public class LokboyPowerButton : Decor
                 tween1.Kill();
             }
 
-            Singleton<PersistenceSystem>.instance.setLokboyOn(false);
+            PersistenceSystem.instance.setLokboyOn(false);
             on = false;
 
             pip.DOLocalMoveY(0.06f, 0.2f);
@@ -146,13 +146,13 @@ public class LokboyPowerButton : Decor
             }
 
             // Muffling is reapplied so audio matches the dark screen.
-            Singleton<MainAudio>.instance.ActivateLowPassLokboy();
+            MainAudio.instance.ActivateLowPassLokboy();
         }
     }
 
     public override void SpawnInstant()
     {
-        if (Singleton<PersistenceSystem>.instance.GetGameData().lokboyOn)
+        if (PersistenceSystem.instance.GetGameData().lokboyOn)
         {
             TurnOnLokboyInstant();
         }
@@ -163,7 +163,7 @@ public class LokboyPowerButton : Decor
     /// </summary>
     public override void Visit(World world = null)
     {
-        if (Singleton<PersistenceSystem>.instance.GetGameData().lokboyOn)
+        if (PersistenceSystem.instance.GetGameData().lokboyOn)
         {
             TurnOnLokboyInstant();
         }
@@ -199,7 +199,7 @@ public class LokboyPowerButton : Decor
             tween1.Kill();
         }
 
-        Singleton<PersistenceSystem>.instance.setLokboyOn(false);
+        PersistenceSystem.instance.setLokboyOn(false);
         on = false;
 
         pip.localPosition = new Vector3(pip.localPosition.x, 0.06f, pip.localPosition.z);
@@ -237,6 +237,6 @@ public class LokboyPowerButton : Decor
             decor.SpawnInstant();
         }
 
-        Singleton<MainAudio>.instance.DeactivateLowPassLokboy();
+        MainAudio.instance.DeactivateLowPassLokboy();
     }
 }

@@ -25,7 +25,7 @@ public class LokiteDance : Decor
 
         DG.Tweening.DOVirtual.DelayedCall(2.25f, () =>
         {
-            Singleton<MainVFX>.instance.PlayWave(3.5f, 0.8f, 0, 0);
+            MainVFX.instance.PlayWave(3.5f, 0.8f, 0, 0);
             spawning = false;
         });
 

@@ -36,8 +36,8 @@ public class MainAudio : Singleton<MainAudio>
     {
         // Settings store volumes as 0 to 100, so they are scaled to 0 to 1 before the decibel
         // conversion.
-        SetMusicVolume(Singleton<PersistenceSystem>.instance.settingsData.musicVolume / 100f);
-        SetSfxVolume(Singleton<PersistenceSystem>.instance.settingsData.sfxVolume / 100f);
+        SetMusicVolume(PersistenceSystem.instance.settingsData.musicVolume / 100f);
+        SetSfxVolume(PersistenceSystem.instance.settingsData.sfxVolume / 100f);
 
         // Splash instances only apply the volumes and start no music.
         if (splash) { return; }

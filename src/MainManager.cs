@@ -31,8 +31,8 @@ public class MainManager : MonoBehaviour
     void Start()
     {
         //Make sure all menus are in the right position.
-        Singleton<PersistenceSystem>.instance.loadSettingsFromJson();
-        Singleton<PersistenceSystem>.instance.loadDailiesFromJson();
+        PersistenceSystem.instance.loadSettingsFromJson();
+        PersistenceSystem.instance.loadDailiesFromJson();
 
         // The scene starts fully black and fades in over 2 seconds.
         cover.color = new Color(0, 0, 0, 1);
@@ -63,7 +63,7 @@ public class MainManager : MonoBehaviour
                 {
                 });
 
-                Singleton<MainAudio>.instance.PlayWhoosh();
+                MainAudio.instance.PlayWhoosh();
 
                 break;
             case State.BIGMAP:
@@ -75,7 +75,7 @@ public class MainManager : MonoBehaviour
                     break;
                 }
 
-                Singleton<MainAudio>.instance.PlayWhoosh();
+                MainAudio.instance.PlayWhoosh();
                 mainCamera.transform.DOMove(transform.position + new Vector3(0f, -20f, 0f) + Vector3.back * 10f, 0.75f);
                 settingsMenu.gameObject.SetActive(false);
                 bigMap.gameObject.SetActive(true);
@@ -90,7 +90,7 @@ public class MainManager : MonoBehaviour
                 if (oldState == State.LEVEL)
                 {
                     mainCamera.transform.DOMove(worldMap.transform.position + Vector3.back * 10f, 0.75f);
-                    Singleton<MainAudio>.instance.PlayWhoosh();
+                    MainAudio.instance.PlayWhoosh();
                 }
                 else
                 {
@@ -106,13 +106,13 @@ public class MainManager : MonoBehaviour
                 settingsMenu.gameObject.SetActive(true);
                 bigMap.gameObject.SetActive(false);
 
-                Singleton<MainAudio>.instance.PlayWhoosh();
+                MainAudio.instance.PlayWhoosh();
 
                 break;
             case State.LEVEL:
                 // The level view is 20 units below the world map.
                 mainCamera.transform.DOMove(worldMap.transform.position + Vector3.down * 20f + Vector3.back * 10f, 0.75f);
-                Singleton<MainAudio>.instance.PlayWhoosh();
+                MainAudio.instance.PlayWhoosh();
                 break;
         }
     }

@@ -62,13 +62,13 @@ public class MainMenu : MonoBehaviour
             videoPlayer1.loopPointReached += OnLoopPointReached;
             videoPlayer1.gameObject.SetActive(false);
             videoPlayer2.gameObject.SetActive(false);
-            Singleton<MainVFX>.instance.ShowNothing();
+            MainVFX.instance.ShowNothing();
         }
 
         if(PersistenceSystem.MOBILE)
         {
             editorButton.gameObject.SetActive(false);
-            Singleton<MainVFX>.instance.ShowNothing();
+            MainVFX.instance.ShowNothing();
         }
 
         // Demo elements are shown only on non-mobile demo builds.
@@ -93,7 +93,7 @@ public class MainMenu : MonoBehaviour
 
     public void UpdateMainMenu()
     {
-        bool hasStarted = Singleton<PersistenceSystem>.instance.GetGameData().startedGame;
+        bool hasStarted = PersistenceSystem.instance.GetGameData().startedGame;
         playButton.SetActive(!hasStarted); //Activate the play button when the game has not started
         continueButton.SetActive(hasStarted); //Activate the continue button when the game has started
         // Hidden here; UpdateMainMenuDate below decides the final visibility.
@@ -117,7 +117,7 @@ public class MainMenu : MonoBehaviour
 
         UpdateMainMenuDate();
 
-        Singleton<GamepadCursorManager>.instance.SetHotspotGroup(hotspotGroup);
+        GamepadCursorManager.instance.SetHotspotGroup(hotspotGroup);
     }
 
     public void UpdateMainMenuDate()
@@ -147,13 +147,13 @@ public class MainMenu : MonoBehaviour
             asSFX.Stop();
         }
 
-        Singleton<GamepadCursorManager>.instance.CloseHSGroup(hotspotGroup);
+        GamepadCursorManager.instance.CloseHSGroup(hotspotGroup);
     }
 
     public void OnClickDailyButton()
     {
         onClickDaily.Invoke();
-        Singleton<GamepadCursorManager>.instance.CloseHSGroup(hotspotGroup);
+        GamepadCursorManager.instance.CloseHSGroup(hotspotGroup);
     }
 
     public void OnClickEditorButton()
@@ -161,8 +161,8 @@ public class MainMenu : MonoBehaviour
         onClickEditor.Invoke();
         isInMain = false;
         isInMainCore = false;
-        Singleton<GamepadCursorManager>.instance.CloseHSGroup(hotspotGroup);
-        Singleton<GamepadCursorManager>.instance.CloseHSGroup(hotspotGroup);
+        GamepadCursorManager.instance.CloseHSGroup(hotspotGroup);
+        GamepadCursorManager.instance.CloseHSGroup(hotspotGroup);
     }
 
     public void OnClickSettingsButton()
@@ -170,7 +170,7 @@ public class MainMenu : MonoBehaviour
         onClickSettings.Invoke();
         isInMain = false;
         isInMainCore = false;
-        Singleton<GamepadCursorManager>.instance.CloseHSGroup(hotspotGroup);
+        GamepadCursorManager.instance.CloseHSGroup(hotspotGroup);
     }
 
     public void OnClickBookButton()
@@ -178,7 +178,7 @@ public class MainMenu : MonoBehaviour
         onClickBook.Invoke();
         isInMain = false;
         isInMainCore = false;
-        Singleton<GamepadCursorManager>.instance.CloseHSGroup(hotspotGroup);
+        GamepadCursorManager.instance.CloseHSGroup(hotspotGroup);
     }
 
     public void OnClickCreditsButton()
@@ -186,7 +186,7 @@ public class MainMenu : MonoBehaviour
         onClickCredits.Invoke();
         isInMain = false;
         isInMainCore = false;
-        Singleton<GamepadCursorManager>.instance.CloseHSGroup(hotspotGroup);
+        GamepadCursorManager.instance.CloseHSGroup(hotspotGroup);
     }
 
     public void OnClickSavefilesButton()
@@ -194,7 +194,7 @@ public class MainMenu : MonoBehaviour
         onClickSavefiles.Invoke();
         isInMain = false;
         isInMainCore = false;
-        Singleton<GamepadCursorManager>.instance.CloseHSGroup(hotspotGroup);
+        GamepadCursorManager.instance.CloseHSGroup(hotspotGroup);
     }
 
     /// <summary>
@@ -224,7 +224,7 @@ public class MainMenu : MonoBehaviour
         logo.color = Color.white;
         shadow.color = Color.white;
         isInMainCore = true;
-        Singleton<GamepadCursorManager>.instance.SetHotspotGroup(hotspotGroup);
+        GamepadCursorManager.instance.SetHotspotGroup(hotspotGroup);
         // This returns true only when coming back from a screen that cleared isInMain, and only
         // then is the idle timer reset.
         if (!isInMain)
@@ -258,8 +258,8 @@ public class MainMenu : MonoBehaviour
         videoPlayer1.gameObject.SetActive(true);
         videoPlayer2.gameObject.SetActive(true);
         // -1 fades out the music without starting another track.
-        Singleton<MainAudio>.instance.SwapMusicTrack(-1);
-        Singleton<MainVFX>.instance.BrightenBack(true);
+        MainAudio.instance.SwapMusicTrack(-1);
+        MainVFX.instance.BrightenBack(true);
         playing = true;
         videoPlayer1.Prepare();
         videoPlayer1.time = 0d;
@@ -301,7 +301,7 @@ public class MainMenu : MonoBehaviour
                     {
                         currTween = DOVirtual.DelayedCall(3f, () =>
                         {
-                            Singleton<MainAudio>.instance.SwapMusicTrack(0);
+                            MainAudio.instance.SwapMusicTrack(0);
                             playing = false;
                             // Starting from -5, the next attract video needs just over 10 idle
                             // seconds.
@@ -340,7 +340,7 @@ public class MainMenu : MonoBehaviour
             return transform.position;
         }
         // Away from the core menu, the position includes the mobile horizontal offset.
-        return (Vector2)transform.position + Singleton<MobileManager>.instance.GetHorizontalOffset();
+        return (Vector2)transform.position + MobileManager.instance.GetHorizontalOffset();
     }
 
     private void OnScreenSizeChanged()
@@ -368,6 +368,6 @@ public class MainMenu : MonoBehaviour
         {
             platform = "pc";
         }
-        Application.OpenURL("https://www.publisher.example/more/?from=lok&platform=" + platform + "&lang=" + Singleton<Localization>.instance.getLanguage());
+        Application.OpenURL("https://www.publisher.example/more/?from=lok&platform=" + platform + "&lang=" + Localization.instance.getLanguage());
     }
 }

@@ -71,7 +71,7 @@ public class MainNavigation : Singleton<MainNavigation>
     {
         // On PC the inspector references are swapped for the PC variants of the main menu and big
         // map, so this block has to run before anything below uses mainMenu or bigMap.
-        Singleton<MainVFX>.instance.doUncover(2f);
+        MainVFX.instance.doUncover(2f);
         if (!PersistenceSystem.MOBILE)
         {
             mainMenu = mainMenuPC.GetComponent<MainMenu>();
@@ -134,7 +134,7 @@ public class MainNavigation : Singleton<MainNavigation>
             return;
         }
         print("B");
-        if (!Singleton<MainVFX>.instance.notificationClosed)
+        if (!MainVFX.instance.notificationClosed)
         {
             return;
         }
@@ -160,9 +160,9 @@ public class MainNavigation : Singleton<MainNavigation>
                 {
                     if(!silent)
                     {
-                        Singleton<MainAudio>.instance.PlayWhoosh();
+                        MainAudio.instance.PlayWhoosh();
                     }
-                    Singleton<MainVFX>.instance.ShowExit();
+                    MainVFX.instance.ShowExit();
                     // Submenus are hidden only after the 0.5 s camera tween has finished, so they
                     // stay visible while the camera slides away.
                     DOVirtual.DelayedCall(0.5f, () =>
@@ -204,7 +204,7 @@ public class MainNavigation : Singleton<MainNavigation>
                 MoveCameraToPos(Vector2.zero, 0.5f);
                 if(!silent)
                 {
-                    Singleton<MainAudio>.instance.PlayWhoosh();
+                    MainAudio.instance.PlayWhoosh();
                 }
                 mainMenu.UpdateMainMenu();
                 mainMenu.BackToMain();
@@ -214,11 +214,11 @@ public class MainNavigation : Singleton<MainNavigation>
 
                 if (PersistenceSystem.MOBILE == false && !PersistenceSystem.SHOWCASE)
                 {
-                    Singleton<MainVFX>.instance.ShowExit();
+                    MainVFX.instance.ShowExit();
                 }
                 else
                 {
-                    Singleton<MainVFX>.instance.ShowNothing();
+                    MainVFX.instance.ShowNothing();
                 }
 
                 break;
@@ -229,12 +229,12 @@ public class MainNavigation : Singleton<MainNavigation>
 
                 if (!PersistenceSystem.SHOWCASE)
                 {
-                    Singleton<MainVFX>.instance.ShowBack();
+                    MainVFX.instance.ShowBack();
                 }
                 else
                 {
-                    Singleton<MainVFX>.instance.ShowNothing();
-                    DOVirtual.DelayedCall(0.5f, () => { Singleton<MainVFX>.instance.ShowExit(); });
+                    MainVFX.instance.ShowNothing();
+                    DOVirtual.DelayedCall(0.5f, () => { MainVFX.instance.ShowExit(); });
                 }
                
                 break;
@@ -256,14 +256,14 @@ public class MainNavigation : Singleton<MainNavigation>
                 MoveCameraToPos(Vector2.zero, 0.5f);
                 if(!silent)
                 {
-                    Singleton<MainAudio>.instance.PlayWhoosh();
+                    MainAudio.instance.PlayWhoosh();
                 }
                 state = State.MENU;
 
-                Singleton<MainVFX>.instance.ShowExit();
+                MainVFX.instance.ShowExit();
                 daily.GetComponent<DailyMenu>().Leave();
                 mainMenu.BackToMain();
-                Singleton<MainAudio>.instance.SwapMusicTrack(0);
+                MainAudio.instance.SwapMusicTrack(0);
                 break;
 
             case State.EDITOR:
@@ -271,14 +271,14 @@ public class MainNavigation : Singleton<MainNavigation>
                 MoveCameraToPos(Vector2.zero, 0.5f);
                 if(!silent)
                 {
-                    Singleton<MainAudio>.instance.PlayWhoosh();
+                    MainAudio.instance.PlayWhoosh();
                 }
                 state = State.MENU;
 
-                Singleton<MainVFX>.instance.ShowExit();
+                MainVFX.instance.ShowExit();
                 mainMenu.BackToMain();
                 editorMenu.Leave();
-                Singleton<MainAudio>.instance.SwapMusicTrack(0);
+                MainAudio.instance.SwapMusicTrack(0);
                 break;
 
             case State.DAILY_LEVEL:
@@ -291,11 +291,11 @@ public class MainNavigation : Singleton<MainNavigation>
                 MoveCameraToPos(daily.transform.position, 0.5f);
                 if(!silent)
                 {
-                    Singleton<MainAudio>.instance.PlayWhoosh();
+                    MainAudio.instance.PlayWhoosh();
                 }
                 state = State.DAILY;
 
-                Singleton<MainVFX>.instance.ShowBack();
+                MainVFX.instance.ShowBack();
                 break;
 
             case State.FINAL_LEVEL:
@@ -308,9 +308,9 @@ public class MainNavigation : Singleton<MainNavigation>
                 FinalLevelToBigmap(silent);
 
 
-                Singleton<MainVFX>.instance.ShowNothing();
+                MainVFX.instance.ShowNothing();
                 DOVirtual.DelayedCall(0.5f, () => {
-                    Singleton<MainVFX>.instance.ShowBack();
+                    MainVFX.instance.ShowBack();
                 }
                 );
                 // Undoes the rotation lock set in BigmapToFinalLevel.
@@ -358,8 +358,8 @@ public class MainNavigation : Singleton<MainNavigation>
         bookObject.GetComponent<BookMenu>().visit();
 
         MoveCameraToPos(submenuPosition, 0.5f);
-        Singleton<MainAudio>.instance.PlayWhoosh();
-        Singleton<MainVFX>.instance.ShowLeft();
+        MainAudio.instance.PlayWhoosh();
+        MainVFX.instance.ShowLeft();
 
     }
 
@@ -375,8 +375,8 @@ public class MainNavigation : Singleton<MainNavigation>
         settingsObject.GetComponent<SettingsMenu>().Visit();
 
         MoveCameraToPos(submenuPosition, 0.5f);
-        Singleton<MainAudio>.instance.PlayWhoosh();
-        Singleton<MainVFX>.instance.ShowLeft();
+        MainAudio.instance.PlayWhoosh();
+        MainVFX.instance.ShowLeft();
     }
 
     public void GoToCredits()
@@ -391,8 +391,8 @@ public class MainNavigation : Singleton<MainNavigation>
         creditsPan.Reset();
 
         MoveCameraToPos(submenuPosition, 0.5f);
-        Singleton<MainAudio>.instance.PlayWhoosh();
-        Singleton<MainVFX>.instance.ShowLeft();
+        MainAudio.instance.PlayWhoosh();
+        MainVFX.instance.ShowLeft();
     }
 
     public void GoToSavefiles()
@@ -405,10 +405,10 @@ public class MainNavigation : Singleton<MainNavigation>
         editor.SetActive(false);
 
         MoveCameraToPos(submenuPosition, 0.5f);
-        Singleton<MainAudio>.instance.PlayWhoosh();
+        MainAudio.instance.PlayWhoosh();
         savefilesObject.GetComponent<SavefileMenu>().UpdateSavefiles();
         savefilesObject.GetComponent<SavefileMenu>().Visit();
-        Singleton<MainVFX>.instance.ShowLeft();
+        MainVFX.instance.ShowLeft();
     }
 
     public void GoToEditor()
@@ -424,8 +424,8 @@ public class MainNavigation : Singleton<MainNavigation>
         editorMenu.Visit();
 
         MoveCameraToPos(editor.transform.position, 0.5f);
-        Singleton<MainAudio>.instance.PlayWhoosh();
-        Singleton<MainVFX>.instance.ShowLeft();
+        MainAudio.instance.PlayWhoosh();
+        MainVFX.instance.ShowLeft();
         state = State.EDITOR;
     }
 
@@ -464,41 +464,41 @@ public class MainNavigation : Singleton<MainNavigation>
 
         // A started save or showcase mode skips the intro and goes straight to the big map.
         // Showcase also clears save file 0 each time, so every visitor begins fresh.
-        if(Singleton<PersistenceSystem>.instance.GetGameData().startedGame || PersistenceSystem.SHOWCASE)
+        if(PersistenceSystem.instance.GetGameData().startedGame || PersistenceSystem.SHOWCASE)
         {
             introAnimation.gameObject.SetActive(false);
             if (PersistenceSystem.SHOWCASE)
             {
-                Singleton<PersistenceSystem>.instance.chooseSaveFile(0);
-                Singleton<PersistenceSystem>.instance.GetGameDataForSavefile(0).Clear();
-                Singleton<PersistenceSystem>.instance.saveAllGamesDataIntoJson();
+                PersistenceSystem.instance.chooseSaveFile(0);
+                PersistenceSystem.instance.GetGameDataForSavefile(0).Clear();
+                PersistenceSystem.instance.saveAllGamesDataIntoJson();
                 worldMap.Reset();
             }
             MoveCameraToPos(bigMap.transform.position, 0.5f);
-            Singleton<MainAudio>.instance.PlayWhoosh();
+            MainAudio.instance.PlayWhoosh();
             bigMap.UpdateButtons();
             bigMap.HideArrow();
             state = State.BIGMAP;
 
             if (!PersistenceSystem.SHOWCASE)
             {
-                Singleton<MainVFX>.instance.ShowBack();
+                MainVFX.instance.ShowBack();
             }
             else
             {
-                Singleton<MainVFX>.instance.ShowExit();
+                MainVFX.instance.ShowExit();
             }
             return;
         }
 
         introAnimation.gameObject.SetActive(true);
         MoveCameraToPos(introAnimation.transform.position, 1f);
-        Singleton<MainAudio>.instance.PlayWhoosh();
+        MainAudio.instance.PlayWhoosh();
         introAnimation.Play();
         state = State.ANIMATION;
 
-        Singleton<MainVFX>.instance.ShowNothing();
-        Singleton<MainVFX>.instance.SpecialBackgroundIntro();
+        MainVFX.instance.ShowNothing();
+        MainVFX.instance.SpecialBackgroundIntro();
 
         // The big map stays off during the intro. AnimationNext turns it back on.
         bigMap.gameObject.SetActive(false);
@@ -511,28 +511,28 @@ public class MainNavigation : Singleton<MainNavigation>
         introAnimation.gameObject.SetActive(false);
         bigMap.gameObject.SetActive(false);
         MoveCameraToPos(daily.transform.position, 0.5f);
-        Singleton<MainAudio>.instance.PlayWhoosh();
+        MainAudio.instance.PlayWhoosh();
         state = State.DAILY;
-        Singleton<MainVFX>.instance.ShowBack();
+        MainVFX.instance.ShowBack();
     }
 
     public void GoDailyLevel()
     {
         MoveCameraToPos(daily.GetComponent<DailyMenu>().GetLevelPosition(), 0.5f);
-        Singleton<MainAudio>.instance.PlayWhoosh();
+        MainAudio.instance.PlayWhoosh();
         state = State.DAILY_LEVEL;
-        Singleton<MainVFX>.instance.ShowBack();
+        MainVFX.instance.ShowBack();
     }
 
     public void AnimationNext()
     {
         MoveCameraToPos(bigMap.transform.position, 1f);
-        Singleton<MainAudio>.instance.PlayWhoosh();
+        MainAudio.instance.PlayWhoosh();
         bigMap.gameObject.SetActive(true);
         state = State.BIGMAP;
         // The save is marked started only here, when the intro finishes, so quitting during the
         // intro plays it again next time.
-        Singleton<PersistenceSystem>.instance.setSavefileStarted();
+        PersistenceSystem.instance.setSavefileStarted();
 
         bigMap.PrepareIntroAnimation();
 
@@ -541,9 +541,9 @@ public class MainNavigation : Singleton<MainNavigation>
             introAnimation.Hide();
         }
         );
-        Singleton<MainVFX>.instance.ShowBack();
+        MainVFX.instance.ShowBack();
         DOVirtual.DelayedCall(0.5f, () => {
-            Singleton<MainVFX>.instance.UnsetSpecialBackgroundIntro();
+            MainVFX.instance.UnsetSpecialBackgroundIntro();
             bigMap.IntroAnimation();
         }
         );
@@ -557,12 +557,12 @@ public class MainNavigation : Singleton<MainNavigation>
         moving = true;
         if (PersistenceSystem.SHOWCASE)
         {
-            DOVirtual.DelayedCall(0.5f, () => { Singleton<MainVFX>.instance.ShowBack(); });
+            DOVirtual.DelayedCall(0.5f, () => { MainVFX.instance.ShowBack(); });
         }
-        Singleton<MainVFX>.instance.doCover(0.5f);
+        MainVFX.instance.doCover(0.5f);
         DOVirtual.DelayedCall(0.5f, () => {
             MoveCameraToPosInstant(worldMap.transform.position);
-            Singleton<MainVFX>.instance.doUncover(0.5f);
+            MainVFX.instance.doUncover(0.5f);
             worldMap.SetCurrentWorld(index, expansion);
             worldMap.ShowFromMenu();
             moving = false;
@@ -573,18 +573,18 @@ public class MainNavigation : Singleton<MainNavigation>
         // The state changes at once, before the camera arrives, so an escape during the cover is
         // already handled as WORLDMAP and then blocked by moving.
         state = State.WORLDMAP;
-        Singleton<MainAudio>.instance.PlayZoom();
+        MainAudio.instance.PlayZoom();
         return true;
     }
 
     public bool MapToBigmap(bool silent = false)
     {
         moving = true;
-        Singleton<MainVFX>.instance.doCover(0.5f);
+        MainVFX.instance.doCover(0.5f);
         DOVirtual.DelayedCall(0.5f, () => {
             MoveCameraToPosInstant(bigMap.transform.position);
-            Singleton<MainVFX>.instance.doUncover(0.5f);
-            Singleton<MainVFX>.instance.SetBlackBG(false);
+            MainVFX.instance.doUncover(0.5f);
+            MainVFX.instance.SetBlackBG(false);
             bigMap.FadeIn(worldMap.getCurrentWorldIndex(), worldMap.isInExpansions());
             worldMap.Exit();
 
@@ -593,9 +593,9 @@ public class MainNavigation : Singleton<MainNavigation>
         state = State.BIGMAP;
         if(!silent)
         {
-            DOVirtual.DelayedCall(0.5f, () => { Singleton<MainAudio>.instance.PlayZoom(); });
+            DOVirtual.DelayedCall(0.5f, () => { MainAudio.instance.PlayZoom(); });
         }
-        Singleton<MainAudio>.instance.SwapMusicTrack(0);
+        MainAudio.instance.SwapMusicTrack(0);
         bigMap.UpdateButtons(false);
         // Unlike BigmapToMap, input stays blocked for 1.5 s: 0.5 s cover plus 0.5 s uncover and
         // the big map fade-in.
@@ -606,9 +606,9 @@ public class MainNavigation : Singleton<MainNavigation>
     public void MapToLevel(bool black = false)
     {
         MoveCameraToPos(worldMap.getLevelPosition(), 0.5f);
-        Singleton<MainAudio>.instance.PlayWhoosh();
+        MainAudio.instance.PlayWhoosh();
         state = State.LEVEL;
-        Singleton<MainVFX>.instance.SetBlackBG(false);
+        MainVFX.instance.SetBlackBG(false);
     }
 
     public void LevelToMap(bool silent = false)
@@ -619,11 +619,11 @@ public class MainNavigation : Singleton<MainNavigation>
             MoveCameraToPos(worldMap.transform.position, 0.5f);
             if(!silent)
             {
-                Singleton<MainAudio>.instance.PlayWhoosh();
+                MainAudio.instance.PlayWhoosh();
             }
             state = State.WORLDMAP;
 
-            Singleton<MainAudio>.instance.StopTypewriter();
+            MainAudio.instance.StopTypewriter();
         }
         
     }
@@ -683,12 +683,12 @@ public class MainNavigation : Singleton<MainNavigation>
         finalLevel.gameObject.SetActive(true);
         if (PersistenceSystem.SHOWCASE)
         {
-            DOVirtual.DelayedCall(0.5f, () => { Singleton<MainVFX>.instance.ShowBack(); });
+            DOVirtual.DelayedCall(0.5f, () => { MainVFX.instance.ShowBack(); });
         }
-        Singleton<MainVFX>.instance.doCover(0.5f);
+        MainVFX.instance.doCover(0.5f);
         DOVirtual.DelayedCall(0.5f, () => {
             MoveCameraToPosInstant(finalLevel.transform.position);
-            Singleton<MainVFX>.instance.doUncover(0.5f);
+            MainVFX.instance.doUncover(0.5f);
             moving = false;
         }
         );
@@ -701,22 +701,22 @@ public class MainNavigation : Singleton<MainNavigation>
         Screen.autorotateToPortraitUpsideDown = false;
         Screen.autorotateToLandscapeLeft = false;
         Screen.autorotateToLandscapeRight = false;
-        Singleton<MainAudio>.instance.PlayZoom();
+        MainAudio.instance.PlayZoom();
 
         finalLevel.Visit();
         // The final-level track starts after 2 s, once the 0.5 s cover and uncover are over.
-        DOVirtual.DelayedCall(2, () => { Singleton<MainAudio>.instance.SwapMusicTrack(16); });
+        DOVirtual.DelayedCall(2, () => { MainAudio.instance.SwapMusicTrack(16); });
         return true;
     }
 
     public bool FinalLevelToBigmap(bool silent = false)
     {
         moving = true;
-        Singleton<MainVFX>.instance.doCover(0.5f);
+        MainVFX.instance.doCover(0.5f);
         DOVirtual.DelayedCall(0.5f, () => {
             MoveCameraToPosInstant(bigMap.transform.position);
-            Singleton<MainVFX>.instance.doUncover(0.5f);
-            Singleton<MainVFX>.instance.SetBlackBG(false);
+            MainVFX.instance.doUncover(0.5f);
+            MainVFX.instance.SetBlackBG(false);
             bigMap.FadeInFinalLevel();
             moving = false;
             // The final level is destroyed only after the cover hides it, so it never disappears
@@ -729,18 +729,18 @@ public class MainNavigation : Singleton<MainNavigation>
         state = State.BIGMAP;
         if (!silent)
         {
-            DOVirtual.DelayedCall(0.5f, () => { Singleton<MainAudio>.instance.PlayZoom(); });
+            DOVirtual.DelayedCall(0.5f, () => { MainAudio.instance.PlayZoom(); });
         }
         // Track 8 is swapped at once. Every other track still changes to 0 after the 0.5 s delay
         // below.
-        if(Singleton<MainAudio>.instance.getCurrentMusicTrack() == 8)
+        if(MainAudio.instance.getCurrentMusicTrack() == 8)
         {
-            Singleton<MainAudio>.instance.SwapMusicTrack(0);
+            MainAudio.instance.SwapMusicTrack(0);
         }
         
         finalLevel.Leave();
 
-        DOVirtual.DelayedCall(0.5f, () => { Singleton<MainAudio>.instance.SwapMusicTrack(0); });
+        DOVirtual.DelayedCall(0.5f, () => { MainAudio.instance.SwapMusicTrack(0); });
         return true;
     }
 
@@ -780,8 +780,8 @@ public class MainNavigation : Singleton<MainNavigation>
     void SetScreenSizesAndOffsets()
     {
         print("ON SCREEN SIZE CHANGED");
-        submenuPosition = Singleton<MobileManager>.instance.GetHorizontalOffset();
-        downOffset = Singleton<MobileManager>.instance.GetVerticalOffset();
+        submenuPosition = MobileManager.instance.GetHorizontalOffset();
+        downOffset = MobileManager.instance.GetVerticalOffset();
 
         // Screens are laid out as a column below this object: daily and intro one vertical offset
         // down, the big map two. For example, an offset of (0, 25) puts the big map at y - 50 from
@@ -833,7 +833,7 @@ public class MainNavigation : Singleton<MainNavigation>
             case State.DAILY_LEVEL:
                 // This must match where DailyMenu.GetLevelPosition puts the level, one vertical
                 // offset below the daily menu.
-                SnapCameraToPos(daily.transform.position + (Vector3)Singleton<MobileManager>.instance.GetVerticalOffset());
+                SnapCameraToPos(daily.transform.position + (Vector3)MobileManager.instance.GetVerticalOffset());
                 break;
 
             case State.FINAL_LEVEL:
@@ -859,11 +859,11 @@ public class MainNavigation : Singleton<MainNavigation>
     {
         moving = true;
 
-        Singleton<MainVFX>.instance.doCover(0.5f);
+        MainVFX.instance.doCover(0.5f);
         DOVirtual.DelayedCall(0.5f, () => {
             MoveCameraToPosInstant(bigMap.transform.position);
-            Singleton<MainVFX>.instance.doUncover(0.5f);
-            Singleton<MainVFX>.instance.SetBlackBG(false);
+            MainVFX.instance.doUncover(0.5f);
+            MainVFX.instance.SetBlackBG(false);
             bigMap.FadeIn(worldMap.getCurrentWorldIndex(), worldMap.isInExpansions());
             worldMap.Exit();
         }
@@ -871,7 +871,7 @@ public class MainNavigation : Singleton<MainNavigation>
 
         state = State.BIGMAP;
 
-        Singleton<MainAudio>.instance.SwapMusicTrack(0);
+        MainAudio.instance.SwapMusicTrack(0);
         bigMap.UpdateButtons(false);
         DOVirtual.DelayedCall(1.5f, () => { moving = false; });
         return true;

@@ -86,9 +86,9 @@ public class MainVFX : Singleton<MainVFX>
 
     private void Start()
     {
-        darkMode = Singleton<PersistenceSystem>.instance.settingsData.darkMode;
+        darkMode = PersistenceSystem.instance.settingsData.darkMode;
         SetBlackBG(isBlack);
-        setBrightness(Singleton<PersistenceSystem>.instance.settingsData.brightness / 100f);
+        setBrightness(PersistenceSystem.instance.settingsData.brightness / 100f);
         if (PersistenceSystem.SHOWCASE)
         {
             ShowNothing();
@@ -148,7 +148,7 @@ public class MainVFX : Singleton<MainVFX>
 
             if (!worldSpeedLines)
             {
-                Singleton<CursorManager>.instance.SetBlack();
+                CursorManager.instance.SetBlack();
             }
         }
         else
@@ -156,7 +156,7 @@ public class MainVFX : Singleton<MainVFX>
             if (!worldSpeedLines && isPlayingSpeedLines)
             {
                 BrightenBack(doBright: false);
-                Singleton<CursorManager>.instance.SetWhite();
+                CursorManager.instance.SetWhite();
             }
 
             // Stops everything unless world speed lines are active and this call is not a world
@@ -173,7 +173,7 @@ public class MainVFX : Singleton<MainVFX>
 
     public void SetCursorAba(bool isAba)
     {
-        Singleton<CursorManager>.instance.SetAba(isAba);
+        CursorManager.instance.SetAba(isAba);
     }
 
     public void BrightenBack(bool doBright, float delay = 0f)
@@ -602,8 +602,8 @@ public class MainVFX : Singleton<MainVFX>
 
     public void CheckIfOlkoExpansionUnlocked()
     {
-        int keyCount = Singleton<PersistenceSystem>.instance.GetGameData().getKeyCount();
-        int birdCount = Singleton<PersistenceSystem>.instance.GetGameData().getBirdCount();
+        int keyCount = PersistenceSystem.instance.GetGameData().getKeyCount();
+        int birdCount = PersistenceSystem.instance.GetGameData().getBirdCount();
         // Both counts at their final values take priority over the smaller unlock thresholds
         // below.
         if (keyCount == 13 && birdCount == 14)
@@ -637,8 +637,8 @@ public class MainVFX : Singleton<MainVFX>
 
     public void CheckIfKeyExpansionUnlocked()
     {
-        int keyCount = Singleton<PersistenceSystem>.instance.GetGameData().getKeyCount();
-        int birdCount = Singleton<PersistenceSystem>.instance.GetGameData().getBirdCount();
+        int keyCount = PersistenceSystem.instance.GetGameData().getKeyCount();
+        int birdCount = PersistenceSystem.instance.GetGameData().getBirdCount();
         if (keyCount == 13 && birdCount == 14)
         {
             PlayNotificationFinalLevelUnlock();
@@ -676,8 +676,8 @@ public class MainVFX : Singleton<MainVFX>
         {
             ParticleSystem.ShapeModule shape = speedLines.shape;
             ParticleSystem.ShapeModule shapeWhite = speedLinesWhite.shape;
-            Vector2 horizontalOffset = Singleton<MobileManager>.instance.GetHorizontalOffset();
-            Vector2 verticalOffset = Singleton<MobileManager>.instance.GetVerticalOffset();
+            Vector2 horizontalOffset = MobileManager.instance.GetHorizontalOffset();
+            Vector2 verticalOffset = MobileManager.instance.GetVerticalOffset();
             // The spawn area is 80% of the horizontal offset's x and the vertical offset's y.
             shape.scale = new Vector2(horizontalOffset.x * 0.8f, verticalOffset.y * 0.8f);
             shapeWhite.scale = new Vector2(horizontalOffset.x * 0.8f, verticalOffset.y * 0.8f);
@@ -688,12 +688,12 @@ public class MainVFX : Singleton<MainVFX>
     {
         popupThanks.SetActive(true);
         // Marks navigation as having a dialog open until OnCloseThanksPopup clears it.
-        Singleton<MainNavigation>.instance.dialogOpen = true;
+        MainNavigation.instance.dialogOpen = true;
     }
 
     public void OnCloseThanksPopup()
     {
         popupThanks.SetActive(false);
-        Singleton<MainNavigation>.instance.dialogOpen = false;
+        MainNavigation.instance.dialogOpen = false;
     }
 }

@@ -27,9 +27,9 @@ public class MobileDemoEnd : MonoBehaviour
         {
             // If the shop is not ready yet, nothing changes and both objects keep their current
             // active state.
-            if(Singleton<ShopManager>.instance != null)
+            if(ShopManager.instance != null)
             {
-                if(Singleton<ShopManager>.instance.IsGameUnlocked())
+                if(ShopManager.instance.IsGameUnlocked())
                 {
                     world.SetActive(true);
                     demoEnd.SetActive(false);
@@ -75,7 +75,7 @@ public class MobileDemoEnd : MonoBehaviour
         }
         // On mobile the shop singleton is used without the null check that UpdateMobileDemoEnd
         // does.
-        return Singleton<ShopManager>.instance.IsGameUnlocked();
+        return ShopManager.instance.IsGameUnlocked();
     }
 
     public void Hide()

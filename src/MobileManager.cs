@@ -27,7 +27,7 @@ public class MobileManager : Singleton<MobileManager>
     {
         // Nothing is refit until the MainVFX singleton exists, because the checks below read its
         // state.
-        if (Singleton<MainVFX>.instance == null)
+        if (MainVFX.instance == null)
         {
             return;
         }
@@ -38,12 +38,12 @@ public class MobileManager : Singleton<MobileManager>
             // While the ending plays, or in the final level, a resize is ignored and
             // currentScreenSize is left stale, so the refit runs on the first frame after those
             // states end.
-            if (Singleton<MainVFX>.instance.ending)
+            if (MainVFX.instance.ending)
             {
                 return;
             }
 
-            if (Singleton<MainNavigation>.instance.GetState() == MainNavigation.State.FINAL_LEVEL)
+            if (MainNavigation.instance.GetState() == MainNavigation.State.FINAL_LEVEL)
             {
                 return;
             }
@@ -66,7 +66,7 @@ public class MobileManager : Singleton<MobileManager>
             myCamera.orthographicSize = 6;
         }
 
-        Singleton<PersistenceSystem>.instance.ReportGraphicsChange();
+        PersistenceSystem.instance.ReportGraphicsChange();
 
         // This must be stored before the sizes below are computed from it, and before listeners
         // run, since they may read the new camera size.

@@ -69,7 +69,7 @@ public class MonumentPiece : MonoBehaviour, GamepadHotspot
         print("GRAB OFFSET " + grabOffset);
         grid.TakePiece(this);
         UpdateSorting();
-        Singleton<MainAudio>.instance.PlayMonumentGrab();
+        MainAudio.instance.PlayMonumentGrab();
     }
 
     public void Ungrab(bool tryLand)
@@ -79,7 +79,7 @@ public class MonumentPiece : MonoBehaviour, GamepadHotspot
         if (grid == null)
             return;
         grabbed = false;
-        Singleton<MainAudio>.instance.PlayMonumentDrop();
+        MainAudio.instance.PlayMonumentDrop();
         Vector2Int dPos = grid.GetPosFromPosition(transform.position);
         if (tryLand && grid.TryToDrop(this, dPos, true))
         {
@@ -115,15 +115,15 @@ public class MonumentPiece : MonoBehaviour, GamepadHotspot
         {
             // On mouse, releasing the button drops the piece before this frame's follow. Gamepad
             // input does not ungrab here.
-            if (Singleton<GamepadCursorManager>.instance.usingController == false && !Input.GetMouseButton(0))
+            if (GamepadCursorManager.instance.usingController == false && !Input.GetMouseButton(0))
             {
                 Ungrab(true);
             }
         }
         if (grabbed)
         {
-            if (Singleton<GamepadCursorManager>.instance.usingController == false) lpos = pos + grabOffset;
-            else lpos = Singleton<GamepadCursorManager>.instance.GetMonumentDropPos()-(Vector2)tiles[0].transform.localPosition + new Vector2(-0.1f, 0.1f);
+            if (GamepadCursorManager.instance.usingController == false) lpos = pos + grabOffset;
+            else lpos = GamepadCursorManager.instance.GetMonumentDropPos()-(Vector2)tiles[0].transform.localPosition + new Vector2(-0.1f, 0.1f);
         }
         // While grabbed or placed, lpos is in world space; otherwise it is local to the parent,
         // matching startPos.
@@ -202,7 +202,7 @@ public class MonumentPiece : MonoBehaviour, GamepadHotspot
         if (locked)
             return;
         Grab();
-        Singleton<GamepadCursorManager>.instance.GrabMonumentPiece();
+        GamepadCursorManager.instance.GrabMonumentPiece();
     }
 
     public void Unselect()
@@ -300,7 +300,7 @@ public class MonumentPiece : MonoBehaviour, GamepadHotspot
             DOVirtual.DelayedCall(0.5f + mt.pos.x * 0.1f + mt.pos.y * 0.05f, () =>
             {
                 mt.transform.DOScale(Vector3.one, 0.2f);
-                Singleton<MainAudio>.instance.PlayClick();
+                MainAudio.instance.PlayClick();
             });
         }
     }

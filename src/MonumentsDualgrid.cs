@@ -214,8 +214,8 @@ public class MonumentsDualgrid : MonoBehaviour
         // are not overwritten.
         foreach (GameObject t in dualGridTiles)
         {
-            Color gridColor = Singleton<MainVFX>.instance.getMonumentsColor();
-            Color topColor = Singleton<MainVFX>.instance.getMonumentsTopColor();
+            Color gridColor = MainVFX.instance.getMonumentsColor();
+            Color topColor = MainVFX.instance.getMonumentsTopColor();
 
             t.GetComponent<SpriteRenderer>().color = new Color(gridColor.r, gridColor.g, gridColor.b, t.GetComponent<SpriteRenderer>().color.a);
             t.transform.GetChild(0).GetComponent<SpriteRenderer>().color = new Color(topColor.r, topColor.g, topColor.b, t.transform.GetChild(0).GetComponent<SpriteRenderer>().color.a);

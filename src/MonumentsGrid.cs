@@ -48,7 +48,7 @@ public class MonumentsGrid : Grid
 
         if (worldId != -1 && levelId != -1)
         {
-            LevelDatabaseFromFile.LevelData d = Singleton<LevelDatabase>.instance.getLevelData(worldId, levelId);
+            LevelDatabaseFromFile.LevelData d = LevelDatabase.instance.getLevelData(worldId, levelId);
 
             print("LEVEL DATA: " + d?.level);
 
@@ -100,7 +100,7 @@ public class MonumentsGrid : Grid
 
         if(textLocId != "")
         {
-            tmp.text = Singleton<Localization>.instance.get(textLocId);
+            tmp.text = Localization.instance.get(textLocId);
         }
 
         // Centers the outline on the board. The 0.89 spacing matches the tile step used in the
@@ -327,8 +327,8 @@ public class MonumentsGrid : Grid
 
         built = true;
 
-        Singleton<MainAudio>.instance.PlayMonumentBuilt();
-        Singleton<AchievementManager>.instance.UnlockAchievementByName("MONUMENTS");
+        MainAudio.instance.PlayMonumentBuilt();
+        AchievementManager.instance.UnlockAchievementByName("MONUMENTS");
         foreach (MonumentPiece p in pieces)
         {
             p.Build();
@@ -376,7 +376,7 @@ public class MonumentsGrid : Grid
             spawned = true;
         });
 
-        Singleton<GamepadCursorManager>.instance.SetGrid(this);
+        GamepadCursorManager.instance.SetGrid(this);
     }
 
     /// <summary>
@@ -387,7 +387,7 @@ public class MonumentsGrid : Grid
     {
         if (base.PreLevelUndo() == false)
         {
-            if(Singleton<GamepadCursorManager>.instance.BlockUndo())
+            if(GamepadCursorManager.instance.BlockUndo())
             {
                 return false;
             }
@@ -495,7 +495,7 @@ public class MonumentsGrid : Grid
             completed = true;
             DOVirtual.DelayedCall(0.75f, () =>
             {
-                Singleton<MainAudio>.instance.PlayJingle();
+                MainAudio.instance.PlayJingle();
                 foreach (GridObject o in objects)
                 {
                     o.Wave();
@@ -618,15 +618,15 @@ public class MonumentsGrid : Grid
         // and the monument pieces.
         if (inSolveMode == true)
         {
-            Singleton<GamepadCursorManager>.instance.SetGrid(associatedGrid, false);
+            GamepadCursorManager.instance.SetGrid(associatedGrid, false);
             ResetLevel(false, true, false);
             ResetMonuments();
             inSolveMode = false;
         }
         else
         {
-            Singleton<GamepadCursorManager>.instance.SetGrid(this, false);
-            Singleton<GamepadCursorManager>.instance.SetHotspotGroup(piecesHotspotGroup);
+            GamepadCursorManager.instance.SetGrid(this, false);
+            GamepadCursorManager.instance.SetHotspotGroup(piecesHotspotGroup);
             inSolveMode = true;
         }
 

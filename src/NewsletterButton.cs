@@ -69,7 +69,7 @@ public class NewsletterButton : MonoBehaviour
         {
             // The flag is saved and the world notified only after a successful request.
             // relatedWorld may be unset.
-            Singleton<PersistenceSystem>.instance.SetNewsletterDone();
+            PersistenceSystem.instance.SetNewsletterDone();
             relatedWorld?.newsletterDone();
             errorText.SetActive(false);
             thanksText.SetActive(true);

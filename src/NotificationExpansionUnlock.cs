@@ -48,7 +48,7 @@ public class NotificationExpansionUnlock : MonoBehaviour
             transform.localScale = new Vector3(0.75f, 0.75f, 1.0f);
             gameObject.SetActive(true);
             cloudAnimator.Play("Appear");
-            Singleton<MainAudio>.instance.PlayZoom();
+            MainAudio.instance.PlayZoom();
             DOVirtual.DelayedCall(2.5f, () =>
             {
                 open = true;
@@ -78,9 +78,9 @@ public class NotificationExpansionUnlock : MonoBehaviour
             {
                 key.DOFade(0, 0.2f);
             }
-            Singleton<MainAudio>.instance.PlayCloudPop();
+            MainAudio.instance.PlayCloudPop();
             // The counts are refreshed on pop, so new totals appear as the cloud bursts.
-            Singleton<MainNavigation>.instance.UpdateResources();
+            MainNavigation.instance.UpdateResources();
 
             DOVirtual.DelayedCall(1.5f, () =>
             {
@@ -96,7 +96,7 @@ public class NotificationExpansionUnlock : MonoBehaviour
         // SimulateClick directly.
         if (Input.GetMouseButtonDown(0) && open)
         {
-            if (!Singleton<GamepadCursorManager>.instance.usingController)
+            if (!GamepadCursorManager.instance.usingController)
             { 
                 SimulateClick();
             }
@@ -108,7 +108,7 @@ public class NotificationExpansionUnlock : MonoBehaviour
         if (open)
         {
             print("POP");
-            Singleton<MainVFX>.instance.SetNotificationClosed();
+            MainVFX.instance.SetNotificationClosed();
             Pop();
             // Reset after Pop, because Pop itself checks open; this also stops a second pop.
             open = false;
@@ -117,6 +117,6 @@ public class NotificationExpansionUnlock : MonoBehaviour
 
     public void UnlockAudio()
     {
-        Singleton<MainAudio>.instance.PlayUnlock();
+        MainAudio.instance.PlayUnlock();
     }
 }

@@ -38,7 +38,7 @@ public class NotificationWorldComplete : MonoBehaviour
             transform.localScale = new Vector3(0.75f, 0.75f, 1.0f);
             gameObject.SetActive(true);
             cloudAnimator.Play("Appear");
-            Singleton<MainAudio>.instance.PlayZoom();
+            MainAudio.instance.PlayZoom();
             // Slides the cloud back to local Y 0 over 0.2 s as it appears.
             cloud.transform.DOLocalMoveY(0, 0.2f);
             DOVirtual.DelayedCall(2.5f, () =>
@@ -52,7 +52,7 @@ public class NotificationWorldComplete : MonoBehaviour
         {
             key.color = Color.white;
             keyAnimator.Play("Spawn");
-            Singleton<MainAudio>.instance.PlayUnlock();
+            MainAudio.instance.PlayUnlock();
         }, true);
         print("SPAWN");
     }
@@ -64,8 +64,8 @@ public class NotificationWorldComplete : MonoBehaviour
             cloudAnimator.Play("Burst");
             text.DOFade(0, 0.2f);
             key.DOFade(0, 0.2f);
-            Singleton<MainAudio>.instance.PlayCloudPop();
-            Singleton<MainNavigation>.instance.UpdateResources();
+            MainAudio.instance.PlayCloudPop();
+            MainNavigation.instance.UpdateResources();
 
             DOVirtual.DelayedCall(1.5f, () =>
             {
@@ -79,7 +79,7 @@ public class NotificationWorldComplete : MonoBehaviour
     {
         if (Input.GetMouseButtonDown(0) && open)
         {
-            if (!Singleton<GamepadCursorManager>.instance.usingController)
+            if (!GamepadCursorManager.instance.usingController)
             { 
                 SimulateClick();
             }
@@ -91,7 +91,7 @@ public class NotificationWorldComplete : MonoBehaviour
         if (open)
         {
             print("POP");
-            Singleton<MainVFX>.instance.SetNotificationClosed();
+            MainVFX.instance.SetNotificationClosed();
             Pop();
             open = false;
         }
@@ -99,6 +99,6 @@ public class NotificationWorldComplete : MonoBehaviour
 
         public void UnlockAudio()
     {
-        Singleton<MainAudio>.instance.PlayUnlock();
+        MainAudio.instance.PlayUnlock();
     }
 }

@@ -41,7 +41,7 @@ public class NotificationWorldUnlock : MonoBehaviour
         {
             transform.localScale = new Vector3(0.75f, 0.75f, 1.0f);
             cloudAnimator.Play("Appear");
-            Singleton<MainAudio>.instance.PlayZoom();
+            MainAudio.instance.PlayZoom();
             // Clicks are ignored until 3.5 s after Spawn.
             DOVirtual.DelayedCall(2.5f, () =>
             {
@@ -58,7 +58,7 @@ public class NotificationWorldUnlock : MonoBehaviour
             cloudAnimator.Play("Burst");
             text.DOFade(0, 0.2f);
             worldIconSr.DOFade(0, 0.2f);
-            Singleton<MainAudio>.instance.PlayCloudPop();
+            MainAudio.instance.PlayCloudPop();
 
             DOVirtual.DelayedCall(1.5f, () =>
             {
@@ -72,7 +72,7 @@ public class NotificationWorldUnlock : MonoBehaviour
     {
         if (Input.GetMouseButtonDown(0) && open)
         {
-            if (!Singleton<GamepadCursorManager>.instance.usingController)
+            if (!GamepadCursorManager.instance.usingController)
             { 
                 SimulateClick();
             }
@@ -84,7 +84,7 @@ public class NotificationWorldUnlock : MonoBehaviour
         if (open)
         {
             print("POP");
-            Singleton<MainVFX>.instance.SetNotificationClosed();
+            MainVFX.instance.SetNotificationClosed();
             Pop();
             // Cleared after Pop, which needs open to still be true.
             open = false;
@@ -93,6 +93,6 @@ public class NotificationWorldUnlock : MonoBehaviour
 
     public void UnlockAudio()
     {
-        Singleton<MainAudio>.instance.PlayUnlock();
+        MainAudio.instance.PlayUnlock();
     }
 }

@@ -11,31 +11,31 @@ public class OlkoEffect : MonoBehaviour
     {
         transform.position = pos;
 
-        Singleton<MainAudio>.instance.PlayOlko();
+        MainAudio.instance.PlayOlko();
 
         animator.Play("BirdShoot");
 
-        Singleton<MainNavigation>.instance.Disable();
-        Singleton<MainNavigation>.instance.MegaDisable();
+        MainNavigation.instance.Disable();
+        MainNavigation.instance.MegaDisable();
 
         DOVirtual.DelayedCall(5f, () => { Destroy(gameObject); }, true);
 
         // Input comes back at 3s, before the object is destroyed at 5s, so the last 2s of the
         // animation play while the player can move.
-        DOVirtual.DelayedCall(3f, () => { Singleton<MainAudio>.instance.DeactivateLowPass(); Singleton<MainNavigation>.instance.Reenable(); }, true);
+        DOVirtual.DelayedCall(3f, () => { MainAudio.instance.DeactivateLowPass(); MainNavigation.instance.Reenable(); }, true);
     }
 
     public void ShootBad(Vector2 pos)
     {
         transform.position = pos;
 
-        Singleton<MainAudio>.instance.PlayOlkoBad();
+        MainAudio.instance.PlayOlkoBad();
 
         animator.Play("BirdShootBad");
 
-        Singleton<MainNavigation>.instance.Disable();
+        MainNavigation.instance.Disable();
 
         DOVirtual.DelayedCall(5f, () => { Destroy(gameObject); }, true);
-        DOVirtual.DelayedCall(3f, () => { Singleton<MainAudio>.instance.DeactivateLowPass(); Singleton<MainNavigation>.instance.Reenable(); }, true);
+        DOVirtual.DelayedCall(3f, () => { MainAudio.instance.DeactivateLowPass(); MainNavigation.instance.Reenable(); }, true);
     }
 }

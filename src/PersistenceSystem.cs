@@ -49,14 +49,14 @@ public class PersistenceSystem : Singleton<PersistenceSystem>
         loadAllGamesDataFromJson();
         // Each call applies the resolution and rewrites settings, so the screen is set twice at
         // startup.
-        Singleton<PersistenceSystem>.instance.UpdateDisplayMode(Singleton<PersistenceSystem>.instance.settingsData.graphicsDisplayMode);
-        Singleton<PersistenceSystem>.instance.UpdateResolution(Singleton<PersistenceSystem>.instance.settingsData.graphicsResolution);
+        PersistenceSystem.instance.UpdateDisplayMode(PersistenceSystem.instance.settingsData.graphicsDisplayMode);
+        PersistenceSystem.instance.UpdateResolution(PersistenceSystem.instance.settingsData.graphicsResolution);
     }
     public void Start()
     {
         // Language comes from the settings loaded in Awake, so it is applied here rather than
         // earlier.
-        Singleton<Localization>.instance.setLanguage(Singleton<PersistenceSystem>.instance.settingsData.language);
+        Localization.instance.setLanguage(PersistenceSystem.instance.settingsData.language);
     }
 
     private void OnEnable()
@@ -124,7 +124,7 @@ public class PersistenceSystem : Singleton<PersistenceSystem>
         // The completion check runs after saving, so the achievement reflects persisted state.
         if (savefiles[settingsData.currentSaveFile].isGame100Percented())
         {
-            Singleton<AchievementManager>.instance.UnlockAchievementByName("100%");
+            AchievementManager.instance.UnlockAchievementByName("100%");
         }
     }
 
@@ -156,9 +156,9 @@ public class PersistenceSystem : Singleton<PersistenceSystem>
     {
         savefiles[settingsData.currentSaveFile].setWorldBlacked(worldId);
         saveGameDataIntoJson(settingsData.currentSaveFile);
-        if(Singleton<PersistenceSystem>.instance.GetGameData().isGame100Percented())
+        if(PersistenceSystem.instance.GetGameData().isGame100Percented())
         {
-            Singleton<AchievementManager>.instance.UnlockAchievementByName("100%");
+            AchievementManager.instance.UnlockAchievementByName("100%");
         }
     }
 
@@ -168,42 +168,42 @@ public class PersistenceSystem : Singleton<PersistenceSystem>
         savefiles[settingsData.currentSaveFile].discoverWord(word);
         if(word == "LOK")
         {
-            Singleton<AchievementManager>.instance.UnlockAchievementByName("LOK");
+            AchievementManager.instance.UnlockAchievementByName("LOK");
         }
         if (word == "TLAK")
         {
-            Singleton<AchievementManager>.instance.UnlockAchievementByName("TLAK");
+            AchievementManager.instance.UnlockAchievementByName("TLAK");
         }
         if (word == "TA")
         {
-            Singleton<AchievementManager>.instance.UnlockAchievementByName("TA");
+            AchievementManager.instance.UnlockAchievementByName("TA");
             // Awarded only while the current world is 0 or 1. Negative values are excluded.
-            if (Singleton<MainNavigation>.instance.GetCurrentWorld() < 2 && Singleton<MainNavigation>.instance.GetCurrentWorld() >= 0)
+            if (MainNavigation.instance.GetCurrentWorld() < 2 && MainNavigation.instance.GetCurrentWorld() >= 0)
             {
-                Singleton<AchievementManager>.instance.UnlockAchievementByName("EARLY_TA");
+                AchievementManager.instance.UnlockAchievementByName("EARLY_TA");
             }
         }
         if (word == "BE")
         {
-            Singleton<AchievementManager>.instance.UnlockAchievementByName("BE");
+            AchievementManager.instance.UnlockAchievementByName("BE");
         }
         if (word == "LOLO")
         {
-            Singleton<AchievementManager>.instance.UnlockAchievementByName("LOLO");
-            print("LOLO AT "+Singleton<MainNavigation>.instance.GetCurrentWorld());
+            AchievementManager.instance.UnlockAchievementByName("LOLO");
+            print("LOLO AT "+MainNavigation.instance.GetCurrentWorld());
             // World 0 to 5 only.
-            if (Singleton<MainNavigation>.instance.GetCurrentWorld() < 6 && Singleton<MainNavigation>.instance.GetCurrentWorld() >= 0)
+            if (MainNavigation.instance.GetCurrentWorld() < 6 && MainNavigation.instance.GetCurrentWorld() >= 0)
             {
-                Singleton<AchievementManager>.instance.UnlockAchievementByName("EARLY_LOLO");
+                AchievementManager.instance.UnlockAchievementByName("EARLY_LOLO");
             }
         }
         if (word == "ABA")
         {
-            Singleton<AchievementManager>.instance.UnlockAchievementByName("ABA");
+            AchievementManager.instance.UnlockAchievementByName("ABA");
         }
         if (word == "GRIVA")
         {
-            Singleton<AchievementManager>.instance.UnlockAchievementByName("GRIVA");
+            AchievementManager.instance.UnlockAchievementByName("GRIVA");
         }
     }
 
@@ -486,7 +486,7 @@ public class PersistenceSystem : Singleton<PersistenceSystem>
         settingsData.currentSaveFile = savefileIndex;
         saveSettingsIntoJson();
 
-        Singleton<MainAudio>.instance.PlayReset();
+        MainAudio.instance.PlayReset();
 
     }
 
@@ -593,7 +593,7 @@ public class PersistenceSystem : Singleton<PersistenceSystem>
     private Vector2 getResolution()
     {
        
-        string r = Singleton<PersistenceSystem>.instance.settingsData.graphicsResolution;
+        string r = PersistenceSystem.instance.settingsData.graphicsResolution;
         int width = int.Parse(r.Split(char.Parse("x"))[0]);
         int height = int.Parse(r.Split(char.Parse("x"))[1]);
         return new Vector2(width, height);

@@ -16,18 +16,18 @@ public class PopupScript : MonoBehaviour
     {
         // If there is no cursor manager yet, nothing is subscribed; OnDisable still reaches the
         // instance, so it must exist by then.
-        if (Singleton<GamepadCursorManager>.instance == null)
+        if (GamepadCursorManager.instance == null)
         {
             return;
         }
 
-        if (Singleton<GamepadCursorManager>.instance.usingController)
+        if (GamepadCursorManager.instance.usingController)
         {
-            Singleton<GamepadCursorManager>.instance.StopForABit();
+            GamepadCursorManager.instance.StopForABit();
         }
 
-        Singleton<GamepadCursorManager>.instance.onClickCallback += OnPositive;
-        Singleton<GamepadCursorManager>.instance.onUndoCallback += OnNegative;
+        GamepadCursorManager.instance.onClickCallback += OnPositive;
+        GamepadCursorManager.instance.onUndoCallback += OnNegative;
 
         // For 0.2 s of unscaled time, input is ignored, so the press that opened the dialog does
         // not also answer it.
@@ -40,15 +40,15 @@ public class PopupScript : MonoBehaviour
 
     void OnDisable()
     {
-        if (Singleton<GamepadCursorManager>.instance.usingController)
+        if (GamepadCursorManager.instance.usingController)
         {
-            Singleton<GamepadCursorManager>.instance.Unstop();
+            GamepadCursorManager.instance.Unstop();
         }
 
         // Removes the handlers added in OnEnable, so a disabled popup no longer reacts to the
         // gamepad.
-        Singleton<GamepadCursorManager>.instance.onClickCallback -= OnPositive;
-        Singleton<GamepadCursorManager>.instance.onUndoCallback -= OnNegative; 
+        GamepadCursorManager.instance.onClickCallback -= OnPositive;
+        GamepadCursorManager.instance.onUndoCallback -= OnNegative; 
     }
 
     void OnPositive()

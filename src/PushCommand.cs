@@ -62,7 +62,7 @@ public class PushCommand : Command
         grid.MoveTile(tile, tile.pos + dir);
         pushedTiles.Add(tile);
         // The sound plays once per moved tile.
-        Singleton<MainAudio>.instance.PlayArrowSlide();
+        MainAudio.instance.PlayArrowSlide();
     }
 
     public string GetString()

@@ -20,6 +20,6 @@ public class ResolutionDebug : MonoBehaviour
     /// </summary>
     private void OnGraphicsChanged()
     {
-        GetComponent<TextMeshPro>().text = Singleton<PersistenceSystem>.instance.settingsData.graphicsDisplayMode + "-" + Singleton<PersistenceSystem>.instance.settingsData.graphicsResolution;
+        GetComponent<TextMeshPro>().text = PersistenceSystem.instance.settingsData.graphicsDisplayMode + "-" + PersistenceSystem.instance.settingsData.graphicsResolution;
     }
 }

@@ -51,7 +51,7 @@ public class ResolutionOptions : MonoBehaviour
 
         // The saved resolution must be "WIDTHxHEIGHT", e.g. "1920x1080", or int.Parse throws. If
         // no entry matches, chosenOption stays 0.
-        currentResolution = Singleton<PersistenceSystem>.instance.settingsData.graphicsResolution;
+        currentResolution = PersistenceSystem.instance.settingsData.graphicsResolution;
         int widthRes = int.Parse(currentResolution.Split(char.Parse("x"))[0]);
         int heightRes = int.Parse(currentResolution.Split(char.Parse("x"))[1]);
         tmp.text = currentResolution;
@@ -79,9 +79,9 @@ public class ResolutionOptions : MonoBehaviour
         {
             chosenOption--;
 
-            Singleton<MainAudio>.instance.PlayClick();
+            MainAudio.instance.PlayClick();
             string newResolutionString = resolutionList[chosenOption].width.ToString() + "x" + resolutionList[chosenOption].height.ToString();
-            Singleton<PersistenceSystem>.instance.UpdateResolution(newResolutionString);
+            PersistenceSystem.instance.UpdateResolution(newResolutionString);
             currentResolution = newResolutionString;
             tmp.text = currentResolution;
         }
@@ -96,9 +96,9 @@ public class ResolutionOptions : MonoBehaviour
         {
             chosenOption++;
 
-            Singleton<MainAudio>.instance.PlayClick();
+            MainAudio.instance.PlayClick();
             string newResolutionString = resolutionList[chosenOption].width.ToString() + "x" + resolutionList[chosenOption].height.ToString();
-            Singleton<PersistenceSystem>.instance.UpdateResolution(newResolutionString);
+            PersistenceSystem.instance.UpdateResolution(newResolutionString);
             currentResolution = newResolutionString;
             tmp.text = currentResolution;
         }

@@ -25,7 +25,7 @@ public class ResourcesDisplay : MonoBehaviour
         resources.SetActive(resourcesVisible);
         if (resourcesVisible)
         {
-            int keys = Singleton<PersistenceSystem>.instance.GetGameData().getKeyCount();
+            int keys = PersistenceSystem.instance.GetGameData().getKeyCount();
             tmpKeyCount.text = keys.ToString();
             if (keys > 0)
             {
@@ -37,7 +37,7 @@ public class ResourcesDisplay : MonoBehaviour
                 keyGroup.gameObject.SetActive(false);
             }
 
-            int birds = Singleton<PersistenceSystem>.instance.GetGameData().getBirdCount();
+            int birds = PersistenceSystem.instance.GetGameData().getBirdCount();
             tmpBirdCount.text = birds.ToString();
             if (birds > 0)
             {

@@ -35,19 +35,19 @@ public class Savefile : MonoBehaviour, GamepadHotspot
 
     private void Start()
     {
-        Singleton<GamepadCursorManager>.instance.onSpecialCallback += OnGamepadSpecial;
+        GamepadCursorManager.instance.onSpecialCallback += OnGamepadSpecial;
         gamepadButtonAux1.SetActive(false);
         gamepadButtonAux2.SetActive(false);
     }
 
     private void OnDestroy()
     {
-        Singleton<GamepadCursorManager>.instance.onSpecialCallback -= OnGamepadSpecial;
+        GamepadCursorManager.instance.onSpecialCallback -= OnGamepadSpecial;
     }
 
     public void UpdateInfo()
     {
-        var savegame = Singleton<PersistenceSystem>.instance.GetGameDataForSavefile(savefileIndex);
+        var savegame = PersistenceSystem.instance.GetGameDataForSavefile(savefileIndex);
         // Campaign completion is read from the level at indices 8 and 0.
         anims.UpdateVisuals(savegame.isLevelCompleted(8, 0), savegame.isGame100Percented());
 
@@ -62,11 +62,11 @@ public class Savefile : MonoBehaviour, GamepadHotspot
             deleteButton.Show(true, false);
         } else
         {
-            tmpLevels.text = Singleton<Localization>.instance.get("EMPTY");
+            tmpLevels.text = Localization.instance.get("EMPTY");
             deleteButton.Hide();
         }
 
-        if (Singleton<PersistenceSystem>.instance.settingsData.currentSaveFile == savefileIndex)
+        if (PersistenceSystem.instance.settingsData.currentSaveFile == savefileIndex)
         {
             anims.SetSelected(true, 0.3f);
         } else
@@ -82,14 +82,14 @@ public class Savefile : MonoBehaviour, GamepadHotspot
 
     private void OnMouseDown()
     {
-        Singleton<PersistenceSystem>.instance.chooseSaveFile(savefileIndex);
+        PersistenceSystem.instance.chooseSaveFile(savefileIndex);
         savefileMenu.UpdateSavefiles();
         anims.SetSelected(true, 0.3f);
     }
 
     public void OnClickDelete()
     {
-        var savegame = Singleton<PersistenceSystem>.instance.GetGameDataForSavefile(savefileIndex);
+        var savegame = PersistenceSystem.instance.GetGameDataForSavefile(savefileIndex);
         if (savegame.startedGame)
         {
             // The menu refresh runs before showing the confirm controls, because that refresh
@@ -109,8 +109,8 @@ public class Savefile : MonoBehaviour, GamepadHotspot
         {
             // The slot data is cleared in memory and then written to JSON, so the deletion
             // persists.
-            Singleton<PersistenceSystem>.instance.GetGameDataForSavefile(savefileIndex).Clear();
-            Singleton<PersistenceSystem>.instance.saveAllGamesDataIntoJson();
+            PersistenceSystem.instance.GetGameDataForSavefile(savefileIndex).Clear();
+            PersistenceSystem.instance.saveAllGamesDataIntoJson();
             savefileMenu.UpdateSavefiles();
             isInConfirmMode = false;
         }

@@ -80,6 +80,6 @@ public class SavefileMenu : MonoBehaviour
 
     public void Visit()
     {
-        Singleton<GamepadCursorManager>.instance.SetHotspotGroup(gamepadHotspotGroup);
+        GamepadCursorManager.instance.SetHotspotGroup(gamepadHotspotGroup);
     }
 }

@@ -61,7 +61,7 @@ public class SelectorFixed : Selector
 
         // The gamepad cursor is moved to this picker's options on every call, even if already
         // shown.
-        Singleton<GamepadCursorManager>.instance.SetHotspotGroup(hotspotGroup);
+        GamepadCursorManager.instance.SetHotspotGroup(hotspotGroup);
         foreach (SelectorOption option in options) {
             option.Cleanup();
         }
@@ -72,23 +72,23 @@ public class SelectorFixed : Selector
         // unlocks.
         letterList = "XLOK#TABE%";
 
-        print("CURRENT WORLD: " + Singleton<MainNavigation>.instance.GetCurrentWorld().ToString());
+        print("CURRENT WORLD: " + MainNavigation.instance.GetCurrentWorld().ToString());
 
-        if (Singleton<MainNavigation>.instance.GetCurrentWorld() == 8) {
+        if (MainNavigation.instance.GetCurrentWorld() == 8) {
             letterList = "XLOK?GRTABEIVN";
-        } else if (Singleton<MainNavigation>.instance.GetCurrentWorld() == 13) {
+        } else if (MainNavigation.instance.GetCurrentWorld() == 13) {
             letterList = "XLOKW#TABE?%";
-        } else if (Singleton<MainNavigation>.instance.GetCurrentWorld() == 11) {
+        } else if (MainNavigation.instance.GetCurrentWorld() == 11) {
             letterList = "><XLOKG^vTABE?";
-        } else if (Singleton<PersistenceSystem>.instance.GetGameData().isWorldUnlocked(7)) {
+        } else if (PersistenceSystem.instance.GetGameData().isWorldUnlocked(7)) {
             letterList = "XLOK?#TABEI%";
         } 
 
-        Grid level = Singleton<MainNavigation>.instance.GetCurrentLevel();
+        Grid level = MainNavigation.instance.GetCurrentLevel();
 
         string duds = "";
 		if (level != null) {
-			duds = Singleton<MainNavigation>.instance.GetCurrentLevel().GetDuds();
+			duds = MainNavigation.instance.GetCurrentLevel().GetDuds();
 		}
 
         // # and % are placeholders for the level's first and second dud letters; without duds they

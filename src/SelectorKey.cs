@@ -79,11 +79,11 @@ public class SelectorKey : Selector
         }
 
         // The keyboard popup is used only with a physical keyboard: no controller and not mobile.
-        bool useKeyboard = !Singleton<GamepadCursorManager>.instance.usingController
+        bool useKeyboard = !GamepadCursorManager.instance.usingController
          && !PersistenceSystem.MOBILE;
 
 
-        if (Singleton<PersistenceSystem>.instance.settingsData.noKeyboard && useKeyboard) {
+        if (PersistenceSystem.instance.settingsData.noKeyboard && useKeyboard) {
             useKeyboard = false;
         }
 

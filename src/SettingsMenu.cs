@@ -25,7 +25,7 @@ public class SettingsMenu : MonoBehaviour
         {
             // The button's second argument is the inverse of the debug override flag, so it always
             // mirrors the current override state.
-            overrideDebugButton.Show(true, !Singleton<PersistenceSystem>.instance.overrideDebug);
+            overrideDebugButton.Show(true, !PersistenceSystem.instance.overrideDebug);
             overrideDebugButton.gameObject.SetActive(true);
             resetAchievementsButton.gameObject.SetActive(true);
         }
@@ -51,15 +51,15 @@ public class SettingsMenu : MonoBehaviour
 
     public void OnClickDebugButton()
     {
-        Singleton<PersistenceSystem>.instance.overrideDebug = !Singleton<PersistenceSystem>.instance.overrideDebug;
+        PersistenceSystem.instance.overrideDebug = !PersistenceSystem.instance.overrideDebug;
 
-        overrideDebugButton.Show(true, !Singleton<PersistenceSystem>.instance.overrideDebug);
+        overrideDebugButton.Show(true, !PersistenceSystem.instance.overrideDebug);
     }
 
     public void OnClickResetAchievements()
     {
-        Singleton<MainAudio>.instance.PlayReset();
-        Singleton<ShopManager>.instance.RelockGame();
+        MainAudio.instance.PlayReset();
+        ShopManager.instance.RelockGame();
     }
 
     /// <summary>
@@ -96,6 +96,6 @@ public class SettingsMenu : MonoBehaviour
         gameplaySettingsMobileHorizontal.UpdateBoughtStatus();
         gameplaySettingsMobileVertical.UpdateBoughtStatus();
         gameplaySettingsPC.UpdateBoughtStatus();
-        Singleton<GamepadCursorManager>.instance.SetHotspotGroup(gamepadHotspotGroup);
+        GamepadCursorManager.instance.SetHotspotGroup(gamepadHotspotGroup);
     }
 }

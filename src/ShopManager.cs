@@ -45,7 +45,7 @@ public class ShopManager : Singleton<ShopManager>
     public void RelockGame()
     {
         confirmedByStore = false;
-        Singleton<PersistenceSystem>.instance.UnsetGamePurchased();
+        PersistenceSystem.instance.UnsetGamePurchased();
         OnRelockFullGame?.Invoke();
         OnUpdateLockStatus?.Invoke();
     }
@@ -61,7 +61,7 @@ public class ShopManager : Singleton<ShopManager>
             return;
         }
         confirmedByStore = true;
-        Singleton<PersistenceSystem>.instance.SetGamePurchased();
+        PersistenceSystem.instance.SetGamePurchased();
         OnUnlockFullGamePurchased?.Invoke();
         OnUpdateLockStatus?.Invoke();
     }

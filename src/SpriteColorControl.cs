@@ -13,7 +13,7 @@ public class SpriteColorControl : MonoBehaviour
     {
         if (sr != null)
         {
-            Color col = Singleton<MainVFX>.instance.getUIColor();
+            Color col = MainVFX.instance.getUIColor();
             // The sprite's own alpha is kept, so fades still work while the tint follows the
             // interface colour.
             float a = sr.color.a;
@@ -32,7 +32,7 @@ public class SpriteColorControl : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        Color col = Singleton<MainVFX>.instance.getUIColor();
+        Color col = MainVFX.instance.getUIColor();
         if (col != lastColor)
         {
             float a = sr.color.a;

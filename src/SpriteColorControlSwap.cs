@@ -21,13 +21,13 @@ public class SpriteColorControlSwap : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        if (Singleton<MainVFX>.instance.IsDarkMode() && !dark)
+        if (MainVFX.instance.IsDarkMode() && !dark)
         {
             dark = true;
             sr.sprite = sdark;
 
         }
-        if (!Singleton<MainVFX>.instance.IsDarkMode() && dark)
+        if (!MainVFX.instance.IsDarkMode() && dark)
         {
             dark = false;
             sr.sprite = slight;

@@ -16,7 +16,7 @@ public class TextColorControl : MonoBehaviour
         // Keeps the alpha the text already has so fade tweens still work while the colour follows
         // the UI tint.
         float a = tmp.color.a;
-        Color mod = Singleton<MainVFX>.instance.getUIColor();
+        Color mod = MainVFX.instance.getUIColor();
         tmp.color = new Color(mod.r, mod.g, mod.b, a);
     }
 }

@@ -67,7 +67,7 @@ public class TileProtection : MonoBehaviour
                     animator.Play("Break");
                     onProtectorPlayAnim?.Invoke("Break");
                     asBreak.Play();
-                    Singleton<AchievementManager>.instance.UnlockAchievementByName("ONION");
+                    AchievementManager.instance.UnlockAchievementByName("ONION");
                 }else{
                     animator.Play("Broken");
                     onProtectorPlayAnim?.Invoke("Broken");
@@ -100,7 +100,7 @@ public class TileProtection : MonoBehaviour
             shineCooldown -= Time.deltaTime;
         }
         if(!broken){
-            float t = Singleton<MainVFX>.instance.shineTime;
+            float t = MainVFX.instance.shineTime;
             // Phase offset from world position, so the shine sweeps across the board instead of
             // firing everywhere at once. Example: x=12, y=24 gives 1 - 1 = 0.
             float position = this.transform.position.x / 12 - this.transform.position.y / 24;

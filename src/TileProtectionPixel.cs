@@ -48,7 +48,7 @@ public class TileProtectionPixel : TileProtection
                     animator.Play("Break");
                     onProtectorPlayAnim?.Invoke("Break");
                     asBreak.Play();
-                    Singleton<AchievementManager>.instance.UnlockAchievementByName("ONION");
+                    AchievementManager.instance.UnlockAchievementByName("ONION");
                 }else{
                     animator.Play("Broken");
                     onProtectorPlayAnim?.Invoke("Broken");

@@ -66,14 +66,14 @@ public class UIClickable : MonoBehaviour, GamepadHotspot {
     {
         print("CLICKABLE 1");
         // While a dialog is open, only clickables flagged as inside the dialog react.
-        if (Singleton<MainNavigation>.instance.dialogOpen && !this.inDialog)
+        if (MainNavigation.instance.dialogOpen && !this.inDialog)
         {
             return;
         }
         print("CLICKABLE 2");
         if (!alwaysEnabled)
         {
-            if (this.hidden || !usable || !Singleton<MainNavigation>.instance.CanUseClickables() || Singleton<MainVFX>.instance.IsNotificationOpen())
+            if (this.hidden || !usable || !MainNavigation.instance.CanUseClickables() || MainVFX.instance.IsNotificationOpen())
             {
                 return;
             }
@@ -81,7 +81,7 @@ public class UIClickable : MonoBehaviour, GamepadHotspot {
 
         if (playSound)
         {
-            Singleton<MainAudio>.instance.PlayClick();
+            MainAudio.instance.PlayClick();
         }
 
         // Touch has no hover state, so on mobile a press clicks directly; elsewhere the pointer
@@ -159,14 +159,14 @@ public class UIClickable : MonoBehaviour, GamepadHotspot {
 
         if (srKeyboard != null)
         {
-            if (!PersistenceSystem.MOBILE && !Singleton<GamepadCursorManager>.instance.usingController)
+            if (!PersistenceSystem.MOBILE && !GamepadCursorManager.instance.usingController)
             {
                 srKeyboard.enabled = true;
             }
         }
         if (srGamepad != null)
         {
-            if (!PersistenceSystem.MOBILE && Singleton<GamepadCursorManager>.instance.usingController)
+            if (!PersistenceSystem.MOBILE && GamepadCursorManager.instance.usingController)
             {
                 srGamepad.enabled = true;
             }
@@ -215,7 +215,7 @@ public class UIClickable : MonoBehaviour, GamepadHotspot {
 
     void OnMouseEnter()
     {
-        if (Singleton<MainNavigation>.instance.dialogOpen && !this.inDialog)
+        if (MainNavigation.instance.dialogOpen && !this.inDialog)
         {
             return;
         }
@@ -224,12 +224,12 @@ public class UIClickable : MonoBehaviour, GamepadHotspot {
         {
             return;
         }
-        if (Singleton<GamepadCursorManager>.instance.usingController)
+        if (GamepadCursorManager.instance.usingController)
         {
             return;
         }
 
-        if(this.hidden || !usable || !Singleton<MainNavigation>.instance.CanUseClickables() || Singleton<MainVFX>.instance.IsNotificationOpen())
+        if(this.hidden || !usable || !MainNavigation.instance.CanUseClickables() || MainVFX.instance.IsNotificationOpen())
         {
             if(!alwaysEnabled)
             {
@@ -249,7 +249,7 @@ public class UIClickable : MonoBehaviour, GamepadHotspot {
     /// </summary>
     void OnMouseOver()
     {
-        if (Singleton<MainNavigation>.instance.dialogOpen && !this.inDialog)
+        if (MainNavigation.instance.dialogOpen && !this.inDialog)
         {
             return;
         }
@@ -257,12 +257,12 @@ public class UIClickable : MonoBehaviour, GamepadHotspot {
         {
             return;
         }
-        if (Singleton<GamepadCursorManager>.instance.usingController)
+        if (GamepadCursorManager.instance.usingController)
         {
             return;
         }
 
-        if (this.hidden || !usable || !Singleton<MainNavigation>.instance.CanUseClickables() || Singleton<MainVFX>.instance.IsNotificationOpen())
+        if (this.hidden || !usable || !MainNavigation.instance.CanUseClickables() || MainVFX.instance.IsNotificationOpen())
         {
             if (!alwaysEnabled)
             {
@@ -282,7 +282,7 @@ public class UIClickable : MonoBehaviour, GamepadHotspot {
         {
             return;
         }
-        if (Singleton<GamepadCursorManager>.instance.usingController)
+        if (GamepadCursorManager.instance.usingController)
         {
             return;
         }
@@ -296,7 +296,7 @@ public class UIClickable : MonoBehaviour, GamepadHotspot {
     {
         // Colours are dimmed when a dialog this button is not part of is open or clickables are
         // globally blocked; alwaysEnabled overrides both.
-        bool disableColors = (Singleton<MainNavigation>.instance.dialogOpen && !this.inDialog) || !Singleton<MainNavigation>.instance.CanUseClickables();
+        bool disableColors = (MainNavigation.instance.dialogOpen && !this.inDialog) || !MainNavigation.instance.CanUseClickables();
 
         if (alwaysEnabled)
         {
@@ -305,13 +305,13 @@ public class UIClickable : MonoBehaviour, GamepadHotspot {
 
         // When the input device switches, the hover from the other device is dropped and exit
         // fires once.
-        if (hoverGamepad && !Singleton<GamepadCursorManager>.instance.usingController && hoverGamepad)
+        if (hoverGamepad && !GamepadCursorManager.instance.usingController && hoverGamepad)
         {
             hoverGamepad = false;
             OnExit?.Invoke();
         }
 
-        if (hoverMouse && Singleton<GamepadCursorManager>.instance.usingController && this.hoverMouse)
+        if (hoverMouse && GamepadCursorManager.instance.usingController && this.hoverMouse)
         {
             hoverMouse = false;
             OnExit?.Invoke();
@@ -319,7 +319,7 @@ public class UIClickable : MonoBehaviour, GamepadHotspot {
 
         if (this.affectedByDarkMode)
         {
-            baseColor = Singleton<MainVFX>.instance.getUIColor();
+            baseColor = MainVFX.instance.getUIColor();
         }
 
         // forceBlack is applied after forceWhite, so it wins when both are set.
@@ -364,7 +364,7 @@ public class UIClickable : MonoBehaviour, GamepadHotspot {
                 srGamepad.color = this.color;
             }
         }
-        else if (usable && !disableColors && !Singleton<MainVFX>.instance.IsNotificationOpen() && !this.toggledOff)
+        else if (usable && !disableColors && !MainVFX.instance.IsNotificationOpen() && !this.toggledOff)
         {
             Color dimmerColor = new Color(baseColor.r, baseColor.g, baseColor.b, alpha);
             this.color = Color.Lerp(this.color, dimmerColor, 20 * Time.deltaTime);
@@ -386,7 +386,7 @@ public class UIClickable : MonoBehaviour, GamepadHotspot {
             Color dimmerColor = new Color(baseColor.r, baseColor.g, baseColor.b, alpha);
 
             // Blocked or toggled-off buttons show at half their alpha instead of full.
-            if (disableColors || Singleton<MainVFX>.instance.IsNotificationOpen() || this.toggledOff)
+            if (disableColors || MainVFX.instance.IsNotificationOpen() || this.toggledOff)
             {
                 dimmerColor.a *= 0.5f;
             }
@@ -422,12 +422,12 @@ public class UIClickable : MonoBehaviour, GamepadHotspot {
         // Only the prompt sprite for the active input device stays visible.
         if (srGamepad != null)
         {
-            srGamepad.enabled = Singleton<GamepadCursorManager>.instance.usingController && !PersistenceSystem.MOBILE;
+            srGamepad.enabled = GamepadCursorManager.instance.usingController && !PersistenceSystem.MOBILE;
         }
 
         if (srKeyboard != null)
         {
-            srKeyboard.enabled = !Singleton<GamepadCursorManager>.instance.usingController && !PersistenceSystem.MOBILE;
+            srKeyboard.enabled = !GamepadCursorManager.instance.usingController && !PersistenceSystem.MOBILE;
         }
     }
 
@@ -529,7 +529,7 @@ public class UIClickable : MonoBehaviour, GamepadHotspot {
     bool IsHovered()
     {
         // Only the hover of the active input device counts, and never while unusable.
-        return ((hoverMouse && !Singleton<GamepadCursorManager>.instance.usingController) || (hoverGamepad && Singleton<GamepadCursorManager>.instance.usingController)) && usable;
+        return ((hoverMouse && !GamepadCursorManager.instance.usingController) || (hoverGamepad && GamepadCursorManager.instance.usingController)) && usable;
     }
 
     public void ForceBlack()

@@ -101,7 +101,7 @@ public class World : MonoBehaviour
         // checks it.
         shouldNotBeAccessibleBecauseDemo();
 
-        Singleton<GamepadCursorManager>.instance.onSpecialCallback += OnSpecialPressed;
+        GamepadCursorManager.instance.onSpecialCallback += OnSpecialPressed;
 
         if (PersistenceSystem.MOBILE && expandOnMobile)
         {
@@ -288,7 +288,7 @@ public class World : MonoBehaviour
             worldGrid.ResetLevel(false, true, true);
             if(isWorldUsableWithGamepad)
             {
-                Singleton<GamepadCursorManager>.instance.SetGrid(worldGrid);
+                GamepadCursorManager.instance.SetGrid(worldGrid);
             }
             worldGrid.SetSpawned(true);
 
@@ -297,8 +297,8 @@ public class World : MonoBehaviour
                 // Completed means the monuments are revealed and blacked means they are solved.
                 // Revealed and unsolved sets up the puzzle pieces. Revealed and solved shows the
                 // finished state. Anything else leaves the grid empty.
-                monumentsRevealed = Singleton<PersistenceSystem>.instance.GetGameData().isWorldCompleted(getPersistenceId());
-                monumentsSolved = Singleton<PersistenceSystem>.instance.GetGameData().isWorldBlacked(getPersistenceId());
+                monumentsRevealed = PersistenceSystem.instance.GetGameData().isWorldCompleted(getPersistenceId());
+                monumentsSolved = PersistenceSystem.instance.GetGameData().isWorldBlacked(getPersistenceId());
 
                 if (monumentsRevealed && !monumentsSolved)
                 {
@@ -465,23 +465,23 @@ public class World : MonoBehaviour
     {
         if (expansion)
         {
-            return Singleton<PersistenceSystem>.instance.GetGameData().isExpansionUnlocked(index + 9);
+            return PersistenceSystem.instance.GetGameData().isExpansionUnlocked(index + 9);
         }
         else
         {
-            return Singleton<PersistenceSystem>.instance.GetGameData().isWorldUnlocked(index);
+            return PersistenceSystem.instance.GetGameData().isWorldUnlocked(index);
         }
     }
 
     void SetUnlocked()
     {
         print("SET WORLD UNLOCKED " + index);
-        Singleton<PersistenceSystem>.instance.unlockWorld(getPersistenceId());
+        PersistenceSystem.instance.unlockWorld(getPersistenceId());
     }
 
     public int getNumLevelsCompleted()
     {
-        return Singleton<PersistenceSystem>.instance.GetGameData().getLevelsCompletedForWorldCount(index);
+        return PersistenceSystem.instance.GetGameData().getLevelsCompletedForWorldCount(index);
     }
 
     public void setIndex(int i)
@@ -539,7 +539,7 @@ public class World : MonoBehaviour
 
     public void Update()
     {
-        if (Singleton<PersistenceSystem>.instance.isDebugMode())
+        if (PersistenceSystem.instance.isDebugMode())
         {
             // Debug replay: hides the world, then re-runs the spawn animation after 1 s. Index 7
             // also gets a black background and speed lines.
@@ -548,8 +548,8 @@ public class World : MonoBehaviour
                 gameObject.SetActive(false);
                 if (index == 7)
                 {
-                    Singleton<MainVFX>.instance.SetBlackBG(true, false);
-                    Singleton<MainVFX>.instance.PlaySpeedLines(false, false);
+                    MainVFX.instance.SetBlackBG(true, false);
+                    MainVFX.instance.PlaySpeedLines(false, false);
                 }
                 DOVirtual.DelayedCall(1, () => {
                     gameObject.SetActive(true);
@@ -563,7 +563,7 @@ public class World : MonoBehaviour
 		{
             // The swap hint is shown only with a controller, and only while the monuments puzzle
             // is revealed but not yet solved.
-            if (Singleton<GamepadCursorManager>.instance.usingController && monumentsRevealed && !monumentsSolved)
+            if (GamepadCursorManager.instance.usingController && monumentsRevealed && !monumentsSolved)
             {
                 monumentsGamepadSwapIndicator.enabled = true;
             }
@@ -646,18 +646,18 @@ public class World : MonoBehaviour
 
     public void DebugComplete()
     {
-        if (!Singleton<PersistenceSystem>.instance.isDebugMode())
+        if (!PersistenceSystem.instance.isDebugMode())
             return;
 
         if (expansion)
         {
-            Singleton<PersistenceSystem>.instance.setWorldBlacked(index + 9);
-            Singleton<PersistenceSystem>.instance.setWorldOlkoFound(index + 9);
+            PersistenceSystem.instance.setWorldBlacked(index + 9);
+            PersistenceSystem.instance.setWorldOlkoFound(index + 9);
         }
         else
         {
-            Singleton<PersistenceSystem>.instance.setWorldBlacked(index);
-            Singleton<PersistenceSystem>.instance.setWorldOlkoFound(index);
+            PersistenceSystem.instance.setWorldBlacked(index);
+            PersistenceSystem.instance.setWorldOlkoFound(index);
         }
     }
 

@@ -59,7 +59,7 @@ public class WorldBlackTile : MonoBehaviour
         srShadow.transform.DOScale(Vector2.one, 0.3f).SetDelay(delay);
 
         DOVirtual.DelayedCall(delay, () => {
-            Singleton<MainAudio>.instance.PlayLokitePop();
+            MainAudio.instance.PlayLokitePop();
         });
     }
 

@@ -112,12 +112,12 @@ public class WorldLevelManager : MonoBehaviour
             levelUI.gameObject.SetActive(true);
             // Restores the time already spent on this day and tier, so leaving and coming back
             // does not reset the clock.
-            int currentTime = Singleton<PersistenceSystem>.instance.dailiesData.getDailyLevelMillis(date.Date, tier);
+            int currentTime = PersistenceSystem.instance.dailiesData.getDailyLevelMillis(date.Date, tier);
 
             print("RECOVER TIME: " + currentTime);
 
             levelUI.GetComponent<DailyLevelUI>().SetTimeMillis(currentTime);
-            if (Singleton<PersistenceSystem>.instance.dailiesData.isDailyLevelCompleted(date.Date, tier))
+            if (PersistenceSystem.instance.dailiesData.isDailyLevelCompleted(date.Date, tier))
             {
                 print("STOP CAUSE COMPLETED");
                 levelUI.GetComponent<DailyLevelUI>().StopTime();
@@ -132,7 +132,7 @@ public class WorldLevelManager : MonoBehaviour
     protected virtual void OnCompleteLevel()
     {
         showingNotification = false;
-        GameData gd = Singleton<PersistenceSystem>.instance.GetGameData();
+        GameData gd = PersistenceSystem.instance.GetGameData();
         if(isDailyManager){
             CloseLevelGoNext(gd);
             
@@ -140,17 +140,17 @@ public class WorldLevelManager : MonoBehaviour
 
             int currentTime = ((DailyLevelUI)levelUI).GetTimeMillis();
 
-            if (!Singleton<PersistenceSystem>.instance.dailiesData.isDailyLevelCompleted(currentDate.Date, levelId)){  
-                Singleton<PersistenceSystem>.instance.setDailyLevelCompleted(currentDate.Date, levelId, currentTime);
-                Singleton<PersistenceSystem>.instance.saveCurrentGameDataIntoJson();
+            if (!PersistenceSystem.instance.dailiesData.isDailyLevelCompleted(currentDate.Date, levelId)){  
+                PersistenceSystem.instance.setDailyLevelCompleted(currentDate.Date, levelId, currentTime);
+                PersistenceSystem.instance.saveCurrentGameDataIntoJson();
             }
 
             Debug.Log("COMPLETE DAILY LEVEL");
-            Singleton<LeaderboardSystem>.instance.GetManager().UpdateLeaderboardByName(dailyMenu.getDateString() + "-" + levelId, currentTime, dailyMenu.getDate());
+            LeaderboardSystem.instance.GetManager().UpdateLeaderboardByName(dailyMenu.getDateString() + "-" + levelId, currentTime, dailyMenu.getDate());
 
             ((DailyLevelUI)levelUI).StopTime();
 
-            Singleton<AchievementManager>.instance.UnlockAchievementByName("DAILY");
+            AchievementManager.instance.UnlockAchievementByName("DAILY");
             return;
         }
         // Advances before the checks below. levelId now names the next level, and CloseLevelGoNext
@@ -163,11 +163,11 @@ public class WorldLevelManager : MonoBehaviour
         {
             // A level number of -1 is never recorded as completed.
             if(currentLevelId != -1){
-                Singleton<PersistenceSystem>.instance.setLevelCompleted(currentWorldId, currentLevelId);
+                PersistenceSystem.instance.setLevelCompleted(currentWorldId, currentLevelId);
             }
             // Uses ==, not >=, so the unlock notice fires exactly once, on the completion that
             // reaches the threshold. Expansions never unlock a following world.
-            if(!worldMap.isInExpansions() && gd.getLevelsCompletedForWorldCount(worldId) == Singleton<LevelDatabase>.instance.getLevelsRequiredToUnlockNextWorld(currentWorldId)){
+            if(!worldMap.isInExpansions() && gd.getLevelsCompletedForWorldCount(worldId) == LevelDatabase.instance.getLevelsRequiredToUnlockNextWorld(currentWorldId)){
                 levelUI.ShowUnlock(currentWorldId+1);
                 unlockedNext = true;
                 showingNotification = true;
@@ -191,20 +191,20 @@ public class WorldLevelManager : MonoBehaviour
     /// to the map instead of auto-advancing.
     /// </summary>
     private void CloseLevelGoNext(GameData gd){
-        Singleton<MainNavigation>.instance.moving = true;
-        if(Singleton<LevelDatabase>.instance.doesLevelExist(worldId, levelId) && !isDailyManager){
-            LevelDatabaseFromFile.LevelData currentLevelData = Singleton<LevelDatabase>.instance.getLevelData(worldId, levelId);
+        MainNavigation.instance.moving = true;
+        if(LevelDatabase.instance.doesLevelExist(worldId, levelId) && !isDailyManager){
+            LevelDatabaseFromFile.LevelData currentLevelData = LevelDatabase.instance.getLevelData(worldId, levelId);
             if(PersistenceSystem.SHOWCASE && currentLevelData.isSpecial){
                 OnLevelComplete(false);
-            }else if(PersistenceSystem.DEMO && ((currentLevelData.requiresNewsletter && !Singleton<PersistenceSystem>.instance.GetNewsletterDone()) || (currentLevelData.isSpecial && !currentLevelData.requiresNewsletter))){
+            }else if(PersistenceSystem.DEMO && ((currentLevelData.requiresNewsletter && !PersistenceSystem.instance.GetNewsletterDone()) || (currentLevelData.isSpecial && !currentLevelData.requiresNewsletter))){
                 OnLevelComplete(false);
             }else{
 
                 // Reads levelId-1, which is the level just solved. Entering the first special
                 // level of a series, when it is still uncompleted, returns to the map.
-                LevelDatabaseFromFile.LevelData previousLevelData = Singleton<LevelDatabase>.instance.getLevelData(worldId, levelId-1);
+                LevelDatabaseFromFile.LevelData previousLevelData = LevelDatabase.instance.getLevelData(worldId, levelId-1);
                 bool skipToComplete = false;
-                if(currentLevelData.isSpecial && !previousLevelData.isSpecial && !Singleton<PersistenceSystem>.instance.GetGameData().isLevelCompleted(worldId, levelId)){
+                if(currentLevelData.isSpecial && !previousLevelData.isSpecial && !PersistenceSystem.instance.GetGameData().isLevelCompleted(worldId, levelId)){
                     OnLevelComplete(false);
                     skipToComplete = true;
                 }
@@ -233,11 +233,11 @@ public class WorldLevelManager : MonoBehaviour
         yield return new WaitForSeconds(0.5f);
         // Only spawns if the player is still in level view. This covers the case where they left
         // during the wait.
-        if (Singleton<MainNavigation>.instance.GetState() == MainNavigation.State.LEVEL)
+        if (MainNavigation.instance.GetState() == MainNavigation.State.LEVEL)
         {
             SpawnLevel(worldId, levelId, false);
         }
-        Singleton<MainNavigation>.instance.moving = false;
+        MainNavigation.instance.moving = false;
         // Destroy runs after the swap animation, so the outgoing grid stays visible while it
         // animates out.
         yield return new WaitForSeconds(2f);
@@ -253,7 +253,7 @@ public class WorldLevelManager : MonoBehaviour
     /// </summary>
     private IEnumerator DelayNextLevelFast()
     {
-        Singleton<MainNavigation>.instance.moving = true;
+        MainNavigation.instance.moving = true;
         if (currentLevel != null)
         {
             currentLevel.EndAnimation(true);
@@ -262,12 +262,12 @@ public class WorldLevelManager : MonoBehaviour
         Grid discardedLevel = currentLevel;
 
         yield return new WaitForSeconds(0.5f);
-        if (Singleton<MainNavigation>.instance.GetState() == MainNavigation.State.LEVEL)
+        if (MainNavigation.instance.GetState() == MainNavigation.State.LEVEL)
         {
             SpawnLevel(worldId, levelId, false);
         }
         yield return new WaitForSeconds(1f);
-        Singleton<MainNavigation>.instance.moving = false;
+        MainNavigation.instance.moving = false;
         yield return new WaitForSeconds(1f);
 
         if (discardedLevel != null)
@@ -278,7 +278,7 @@ public class WorldLevelManager : MonoBehaviour
 
     private IEnumerator DelayPrevLevelFast()
     {
-        Singleton<MainNavigation>.instance.moving = true;
+        MainNavigation.instance.moving = true;
         if (currentLevel != null)
         {
             // false plays the exit animation in the opposite direction from Next.
@@ -288,12 +288,12 @@ public class WorldLevelManager : MonoBehaviour
         Grid discardedLevel = currentLevel;
 
         yield return new WaitForSeconds(0.5f);
-        if (Singleton<MainNavigation>.instance.GetState() == MainNavigation.State.LEVEL)
+        if (MainNavigation.instance.GetState() == MainNavigation.State.LEVEL)
         {
             SpawnLevel(worldId, levelId, false, true);
         }
         yield return new WaitForSeconds(1f);
-        Singleton<MainNavigation>.instance.moving = false;
+        MainNavigation.instance.moving = false;
         yield return new WaitForSeconds(1f);
 
         if (discardedLevel != null)
@@ -318,7 +318,7 @@ public class WorldLevelManager : MonoBehaviour
         oldLevel = currentLevel;
         levelUI.Hide();
         dailyMenu.Visit(true);
-        Singleton<MainNavigation>.instance.OnClickExit(false, false, true);
+        MainNavigation.instance.OnClickExit(false, false, true);
         yield return new WaitForSeconds(0.5f);
         DespawnLevel();
     }
@@ -376,14 +376,14 @@ public class WorldLevelManager : MonoBehaviour
         }
         // The vertical offset comes from MobileManager. It is reapplied on screen size change.
         level.transform.parent = levelPosition;
-        levelPosition.localPosition = Singleton<MobileManager>.instance.GetVerticalOffset();
+        levelPosition.localPosition = MobileManager.instance.GetVerticalOffset();
         level.transform.localPosition = Vector3.zero;
         currentLevel = level.GetComponent<Grid>();
         currentLevel.SetUI(levelUI);
         levelUI.gameObject.SetActive(true);
 
         currentLevel.Setup(levelId, worldId);
-        Singleton<GamepadCursorManager>.instance.SetGrid(currentLevel);
+        GamepadCursorManager.instance.SetGrid(currentLevel);
         // The handler is added to a new Grid each time, so it is never registered twice on one
         // grid.
         currentLevel.onCompleteCallback += OnCompleteLevel;
@@ -414,11 +414,11 @@ public class WorldLevelManager : MonoBehaviour
     {
         GameObject level = Instantiate(levelPrefab);
         level.transform.parent = levelPosition;
-        levelPosition.localPosition = Singleton<MobileManager>.instance.GetVerticalOffset();
+        levelPosition.localPosition = MobileManager.instance.GetVerticalOffset();
         level.transform.localPosition = Vector3.zero;
         currentLevel = level.GetComponent<Grid>();
         currentLevel.GetComponent<DailyGrid>().SetupRandom(seed, tier, LOK, TLAK, TA, BE, X);
-        Singleton<GamepadCursorManager>.instance.SetGrid(currentLevel);
+        GamepadCursorManager.instance.SetGrid(currentLevel);
         currentLevel.onCompleteCallback += OnCompleteLevel;
 
         currentLevel.StartAnimation();
@@ -442,9 +442,9 @@ public class WorldLevelManager : MonoBehaviour
     void Update()
     {
         if(showingNotification){
-            if(!Singleton<MainVFX>.instance.IsNotificationOpen()){
+            if(!MainVFX.instance.IsNotificationOpen()){
                 showingNotification = false;
-                GameData gd = Singleton<PersistenceSystem>.instance.GetGameData();
+                GameData gd = PersistenceSystem.instance.GetGameData();
                 if(PersistenceSystem.SHOWCASE){
                     OnLevelComplete(false, 2f);
                 }else{
@@ -453,16 +453,16 @@ public class WorldLevelManager : MonoBehaviour
             }
         }
         // Debug only: Tab forces a win on the current grid.
-        if(Input.GetKeyDown(KeyCode.Tab) && Singleton<PersistenceSystem>.instance.isDebugMode() && currentLevel != null){
+        if(Input.GetKeyDown(KeyCode.Tab) && PersistenceSystem.instance.isDebugMode() && currentLevel != null){
             currentLevel.ForceWin();
         }
-        if(isDailyManager && Singleton<MainNavigation>.instance.GetState() == MainNavigation.State.DAILY_LEVEL){
+        if(isDailyManager && MainNavigation.instance.GetState() == MainNavigation.State.DAILY_LEVEL){
             // Saves the running daily time every 5 s, so a crash loses at most about 5 s of time.
             dailyLogTimer -= Time.deltaTime;
             if(dailyLogTimer < 0){
                 print("daily time logged");
                 dailyLogTimer = 5f;
-                Singleton<PersistenceSystem>.instance.setDailyLevelPlayed(currentDate.Date, levelId, ((DailyLevelUI)levelUI).GetTimeMillis());
+                PersistenceSystem.instance.setDailyLevelPlayed(currentDate.Date, levelId, ((DailyLevelUI)levelUI).GetTimeMillis());
             }
         }
     }
@@ -476,7 +476,7 @@ public class WorldLevelManager : MonoBehaviour
         if(isDailyManager)
         {
             ((DailyLevelUI)levelUI).StopTime();
-            Singleton<PersistenceSystem>.instance.setDailyLevelPlayed(currentDate.Date, levelId, ((DailyLevelUI)levelUI).GetTimeMillis());
+            PersistenceSystem.instance.setDailyLevelPlayed(currentDate.Date, levelId, ((DailyLevelUI)levelUI).GetTimeMillis());
         }
         StartCoroutine(DelayExit());
         return true;
@@ -500,29 +500,29 @@ public class WorldLevelManager : MonoBehaviour
     public void Next(){
         // Ignores input while a level swap is in progress. Otherwise levelId could advance twice
         // before the first spawn.
-        if(Singleton<MainNavigation>.instance.moving){
+        if(MainNavigation.instance.moving){
             return;
         }
         // The current grid is reset even when no neighbouring level exists.
         currentLevel.ResetLevel(false, false, false);
-        if(Singleton<LevelDatabase>.instance.doesLevelExist(worldId, levelId+1)){
+        if(LevelDatabase.instance.doesLevelExist(worldId, levelId+1)){
             levelId += 1;
             StartCoroutine(DelayNextLevelFast());
         }
     }
     public void Prev(){
-        if(Singleton<MainNavigation>.instance.moving){
+        if(MainNavigation.instance.moving){
             return;
         }
         currentLevel.ResetLevel(false, false, false);
-        if(Singleton<LevelDatabase>.instance.doesLevelExist(worldId, levelId-1)){
+        if(LevelDatabase.instance.doesLevelExist(worldId, levelId-1)){
             levelId -= 1;
             StartCoroutine(DelayPrevLevelFast());
         }
     }
 
     public Vector3 getLevelPosition(){
-        return this.transform.position + (Vector3)Singleton<MobileManager>.instance.GetVerticalOffset();
+        return this.transform.position + (Vector3)MobileManager.instance.GetVerticalOffset();
     }
 
     public Grid GetCurrentLevel(){
@@ -530,7 +530,7 @@ public class WorldLevelManager : MonoBehaviour
     }
 
     protected virtual void OnScreenSizeChanged(){
-        levelPosition.localPosition = Singleton<MobileManager>.instance.GetVerticalOffset();
+        levelPosition.localPosition = MobileManager.instance.GetVerticalOffset();
         if(currentLevel != null){
             levelUI.transform.position = currentLevel.transform.position;
         }
@@ -541,21 +541,21 @@ public class WorldLevelManager : MonoBehaviour
             return false;
         }
         // Free browsing between levels only opens once world 8 is completed.
-        if(!Singleton<PersistenceSystem>.instance.GetGameData().isWorldCompleted(8)){
+        if(!PersistenceSystem.instance.GetGameData().isWorldCompleted(8)){
             return false;
         }
         // The first level of a world must be solved before moving on, unless the savefile is
         // unlocked.
-        if(levelId == 0 && !Singleton<PersistenceSystem>.instance.GetGameData().isLevelCompleted(worldId, levelId) && !Singleton<PersistenceSystem>.instance.GetGameData().getSavefileUnlocked()){
+        if(levelId == 0 && !PersistenceSystem.instance.GetGameData().isLevelCompleted(worldId, levelId) && !PersistenceSystem.instance.GetGameData().getSavefileUnlocked()){
             return false;
         }
-        return Singleton<LevelDatabase>.instance.doesLevelExist(worldId, levelId+1);
+        return LevelDatabase.instance.doesLevelExist(worldId, levelId+1);
     }
     public bool CanMoveToPrevLevel(){
         if(isDailyManager){
             return false;
         }
-        if(!Singleton<PersistenceSystem>.instance.GetGameData().isWorldCompleted(8)){
+        if(!PersistenceSystem.instance.GetGameData().isWorldCompleted(8)){
             return false;
         }
         if(levelId == 0){

@@ -43,7 +43,7 @@ public void setCurrentLevel(Grid lvl, WorldMap worldMap){
         if (currentLevel != null)
         {
             if(currentLevel.Undo(withKey)){
-                Singleton<MainAudio>.instance.PlayUndo();
+                MainAudio.instance.PlayUndo();
             }
         }
     }
@@ -52,7 +52,7 @@ public void setCurrentLevel(Grid lvl, WorldMap worldMap){
         if (currentLevel != null)
         {
             if(currentLevel.ResetLevel(withKey)){
-                Singleton<MainAudio>.instance.PlayReset();
+                MainAudio.instance.PlayReset();
             }
         }
     }
@@ -76,7 +76,7 @@ public void setCurrentLevel(Grid lvl, WorldMap worldMap){
     private void Update() {
         // Keyboard and right-click shortcuts only act in the world-map state, and only while the
         // solve controls are shown.
-        if(Singleton<MainNavigation>.instance.GetState() == MainNavigation.State.WORLDMAP){
+        if(MainNavigation.instance.GetState() == MainNavigation.State.WORLDMAP){
             if(Input.GetKeyDown(KeyCode.Z)){
                 if(showing){
                     OnClickUndo(true);
@@ -124,10 +124,10 @@ public void setCurrentLevel(Grid lvl, WorldMap worldMap){
         // Each bird or key counter shown moves the dictionary button down one unit, to avoid
         // overlapping it. For example, with both present the offset is -3.2.
         float buttonY = -1.2f;
-        if(Singleton<PersistenceSystem>.instance.GetGameData().getBirdCount() > 0){
+        if(PersistenceSystem.instance.GetGameData().getBirdCount() > 0){
             buttonY -= 1;
         }
-        if(Singleton<PersistenceSystem>.instance.GetGameData().getKeyCount() > 0){
+        if(PersistenceSystem.instance.GetGameData().getKeyCount() > 0){
             buttonY -= 1;
         }
         dictionaryButton.GetComponent<ResponsiveElement>().offset = new Vector2(-1.2f, buttonY);

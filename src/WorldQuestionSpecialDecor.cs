@@ -9,25 +9,25 @@ public class WorldQuestionSpecialDecor : Decor
     /// Instant path shows the black background and speed lines with no transition.
     /// </summary>
     public override void SpawnInstant(){
-        Singleton<MainVFX>.instance.SetBlackBG(true,true);
-        Singleton<MainVFX>.instance.PlaySpeedLines(true,true);
+        MainVFX.instance.SetBlackBG(true,true);
+        MainVFX.instance.PlaySpeedLines(true,true);
     }
     public override void Spawn(World world = null, float bonusDelay = 0){
-        Singleton<MainVFX>.instance.SetBlackBG(true,false);
+        MainVFX.instance.SetBlackBG(true,false);
         // Lines start off; the background and lines are both switched on together after the delay.
-        Singleton<MainVFX>.instance.PlaySpeedLines(false,true);
+        MainVFX.instance.PlaySpeedLines(false,true);
 
         DOVirtual.DelayedCall(delay + bonusDelay,()=>{
-            Singleton<MainVFX>.instance.SetBlackBG(true,true);
-            Singleton<MainVFX>.instance.PlaySpeedLines(true,true);
+            MainVFX.instance.SetBlackBG(true,true);
+            MainVFX.instance.PlaySpeedLines(true,true);
         },true);
     }
     public override void Leave(World world = null){
         // Only the speed lines are stopped on leaving; the black background is left as it is.
-        Singleton<MainVFX>.instance.PlaySpeedLines(false,true);
+        MainVFX.instance.PlaySpeedLines(false,true);
     }
     public override void Visit(World world = null){
-        Singleton<MainVFX>.instance.PlaySpeedLines(true,true);
-        Singleton<MainVFX>.instance.SetBlackBG(true,true);
+        MainVFX.instance.PlaySpeedLines(true,true);
+        MainVFX.instance.SetBlackBG(true,true);
     }
 }
