@@ -117,7 +117,6 @@ public class LOKGenerator : MonoBehaviour
         int rerolls = 0;
         bool done = false;
 
-        int stackCount = 0;
         // A step whose placement throws is rerolled with a new word, up to 100 times; after that
         // the step is dropped and the caller's loop tries again.
         while (!done && rerolls < 100)
@@ -158,11 +157,8 @@ public class LOKGenerator : MonoBehaviour
             {
 
                
-                // Cancels the increment below so only successful steps raise stackCount.
-                stackCount -- ;
                 rerolls++;
             }
-            stackCount++;
 
         }
 
